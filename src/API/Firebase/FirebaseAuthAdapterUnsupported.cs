@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.Firebase
+{
+    public class FirebaseAuthAdapterUnsupported : IFirebaseAuthAdapter
+    {
+        public void InitializeFirebaseAuth()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace PeldaRia.AR.Characters
+{
+	public class EditorMultipurposeButton : MonoBehaviour
+	{
+			
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Sydenor.Backend.User.Subscription
+{
+    [Serializable]
+    public class UserTrialData
+    {
+        public UserTrialType Type;
+        public int RemainingTime;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Sydenor.Backend.User
+{
+    [Serializable]
+    public class UserZoneData
+    {
+        public string Color;
+        public int Value;
+    }
+}

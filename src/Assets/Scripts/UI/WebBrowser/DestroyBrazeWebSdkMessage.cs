@@ -1,0 +1,9 @@
+namespace Sydenor.UI.WebBrowser
+{
+    public class DestroyBrazeWebSdkMessage
+    {
+        public DestroyBrazeWebSdkMessage() {
+            
+        }
+    }
+}

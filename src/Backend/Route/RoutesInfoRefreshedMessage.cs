@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Sydenor.Backend.Route.Info
+{
+    public class RoutesInfoRefreshedMessage
+    {
+        public int CategoryId { get; }
+        public IReadOnlyList<RouteInfoData> RoutesInfo { get; }
+
+        public RoutesInfoRefreshedMessage(int categoryId, IReadOnlyList<RouteInfoData> routesInfo)
+        {
+            CategoryId = categoryId;
+            RoutesInfo = routesInfo;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sydenor.Translation
+{
+    public class TranslationsUpdateFinishedMessage
+    {
+
+    }
+}

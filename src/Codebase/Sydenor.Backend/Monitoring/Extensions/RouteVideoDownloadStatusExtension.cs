@@ -1,0 +1,27 @@
+using System;
+using Sydenor.Backend.Route.Video;
+
+namespace Sydenor.Backend.Monitoring.Extensions {
+public static class RouteVideoDownloadStatusExtension {
+	public static string ToMonitoringString (this RouteVideoDownloadStatus status) {
+		switch (status) {
+			case RouteVideoDownloadStatus.None:
+			case RouteVideoDownloadStatus.Cancelling:
+			case RouteVideoDownloadStatus.Cancelled:
+			case RouteVideoDownloadStatus.Failed:
+				return "novideo";
+
+			case RouteVideoDownloadStatus.Running:
+			case RouteVideoDownloadStatus.Pausing:
+			case RouteVideoDownloadStatus.Paused:
+				return "downloading";
+
+			case RouteVideoDownloadStatus.Done:
+				return "downloaded";
+
+			default:
+				throw new ArgumentOutOfRangeException(nameof(status), status, null);
+		}
+	}
+}
+}

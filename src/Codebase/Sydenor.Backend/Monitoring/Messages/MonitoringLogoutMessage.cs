@@ -1,0 +1,3 @@
+namespace Sydenor.Backend.Monitoring.Messages {
+public class MonitoringLogoutMessage { }
+}

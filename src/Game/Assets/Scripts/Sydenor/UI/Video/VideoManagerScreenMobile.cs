@@ -1,0 +1,16 @@
+using Sydenor.Backend.Route.Video;
+using Sydenor.UI.Common.Title;
+using PeldaRia.UI;
+using UnityEngine;
+
+namespace Sydenor.UI.Video
+{
+    public class VideoManagerScreenMobile : VideoManagerScreenBase
+    {
+        public override TitleViewBase CreateTitle()
+        {
+            return UIView.Create<TitleViewMobile>(transform);
+        }
+    }
+
+}

@@ -1,0 +1,10 @@
+using JetBrains.Annotations;
+
+namespace Sydenor.Backend.Route
+{
+    [UsedImplicitly]
+    public class RidersCountResponseData
+    {
+        public int Count { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Sydenor.Backend.Settings
+{
+    public class AppSettingsData
+    {
+        public const int DefaultVideoQuality = 720;
+
+        public int LoggedUser;
+        public int VideoQuality = DefaultVideoQuality;
+        public int GraphicsQuality = 2;
+        public bool SoundsEnabled = true;
+        public string Lang;
+        public bool UseGlobalBike;
+        public string AppVersion;
+    }
+}

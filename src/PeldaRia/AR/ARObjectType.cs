@@ -1,0 +1,13 @@
+namespace PeldaRia.AR
+{
+	public enum ARObjectType
+	{
+		Sign,
+		Box,
+		Sphere,
+		SplitGate,
+		FinishGate,
+		Bariccade,
+		Custom
+	}
+}

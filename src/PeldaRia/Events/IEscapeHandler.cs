@@ -1,0 +1,8 @@
+namespace PeldaRia.UI.Events
+{
+	public interface IEscapeHandler
+	{
+		bool BlockEscape { get; }
+		void OnEscape();
+	}
+}

@@ -1,0 +1,9 @@
+namespace PeldaRia.UI.Dialogs
+{
+	public enum DialogActionStyle
+	{
+		Default,
+		Cancel,
+		Destructive
+	}
+}

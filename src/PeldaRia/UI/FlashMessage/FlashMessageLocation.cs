@@ -1,0 +1,8 @@
+namespace PeldaRia.UI.FlashMessage
+{
+	public enum FlashMessageLocation
+	{
+		Bottom,
+		Top
+	}
+}

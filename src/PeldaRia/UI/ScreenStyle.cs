@@ -1,0 +1,8 @@
+namespace PeldaRia.UI
+{
+	public enum ScreenStyle
+	{
+		Plain,
+		Overlay
+	}
+}

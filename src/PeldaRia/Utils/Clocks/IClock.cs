@@ -1,0 +1,9 @@
+using System;
+
+namespace PeldaRia.Utils.Clocks
+{
+	public interface IClock
+	{
+		TimeSpan Now { get; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace PeldaRia.Utils.Formatters
+{
+	public enum DecimalPlacesFormat
+	{
+		Fixed,
+		Floating
+	}
+}

@@ -1,0 +1,8 @@
+namespace PeldaRia.Utils.Formatters
+{
+	public enum UnitFormat
+	{
+		Style1,
+		Style2
+	}
+}

@@ -1,0 +1,8 @@
+namespace PeldaRia.Utils.Units
+{
+	public enum UnitSystem
+	{
+		Metric,
+		English
+	}
+}

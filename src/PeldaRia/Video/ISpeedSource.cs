@@ -1,0 +1,7 @@
+namespace PeldaRia.Video
+{
+	public interface ISpeedSource
+	{
+		float Speed { get; }
+	}
+}

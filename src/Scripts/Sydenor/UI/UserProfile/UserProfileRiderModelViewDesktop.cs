@@ -1,0 +1,7 @@
+namespace Sydenor.UI.UserProfile
+{
+	public class UserProfileRiderModelViewDesktop : UserProfileRiderModelViewBase
+	{
+		
+	}
+}

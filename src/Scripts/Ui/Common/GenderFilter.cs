@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Common
+{
+    public enum GenderFilter
+    {
+        All,
+        Men,
+        Women
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Dashboard
+{
+    public enum DashboardTrainingType
+    {
+        Route,
+        OnlineRace
+    }
+}

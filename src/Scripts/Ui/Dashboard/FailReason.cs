@@ -1,0 +1,12 @@
+namespace Sydenor.UI.Dashboard
+{
+	public enum FailReason
+	{
+		SubscriptionCheckFailed,
+		RouteCheckFailed,
+		OnlineRaceCheckFailed,
+        ArDataDownloadFailed,
+        MultiplayerServerCheckFailed,
+        TvOsNoWeb,
+	}
+}

@@ -1,0 +1,20 @@
+using Sydenor.UI.Common.Models;
+using UnityEngine;
+
+namespace Sydenor.UI.Dashboard.VirtualPartners {
+  public class VirtualPartnersRiderModelView : RiderModelView {
+
+    protected override Vector3 GetModelPosition() {
+      return new Vector3(50, -190, -100);
+    }
+
+    protected override Quaternion GetModelRotation() {
+      return Quaternion.Euler(0, 165, 0);
+    }
+
+    protected override int GetModelSize() {
+      return 100;
+    }
+
+  }
+}

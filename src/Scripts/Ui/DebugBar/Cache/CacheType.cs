@@ -1,0 +1,12 @@
+namespace Sydenor.UI.DebugBar.Cache
+{
+	public enum CacheType
+	{
+		Routes,
+		Workouts,
+		Challenges,
+		Activities,
+		AR,
+		User
+	}
+}

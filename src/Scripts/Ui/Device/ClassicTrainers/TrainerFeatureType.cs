@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Device.ClassicTrainers
+{
+    public enum TrainerFeatureType
+    {
+        ResistanceLevel,
+        WheelSize,    
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.UI.Login
+{
+	public enum LoginType
+	{
+		Remembered,
+		Credentials,
+		Facebook,
+        Apple
+    }
+}

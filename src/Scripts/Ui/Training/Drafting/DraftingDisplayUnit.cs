@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Training.Drafting
+{
+    public enum DraftingDisplayUnit
+    {
+        Percent,
+        Watt
+    }
+}

@@ -1,0 +1,8 @@
+using Sydenor.UI.Common;
+
+namespace Sydenor.UI.Training.RidersList
+{
+    public class RidersViewController : BaseViewController
+    {
+    }
+}

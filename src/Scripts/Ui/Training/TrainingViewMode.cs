@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Training
+{
+    public enum TrainingViewMode
+    {
+        None,
+        Map,
+        Video
+    }
+}

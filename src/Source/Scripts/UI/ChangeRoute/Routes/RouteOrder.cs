@@ -1,0 +1,8 @@
+namespace Sydenor.UI.ChangeRoute.Routes
+{
+	public enum RouteOrder
+	{
+		Ascending,
+		Descending
+	}
+}

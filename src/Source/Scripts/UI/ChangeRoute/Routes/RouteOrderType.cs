@@ -1,0 +1,12 @@
+namespace Sydenor.UI.ChangeRoute.Routes
+{
+    public enum RouteOrderType
+    {
+        Default,
+        Name,
+        Distance,
+        Rating,
+        AverageGrade,
+        MaxGrade
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sydenor.UI
+{
+	public enum FontTypeFace
+	{
+		Proportional,
+		Monospaced
+	}
+}

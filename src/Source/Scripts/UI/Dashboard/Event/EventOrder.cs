@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Dashboard.Event
+{
+	public enum EventOrder
+	{
+		Ascending,
+		Descending
+	}
+}

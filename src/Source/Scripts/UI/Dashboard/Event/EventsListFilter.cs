@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Dashboard.Event
+{
+	public enum EventsListFilter
+	{
+		Current,
+		My,
+		Upcoming
+	}
+}

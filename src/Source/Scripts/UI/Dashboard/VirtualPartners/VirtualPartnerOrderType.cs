@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Dashboard.VirtualPartners
+{
+	public enum VirtualPartnerOrderType
+	{
+		Name,
+		Time
+	}
+}

@@ -1,0 +1,6 @@
+namespace Sydenor.UI.Login.SignUp
+{
+    public class SignupScreenAppleTV : SignupScreenDesktop
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.Backend.DeviceSet
+{
+    public interface IDeviceSetsDao
+    {
+        DeviceSetData Load();
+
+        void Save(DeviceSetData deviceSets);
+    }
+}

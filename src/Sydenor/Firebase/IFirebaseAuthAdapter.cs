@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Firebase
+{
+    public interface IFirebaseAuthAdapter
+    {
+        void InitializeFirebaseAuth();
+    }
+}

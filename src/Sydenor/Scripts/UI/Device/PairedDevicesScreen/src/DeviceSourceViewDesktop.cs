@@ -1,0 +1,6 @@
+namespace Sydenor.UI.Device
+{
+    public class DeviceSourceViewDesktop : DeviceSourceViewBase
+    {
+    }
+}

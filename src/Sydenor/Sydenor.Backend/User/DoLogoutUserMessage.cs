@@ -1,0 +1,4 @@
+namespace Sydenor.Backend.User
+{
+    public class DoLogoutUserMessage { }
+}

@@ -1,0 +1,25 @@
+using Sydenor.UI.Dialog;
+using Sydenor.UI.Factories;
+using PeldaRia.UI;
+using UnityEngine;
+
+namespace Sydenor.UI.Training.Dialog
+{
+    public class EndGroupRideDialog : TwoButtonDialog
+    {
+        protected override UIButton CreateMainButton(Transform parent)
+        {
+            return ButtonFactory.CreateOrange(parent, I18n.Training.Get("endGroupRideButton"));
+        }
+
+        protected override UIButton CreateRightButton(Transform parent)
+        {
+            return null;
+        }
+
+        protected override string GetDialogTitle()
+        {
+            return I18n.Training.Get("groupRideFinishedDialogTitle");
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Sydenor.UI.Common.Title {
+	public class TitleViewDesktop : TitleViewBase {
+	}
+}

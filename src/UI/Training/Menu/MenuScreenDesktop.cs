@@ -1,0 +1,7 @@
+namespace Sydenor.UI.Training.Menu
+{
+    public class MenuScreenDesktop: MenuScreen
+    {
+
+    }
+}

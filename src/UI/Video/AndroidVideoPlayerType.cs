@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Video
+{
+	public enum AndroidVideoPlayerType
+	{
+		UnityVideoPlayer,
+		AVProVideoPlayer,
+	}
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Video
+{
+	public enum VideoSource
+	{
+		None,
+		Stream,
+		File,
+	}
+}

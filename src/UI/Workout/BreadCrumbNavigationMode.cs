@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Workout.Common.TopBar
+{
+    public enum BreadCrumbNavigationMode
+    {
+        History,
+        TopMost,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Workout.Chart.Grids
+{
+    public enum GridYStyle
+    {
+        Dashed,
+        DashedFadeOutRight,
+        DashedFadeOutLeft,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sydenor.UI.Workout.WorkoutDetail
+{
+    public enum FailReason
+	{
+		SubscriptionCheckFailed,
+		RouteCheckFailed,
+		ArDataDownloadFailed,
+	}
+}

@@ -1,15 +1,12 @@
 using System;
 using MPCommon.Messages;
 using Sydenor.Backend.Device.Extensions;
-using Sydenor.Backend.Session;
 using Sydenor.Backend.Training.Physics;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.Trajectories;
 using PeldaRia.Utils.Clocks;
-using Sydenor.Backend.Training.Pacing;
-using Sydenor.Backend.Device.ControllableTrainers;
 using Sydenor.Backend.Route;
 
 namespace Sydenor.Backend.Training.Riders

@@ -53,11 +53,19 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        public Color GetPixelBilinear(float u, float v)
+        {
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
+            float tx = x - x0, ty = y - y0;
+            return Color.Lerp(Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx), Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx), ty);
+        }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color32[] GetPixels32() => pixels.Select(c => (Color32)c).ToArray();
         public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) => SetPixels(x, y, blockWidth, blockHeight, colors.Select(c => (Color)c).ToArray());
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -276,6 +284,8 @@ namespace UnityEngine
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh) => triangles = indices.ToArray();
         public void MarkDynamic() { }
         public void RecalculateNormals() => normals = Enumerable.Repeat(Vector3.up, vertices.Length).ToArray();
+        public Vector4[] tangents { get; set; } = new Vector4[0];
+        public void RecalculateTangents() => tangents = Enumerable.Repeat(new Vector4(1f, 0f, 0f, 1f), vertices.Length).ToArray();
 
         public void RecalculateBounds()
         {

@@ -76,7 +76,8 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = Color.black;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public float aspect => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight;
+        float? aspectField;
+        public float aspect { get => aspectField ?? (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight); set => aspectField = value; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public bool allowHDR { get; set; }
@@ -132,6 +133,7 @@ namespace UnityEngine
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
         public float range { get; set; } = 10f;
+        public int cullingMask { get; set; } = -1;
     }
 
     public class Collider : Component
@@ -369,7 +371,8 @@ namespace UnityEngine
         NumberPad,
         PhonePad,
         NamePhonePad,
-        EmailAddress
+        EmailAddress,
+        DecimalPad
     }
 
     public class TouchScreenKeyboard

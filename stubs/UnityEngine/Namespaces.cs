@@ -58,6 +58,7 @@ namespace UnityEngine.SceneManagement
         public string name => "Main";
         public bool isLoaded => true;
         public int buildIndex => 0;
+        public GameObject[] GetRootGameObjects() => System.Linq.Enumerable.ToArray(GameObject.Roots);
     }
 
     public static class SceneManager

@@ -60,10 +60,14 @@ namespace UnityEngine
         public static string companyName => "Sydenor";
         public static string productName => "Sydenor";
         public static string identifier => "com.sydenor.app";
-        public static string persistentDataPath => EnsureDir(Path.Combine(Environment.CurrentDirectory, "persistent"));
-        public static string dataPath => Path.Combine(Environment.CurrentDirectory, "Data");
-        public static string streamingAssetsPath => Path.Combine(Environment.CurrentDirectory, "StreamingAssets");
-        public static string temporaryCachePath => EnsureDir(Path.Combine(Environment.CurrentDirectory, "cache"));
+        // As on a macOS player: <data root>/<company>/<product>.
+        public static string persistentDataPath => EnsureDir(Path.Combine(HostDataRoot, companyName, productName));
+        public static string dataPath => Path.Combine(HostDataRoot, "Data");
+        public static string streamingAssetsPath => Path.Combine(HostDataRoot, "StreamingAssets");
+        public static string temporaryCachePath => EnsureDir(Path.Combine(HostDataRoot, "cache"));
+
+        // The folder under which the player keeps its data (the working directory unless the host names another).
+        public static string HostDataRoot { get; set; } = Environment.CurrentDirectory;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;

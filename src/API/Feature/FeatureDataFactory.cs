@@ -7,7 +7,7 @@ namespace Sydenor.Backend.Feature
     {
         public static SortedSet<FeatureFlag> ParseFeatures(IEnumerable<string> jsonArray)
         {
-            return JsonConvertor.ParseToSortedSet(jsonArray, FeatureFlagHelper.ParseFlag);
+            return JsonConvertor.ParseToSortedSet<string, FeatureFlag>(jsonArray, FeatureFlagHelper.ParseFlag);
         }
     }
 }

@@ -104,6 +104,7 @@ namespace Sydenor
 
 			PeldaRia.fastJSONConfigurer.Configure();
 
+			AddConfigurer(new ContainerConfigurer());
 			AddConfigurer(new Sydenor.Backend.ContainerConfigurer());
 			AddConfigurer(new Sydenor.UI.ContainerConfigurer());
 

@@ -324,8 +324,8 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
                     InvokeCharacteristicChanged(value);
                     switch (value.RequestCommand)
                     {
-                        case ControlPointOpCode.SetControlAndTarget:
-                        case ControlPointOpCode.GetControlAndTarget:
+                        case CycleOpsControlPointOpCode.SetControlAndTarget:
+                        case CycleOpsControlPointOpCode.GetControlAndTarget:
                             switch (value.RequestControlType)
                             {
                                 case ControlType.ManualPower:
@@ -357,7 +357,7 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
 
                     break;
                 default:
-                    if ((value.RequestCommand == ControlPointOpCode.SetControlAndTarget &&
+                    if ((value.RequestCommand == CycleOpsControlPointOpCode.SetControlAndTarget &&
                          command.Type == CommandType.SetTargetPower) ||
                         command.Type == CommandType.SetSimParameters)
                     {

@@ -1,6 +1,5 @@
 using PeldaRia.Maths;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Sport;
 using PeldaRia.Utils.Units;
 
 namespace Sydenor.Backend.Device.Ble.CycleOps

@@ -11,7 +11,7 @@ using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Device
 {
-    public interface IDeviceAdapter
+    public interface IDeviceAdapter : IDisposable
     {
         IEnumerable<ConnectionInterface> Interfaces { get; }
         DeviceAdapterState State { get; }
@@ -23,6 +23,9 @@ namespace Sydenor.Backend.Device
         bool ReleaseDevice(BaseDevice device);
         IEnumerable<BaseDevice> GetDevices();
         DeviceAdapterState GetState(ConnectionInterface connectionInterface);
+        void Reset();
+        SignalStrength SignalStrength(string deviceAddress);
+        bool IsDeviceCreated(DeviceInfo deviceInfo);
     }
 
     public class DeviceAdapterStateChangedMessage

@@ -3,15 +3,15 @@ using Sydenor.Backend.Device;
 using PeldaRia;
 using UnityEngine;
 using Caliburn.Micro;
-using PeldaRia.Event;
 
 namespace Sydenor.Backend.Graphics
 {
 	public static class GraphicsQuality
 	{
-		public const int Low = 0;
-		public const int Normal = 1;
-		public const int High = 2;
+		public const int NoChangeLevel = -1;
+		public const int LowLevel = 0;
+		public const int NormalLevel = 1;
+		public const int HighLevel = 2;
 
 		static readonly int MaxScreenWidth = Screen.currentResolution.width;
 		static readonly int MaxScreenHeight = Screen.currentResolution.height;

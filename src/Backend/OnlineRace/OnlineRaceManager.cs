@@ -1,3 +1,4 @@
+using Sydenor.Backend.Event;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -19,7 +20,7 @@ namespace Sydenor.Backend.OnlineRace
         /// <summary>
         /// NTP server that will be used to synchronize time for online races
         /// </summary>
-        private const string NtpServer = "time.google.com";
+        private static readonly string NtpServer = Settings.AppConfig.NtpServer;
 
         /// <summary>
         /// Time span that the time synchronization with a server is valid.
@@ -72,15 +73,15 @@ namespace Sydenor.Backend.OnlineRace
             }
         }
 
-        public async Task<List<OnlineRaceData>> GetRacesFromApi(ApiOnlineRaceFilter filter, CancellationToken token)
+        public async Task<List<EventData>> GetRacesFromApi(ApiEventFilter filter, CancellationToken token)
         {
-            var memberDataListOperation = new ApiOperationGetOnlineRacesList(filter, null);
+            var memberDataListOperation = new ApiOperationGetEventsList(filter, null);
             var membersData = await memberDataListOperation.SendAsync(token, true);
             
 
             return membersData;
         }
-        public async Task<OnlineRaceData> GetOnlineRaceDetailFromApi(int raceId, SportProfile sportProfile, CancellationToken token)
+        public async Task<EventData> GetOnlineRaceDetailFromApi(int raceId, SportProfile sportProfile, CancellationToken token)
         {
             var race = await new ApiOperationGetOnlineRaceDetail(raceId).SendAsync(token, false);
 
@@ -94,7 +95,7 @@ namespace Sydenor.Backend.OnlineRace
             return suitabilityForSport ? race : null;
         }
 
-        public async Task Register(OnlineRaceData race, string password, CancellationToken cancellationToken)
+        public async Task Register(EventData race, string password, CancellationToken cancellationToken)
         {
             if (race == null) {
                  throw new ArgumentNullException(nameof(race));
@@ -102,7 +103,7 @@ namespace Sydenor.Backend.OnlineRace
             
 
 
-            var operation = new ApiOperationOnlineRaceRegister(race.Id, null)
+            var operation = new ApiOperationEventRegister(race.Id, null)
             {
                 Password = password
             };
@@ -115,13 +116,13 @@ namespace Sydenor.Backend.OnlineRace
                 race.RacerIds.Add(userId);
             }
         }
-        public async Task Unregister(OnlineRaceData race, CancellationToken cancellationToken)
+        public async Task Unregister(EventData race, CancellationToken cancellationToken)
         {
             if (race == null) {
                  throw new ArgumentNullException(nameof(race));
             }
 
-            var operation = new ApiOperationOnlineRaceUnregister(race.Id);
+            var operation = new ApiOperationEventUnregister(race.Id);
             await operation.SendAsync(cancellationToken, true);
             
             cancellationToken.ThrowIfCancellationRequested();

@@ -621,7 +621,7 @@ namespace Sydenor.Backend.Device.Ble
         private DeviceSourceType GetSupportedSourceTypesFromServices()
         {
             var result = EnumUtils<DeviceSourceType>.GetValues()
-                .Where(type => GetBestServiceForSourceType(type) != null).Aggregate(DeviceSourceType.Unknown,
+                .Where(type => GetBestServiceForSourceType(type) != null).Aggregate(DeviceSourceType.None,
                     (current, s) => current | s);
             if (result.HasFlag(DeviceSourceType.CyclingPower | DeviceSourceType.CyclingSpeedToPower))
             {
@@ -693,9 +693,9 @@ namespace Sydenor.Backend.Device.Ble
         {
             switch (attribute)
             {
-                case SydenorAttribute.CyclingPower:
-                case SydenorAttribute.CyclingSpeed:
-                case SydenorAttribute.CyclingCadence:
+                case SydenorAttribute.Power:
+                case SydenorAttribute.Speed:
+                case SydenorAttribute.Cadence:
                 case SydenorAttribute.HeartRate:
                     availableServices = OrderServicesByPriorities(availableServices, BleApiPriorities.GetPrioritiesForAttribute(attribute, sportProfile));
                     break;

@@ -1,11 +1,8 @@
 using PeldaRia;
-using Sydenor.Backend.Audio;
 using Sydenor.Backend.Logging;
-using Sydenor.Backend.Screen;
 using UnityEngine;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.UI.AudioController;
 using PeldaRia.UI.Controller;
 using JetBrains.Annotations;
 using Caliburn.Micro;

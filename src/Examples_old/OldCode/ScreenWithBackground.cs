@@ -1,4 +1,3 @@
-using Sydenor.UI.Helpers;
 using PeldaRia;
 using UnityEngine;
 using UnityEngine.UI;

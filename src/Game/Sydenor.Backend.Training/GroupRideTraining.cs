@@ -6,15 +6,12 @@ using Newtonsoft.Json;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Route.Detail;
-using Sydenor.Backend.Training.EventAgent;
-using Sydenor.Backend.Training.EventAgent.Args;
 using Sydenor.Backend.Training.GroupRide;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Utils;
 using AiUnity.Common.Extensions;
-using Sydenor.UI.Notification;
 
 namespace Sydenor.Backend.Training
 {

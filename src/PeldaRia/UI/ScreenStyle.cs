@@ -3,6 +3,7 @@ namespace PeldaRia.UI
 	public enum ScreenStyle
 	{
 		Plain,
-		Overlay
+		Overlay,
+		Insert
 	}
 }

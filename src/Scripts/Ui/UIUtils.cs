@@ -26,7 +26,7 @@ namespace Sydenor.UI {
         public static string GetAvatarUrl(int userId)
             => $"https://cdn.avatars.example/useravatar/{userId}/avatar_mobile.jpg";
 
-        public static void SetImageSizeToFill(UIRawImage image, float targetWidth, float targetHeight) {
+        public static void SetImageSizeToFill(this UIRawImage image, float targetWidth, float targetHeight) {
             var aspectRatio = (float)image.Texture.width / (float)image.Texture.height;
             var targetAspectRatio = targetWidth / targetHeight;
             if (aspectRatio > targetAspectRatio) {
@@ -35,6 +35,36 @@ namespace Sydenor.UI {
             else {
                 image.Size = new Vector2(targetWidth, targetWidth / aspectRatio);
             }
+        }
+
+        /// <summary>
+        /// Creates a sprite of an encoded image (PNG, JPG), null if the data is no image.
+        /// </summary>
+        public static Sprite CreateSprite(byte[] data) {
+            var texture = CreateTexture(data);
+            if (texture == null) {
+                return null;
+            }
+            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+        }
+
+        /// <summary>
+        /// Creates a texture of an encoded image (PNG, JPG), null if the data is no image.
+        /// </summary>
+        public static Texture2D CreateTexture(byte[] data) {
+            var texture = new Texture2D(2, 2);
+            if (!texture.LoadImage(data)) {
+                Object.Destroy(texture);
+                return null;
+            }
+            return texture;
+        }
+
+        /// <summary>
+        /// Creates a sliced sprite of a rounded rectangle's border of the given size.
+        /// </summary>
+        public static Sprite CreateSprite(Vector4 radius, int borderSize) {
+            return UIView.CreateRoundedSprite(radius, borderSize);
         }
 
         public static float GetSafeLeftOffset() {

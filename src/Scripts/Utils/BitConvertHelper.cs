@@ -43,9 +43,9 @@ namespace PeldaRia.Utils {
     /// Converts little-endian 12-bit or 16-bit bytes to an uint16.
     /// </summary>
     /// <param name="bytes">The byte array.</param>
-    /// <param name="startIndex">Index to begin with.</param>
+    /// <param name="index">Index to begin with.</param>
     /// <returns>An unsigned 16-bit integer</returns>
-    public static ushort ToUInt16(byte[] bytes, int startIndex) => BitConverter.ToUInt16(bytes, startIndex);
+    public static ushort ToUInt16(byte[] bytes, int index) => BitConverter.ToUInt16(bytes, index);
 
     /// <summary>
     /// Converts little-endian 24-bit bytes to an uint32.
@@ -59,9 +59,9 @@ namespace PeldaRia.Utils {
     /// Converts little-endian 32-bit bytes to an uint32.
     /// </summary>
     /// <param name="bytes">The byte array.</param>
-    /// <param name="startIndex">Index to begin with.</param>
+    /// <param name="index">Index to begin with.</param>
     /// <returns>An unsigned 32-bit integer</returns>
-    public static uint ToUInt32(byte[] bytes, int startIndex) => BitConverter.ToUInt32(bytes, startIndex);
+    public static uint ToUInt32(byte[] bytes, int index) => BitConverter.ToUInt32(bytes, index);
     public static byte[] FromUInt32(uint value) => BitConverter.GetBytes(value);
 
     public static short ToInt16(byte[] bytes, int startIndex) => BitConverter.ToInt16(bytes, startIndex);

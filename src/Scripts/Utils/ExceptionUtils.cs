@@ -15,7 +15,7 @@ namespace PeldaRia.Utils
     /// </summary>
     /// <param name="ex">Exception to convert.</param>
     /// <returns>Exception string without recursive stack trace.</returns>
-    public static string StrictToString(Exception ex) =>
+    public static string StrictToString(this Exception ex) =>
       ex == null ? null : ex.GetType() + ": " + ex.Message;
 
     /// <summary>
@@ -52,8 +52,10 @@ namespace PeldaRia.Utils
     /// <param name="d">WeakEvent to execute.</param>
     /// <param name="args">Arguments to pass into delegate.</param>
     /// <param name="log">Logger to report errors. Will use static ExceptionUtils.log if null.</param>
-    public static void SafeInvoke<D>(WeakEvent<D> d, object[] args, NLogger log = null) where D : Delegate
+    public static void SafeInvoke<D>(this WeakEvent<D> d, object[] args, NLogger log = null) where D : Delegate
     {
+      if (d == null) return;
+
       if (log == null) log = ExceptionUtils.log;
       try
       {

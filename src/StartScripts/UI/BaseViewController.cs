@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Utils;

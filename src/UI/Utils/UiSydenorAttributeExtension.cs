@@ -58,12 +58,12 @@ namespace Sydenor.UI.Device
             return attribute switch
             {
                 UiSydenorAttribute.None => null,
-                UiSydenorAttribute.HeartRate => Unit.BeatsPerMinute.FormatUnit(),
-                UiSydenorAttribute.Cadence => Unit.RevolutionsPerMinute.FormatUnit(),
-                UiSydenorAttribute.Speed => (unitSystem == UnitSystem.Metric ? Unit.KilometersPerHour : Unit.MilesPerHour).FormatUnit(),
-                UiSydenorAttribute.Power => Unit.Watt.FormatUnit(),
-                UiSydenorAttribute.PowerZone or UiSydenorAttribute.HeartRateZone => Unit.One.FormatUnit(),
-                UiSydenorAttribute.Ftp => Unit.Percent.FormatUnit(),
+                UiSydenorAttribute.HeartRate => UnitFormatter.FormatUnit(Unit.BeatsPerMinute),
+                UiSydenorAttribute.Cadence => UnitFormatter.FormatUnit(Unit.RevolutionsPerMinute),
+                UiSydenorAttribute.Speed => UnitFormatter.FormatUnit(unitSystem == UnitSystem.Metric ? Unit.KilometersPerHour : Unit.MilesPerHour),
+                UiSydenorAttribute.Power => UnitFormatter.FormatUnit(Unit.Watt),
+                UiSydenorAttribute.PowerZone or UiSydenorAttribute.HeartRateZone => UnitFormatter.FormatUnit(Unit.One),
+                UiSydenorAttribute.Ftp => UnitFormatter.FormatUnit(Unit.Percent),
                 _ => throw new ArgumentOutOfRangeException(nameof(attribute), attribute, null)
             };
         }

@@ -39,22 +39,22 @@ namespace Sydenor.Backend.Api
             return json.GetValueOrDefault(key);
         }
 
-        public static IDictionary<string, object> GetJsonObject(IDictionary<string, object> json, string key)
+        public static IDictionary<string, object> GetJsonObject(this IDictionary<string, object> json, string key)
         {
             return GetValue(json, key) as IDictionary<string, object>;
         }
 
-        public static IList<object> GetJsonArray(IDictionary<string, object> json, string key)
+        public static IList<object> GetJsonArray(this IDictionary<string, object> json, string key)
         {
             return GetValue(json, key) as IList<object>;
         }
 
-        public static string GetString(IDictionary<string, object> json, string key, string defVal = null)
+        public static string GetString(this IDictionary<string, object> json, string key, string defVal = null)
         {
             return GetParsedValue<string>(json, key, v => v.ToString(), defVal);
         }
 
-        public static int GetInt(IDictionary<string, object> json, string key, int defVal = 0)
+        public static int GetInt(this IDictionary<string, object> json, string key, int defVal = 0)
         {
             return GetParsedValue<int>(json, key, ParseInt, defVal);
         }
@@ -69,7 +69,7 @@ namespace Sydenor.Backend.Api
             return System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
-        public static long GetLong(IDictionary<string, object> json, string key, long defVal = 0)
+        public static long GetLong(this IDictionary<string, object> json, string key, long defVal = 0)
         {
             return GetParsedValue(json, key, ParseLong, defVal);
         }
@@ -79,7 +79,7 @@ namespace Sydenor.Backend.Api
             return System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
         }
 
-        public static double GetDouble(IDictionary<string, object> json, string key, double defVal = 0.0)
+        public static double GetDouble(this IDictionary<string, object> json, string key, double defVal = 0.0)
         {
             return GetParsedValue<double>(json, key, ParseDouble, defVal);
         }
@@ -94,7 +94,7 @@ namespace Sydenor.Backend.Api
             return System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
 
-        public static float GetFloat(IDictionary<string, object> json, string key, float defVal = 0.0f)
+        public static float GetFloat(this IDictionary<string, object> json, string key, float defVal = 0.0f)
         {
             return GetParsedValue<float>(json, key, ParseFloat, defVal);
         }
@@ -109,7 +109,7 @@ namespace Sydenor.Backend.Api
             return System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
         }
 
-        public static bool GetBool(IDictionary<string, object> json, string key, bool defVal = false)
+        public static bool GetBool(this IDictionary<string, object> json, string key, bool defVal = false)
         {
             return GetParsedValue<bool>(json, key, ParseBool, defVal);
         }
@@ -124,7 +124,7 @@ namespace Sydenor.Backend.Api
             return System.Convert.ToBoolean(value, CultureInfo.InvariantCulture);
         }
 
-        public static DateTime GetDateTimeUtc(IDictionary<string, object> json, string key, DateTime defVal = default(DateTime))
+        public static DateTime GetDateTimeUtc(this IDictionary<string, object> json, string key, DateTime defVal = default(DateTime))
         {
             return GetParsedValue(json, key, DateTimeUtils.ParseDateTimeUtc, defVal);
         }
@@ -151,7 +151,7 @@ namespace Sydenor.Backend.Api
             return list;
         }
 
-        public static List<T> ParseList<T>(IEnumerable<object> jsonArray, Func<IDictionary<string, object>, T> parseFunc)
+        public static List<T> ParseList<T>(this IEnumerable<object> jsonArray, Func<IDictionary<string, object>, T> parseFunc)
         {
             return ParseList<IDictionary<string, object>, T>(
                 jsonArray,

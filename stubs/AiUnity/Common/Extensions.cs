@@ -1,6 +1,7 @@
 // Stand-in for the extension methods of AiUnity.Common.Extensions (AiUnity.Common asset) that the client calls.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 
 namespace AiUnity.Common.Extensions
 {
@@ -38,6 +39,21 @@ namespace AiUnity.Common.Extensions
             {
                 (enumerator as IDisposable)?.Dispose();
             }
+        }
+
+        // Index of the first element equal to item, -1 when there is none.
+        public static int IndexOf<T>(this IEnumerable<T> source, T item)
+        {
+            int index = 0;
+            foreach (T element in source)
+            {
+                if (EqualityComparer<T>.Default.Equals(element, item))
+                {
+                    return index;
+                }
+                index++;
+            }
+            return -1;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Collection;
 using Sydenor.Backend.Storage;
 
 namespace Sydenor.Backend.Category

@@ -13,7 +13,6 @@ namespace Sydenor.UI.Map {
     using PeldaRia.UI.Controller;
     using System.IO;
 
-    using VideoSources;
 
     public class RouteMapController : MonoBehaviourWithLog {
 

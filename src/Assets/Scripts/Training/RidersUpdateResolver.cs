@@ -70,7 +70,7 @@ namespace Sydenor.Backend.Training
 
         public bool ContainsRider(int riderId) => GetRider(riderId) != null;
 
-        public void Update(int mainRiderId, int groupRideLeaderId)
+        public void Update(int mainRiderId, int groupRideLeaderId = -1)
         {
             MainRiderId = mainRiderId;
             GroupRideLeaderId = groupRideLeaderId;

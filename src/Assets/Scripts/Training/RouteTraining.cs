@@ -5,7 +5,6 @@ using AiUnity.NLog.Core;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Event;
-using Sydenor.Backend.Monetization.Analytics;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training.Riders;
@@ -38,7 +37,7 @@ namespace Sydenor.Backend.Training
             // start in single lap mode by default
             lapCount = 1;
             
-            Analytics.SetUserId(MainRider.Username);
+            UnityEngine.Analytics.Analytics.SetUserId(MainRider.Username);
         }
 
         public bool Race { get; }

@@ -109,7 +109,7 @@ namespace Sydenor.Utils
             }
         }
 
-        public static string FormatDistance(double meters, UnitSystem unitSystem) =>
+        public static string FormatDistance(this double meters, UnitSystem unitSystem) =>
             UnitFormatter.Format(FormatDistanceParts(meters, unitSystem));
 
         public static string[] FormatEnergyParts(double joules)
@@ -141,10 +141,10 @@ namespace Sydenor.Utils
             }
         }
 
-        public static string FormatClimb(double meters, UnitSystem unitSystem) =>
+        public static string FormatClimb(this double meters, UnitSystem unitSystem) =>
             UnitFormatter.Format(FormatClimbParts(meters, unitSystem));
 
-        public static string[] FormatSpeedParts(double metersPerSecond, UnitSystem unitSystem)
+        public static string[] FormatSpeedParts(this double metersPerSecond, UnitSystem unitSystem)
         {
             switch (unitSystem)
             {
@@ -186,10 +186,10 @@ namespace Sydenor.Utils
             }
         }
 
-        public static string FormatSpeed(double metersPerSecond, UnitSystem unitSystem) =>
+        public static string FormatSpeed(this double metersPerSecond, UnitSystem unitSystem) =>
             UnitFormatter.Format(FormatSpeedParts(metersPerSecond, unitSystem));
 
-        public static string[] FormatWeightParts(double weightKg, UnitSystem unitSystem)
+        public static string[] FormatWeightParts(this double weightKg, UnitSystem unitSystem)
         {
             switch (unitSystem)
             {
@@ -208,7 +208,7 @@ namespace Sydenor.Utils
         public static string FormatWeight(double weightKg, UnitSystem unitSystem) =>
             UnitFormatter.Format(FormatWeightParts(weightKg, unitSystem));
 
-        public static string[] FormatHeightParts(double heightM, UnitSystem unitSystem)
+        public static string[] FormatHeightParts(this double heightM, UnitSystem unitSystem)
         {
             switch (unitSystem)
             {
@@ -227,14 +227,14 @@ namespace Sydenor.Utils
             }
         }
 
-        public static string[] FormatPowerParts(double watts) => WattsFormatter.FormatParts(watts);
+        public static string[] FormatPowerParts(this double watts) => WattsFormatter.FormatParts(watts);
         public static string FormatPowerValue(double watts) => WattsFormatter.FormatValue(watts);
 
         public static string FormatPower(double watts) => UnitFormatter.Format(FormatPowerParts(watts));
 
         public static string[] FormatSlopeParts(double slope) => SlopeFormatter.FormatParts(slope);
 
-        public static string FormatSlope(double slope) => UnitFormatter.Format(FormatSlopeParts(slope));
+        public static string FormatSlope(this double slope) => UnitFormatter.Format(FormatSlopeParts(slope));
 
         public static string[] FormatHeartRateParts(double beatsPerMinute) =>
             BeatsPerMinuteFormatter.FormatParts(beatsPerMinute);

@@ -158,7 +158,7 @@ namespace Sydenor.Backend.Device.Ant.Scan
 
                     if ((byte) id.DeviceTypeId == 121)
                     {
-                        return (new[] {SydenorAttribute.Cadence, SydenorAttribute.Speed}, DeviceSourceType.BikeSpeedCadence);
+                        return (new[] {SydenorAttribute.Cadence, SydenorAttribute.Speed}, DeviceSourceType.CyclingSpeedToPower | DeviceSourceType.CyclingCadence);
                     }
 
                     if ((byte) id.DeviceTypeId == 122)
@@ -168,12 +168,12 @@ namespace Sydenor.Backend.Device.Ant.Scan
 
                     if ((byte) id.DeviceTypeId == 123)
                     {
-                        return (new[] {SydenorAttribute.Speed}, DeviceSourceType.CyclingSpeed);
+                        return (new[] {SydenorAttribute.Speed}, DeviceSourceType.CyclingSpeedToPower);
                     }
 
                     if ((byte) id.DeviceTypeId == 124)
                     {
-                        return (new[] {SydenorAttribute.Cadence, SydenorAttribute.Speed}, DeviceSourceType.RunningSpeedCadence);
+                        return (new[] {SydenorAttribute.Cadence, SydenorAttribute.Speed}, DeviceSourceType.RunningSpeed | DeviceSourceType.RunningCadence);
                     }
 
                     if (Debug)

@@ -5,14 +5,14 @@ using UnityEngine;
 
 namespace Sydenor.Utils {
   public static class ColorUtils {
-    public static Color FromHex(string hexString) {
+    public static Color FromHex(this string hexString) {
       if (hexString.IsNullOrEmpty()) throw new ArgumentNullException(nameof(hexString), $"{nameof(hexString)} must be valid hexadecimal string");
       if (!hexString.StartsWith("#")) hexString = "#" + hexString;
       if (ColorUtility.TryParseHtmlString(hexString, out Color color)) return color;
       throw new ArgumentException($"{hexString} is an invalid hexadecimal string" , nameof(hexString));
     }
 
-    public static string ToHexRGB(Color color) {
+    public static string ToHexRGB(this Color color) {
       return ColorUtility.ToHtmlStringRGB(color);
     }
 

@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.User.Settings;
-using Sydenor.UI.Common.Extensions;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.Event;
@@ -540,7 +539,7 @@ namespace Sydenor.UI.Dashboard
         ) GetBaseNodes()
         {
             var connect = Navigation.Add(currentValuesView.ButtonComponent);
-            var settings = Navigation.Add(userView.SettingsButton.ButtonComponent, highlightTransformName: "HighlightParent");
+            var settings = Navigation.Add(userView.SettingsButton.ButtonComponent);
             var menu = Navigation.Add(menuButton.ButtonComponent);
             var type = Navigation.Add(TrainingTypeToggleBar.SelectableComponent);
             var sportProfile = SportProfileToggleBar == null ? null : Navigation.Add(SportProfileToggleBar.SelectableComponent);

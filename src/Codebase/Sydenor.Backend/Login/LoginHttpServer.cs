@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Sydenor.Backend.Settings;
 using Sydenor.Utils;
-using Sydenor.Utils.Dynamics;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
 using UnityEngine;

@@ -666,21 +666,21 @@ namespace PeldaRia.UI
         /// <summary>
         /// Lays out the view with insets.
         /// </summary>
-        /// <param name="anchorX">Anchor X, inset inclusive.</param>
-        /// <param name="anchorY">Anchor Y, inset inclusive.</param>
-        /// <param name="pivotX">Pivot X, relative to the Size and Scale.</param>
-        /// <param name="pivotY">Pivot Y, relative to the Size and Scale.</param>
+        /// <param name="left">Anchor X, inset inclusive.</param>
+        /// <param name="top">Anchor Y, inset inclusive.</param>
+        /// <param name="right">Pivot X, relative to the Size and Scale.</param>
+        /// <param name="bottom">Pivot Y, relative to the Size and Scale.</param>
         /// <param name="leftInset">Left inset.</param>
         /// <param name="topInset">Top inset.</param>
         /// <param name="rightInset">Right inset.</param>
         /// <param name="bottomInset">Bottom inset.</param>
-        public void Layout(float anchorX, float anchorY, float pivotX, float pivotY, float leftInset = 0, float topInset = 0, float rightInset = 0, float bottomInset = 0)
+        public void Layout(float left = 0, float top = 0, float right = 0, float bottom = 0, float leftInset = 0, float topInset = 0, float rightInset = 0, float bottomInset = 0)
         {
             float width = ParentSize.x - (leftInset + rightInset);
             float height = ParentSize.y - (bottomInset + topInset);
 
-            float x = leftInset + anchorX * width - pivotX * Size.x * Scale.x;
-            float y = topInset + anchorY * height - pivotY * Size.y * Scale.y;
+            float x = leftInset + left * width - right * Size.x * Scale.x;
+            float y = topInset + top * height - bottom * Size.y * Scale.y;
 
             Position = new Vector2(x, y);
         }

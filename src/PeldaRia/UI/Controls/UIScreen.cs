@@ -75,6 +75,10 @@ namespace PeldaRia.UI
                     return Create<D>();
             }
         }
+
+        public static S CreateScreen<S, D>() where S : UIScreen where D : S => CreateScreen<S, D, D, D>();
+
+        public static S CreateScreen<S>() where S : UIScreen => Create<S>();
         #endregion
 
         #region Protected API
@@ -103,7 +107,7 @@ namespace PeldaRia.UI
         /// <param name="dialog">Dialog view.</param>
         /// <param name="modal">True, if modal.</param>
         /// <param name="completed">Completion block, called when the dialog has been shown.</param>
-        public void ShowDialog(UIDialog dialog, bool modal, Action completed = null)
+        public void ShowDialog(UIDialog dialog, bool modal = true, Action completed = null)
         {
             if (mDialogs == null)
             {

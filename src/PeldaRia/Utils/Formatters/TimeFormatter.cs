@@ -5,7 +5,7 @@ namespace PeldaRia.Utils.Formatters
 {
 	public static class TimeFormatter
 	{
-		public static string Format(double interval, TimeFormat formatType)
+		public static string Format(this double interval, TimeFormat formatType)
 		{
 			TimeSpan timeSpan = TimeSpan.FromSeconds(interval);
 			switch (formatType)

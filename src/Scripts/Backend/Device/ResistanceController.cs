@@ -18,7 +18,7 @@ namespace Sydenor.Backend.Device
         public bool SupportTargetPowerMode => Device.SupportsCommands(CommandType.SetTargetPower);
         public bool SupportTargetSlopeMode => Device.SupportsCommands(CommandType.SetSimParameters);
 
-        public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor, double frc = 1.0, bool flattenSlope = true)
+        public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor = 0.0, double frc = 1.0, bool flattenSlope = true)
         {
             if (!SupportTargetSlopeMode)
                 return false;

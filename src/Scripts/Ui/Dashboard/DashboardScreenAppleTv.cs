@@ -1,5 +1,4 @@
 using Sydenor.UI.Dashboard.Event;
-using Sydenor.UI.Dashboard.Training;
 using PeldaRia.UI;
 using UnityEngine.Events;
 

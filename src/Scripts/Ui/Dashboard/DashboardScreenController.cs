@@ -8,8 +8,6 @@ using PeldaRia;
 using PeldaRia.AR;
 using PeldaRia.UI;
 using PeldaRia.UI.FlashMessage;
-using PeldaRia.UI.TogglePanel;
-using PeldaRia.UI.TogglePanel.Impl;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Api;
@@ -25,7 +23,6 @@ using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Messages;
-using Sydenor.Backend.Route.Virtual;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
@@ -38,7 +35,6 @@ using Sydenor.UI.ChangeRoute;
 using Sydenor.UI.Device;
 using Sydenor.UI.Dashboard.BikeSelection;
 using Sydenor.UI.Dashboard.Event;
-using Sydenor.UI.Dashboard.Event.Detail;
 using Sydenor.UI.Dashboard.Event.StartList;
 using Sydenor.UI.Dashboard.VirtualPartners;
 using Sydenor.UI.Dialog;
@@ -186,7 +182,7 @@ namespace Sydenor.UI.Dashboard
             if (SelectedSportProfile != SportProfile.Cycling)
                 return;
 
-            if ((deviceSetManager.BikeDeviceSet == null || deviceSetManager.BikeDeviceSet.BikeType == BikeType.None))
+            if ((deviceSetManager.BikeDeviceSet == null || deviceSetManager.BikeDeviceSet.BikeType == BikeType.Unspecified))
             {
                 var bikeSelection = UIScreen.CreateScreen<BikeSelectionScreenBase, BikeSelectionScreenDesktop,
                     BikeSelectionScreenMobile, BikeSelectionScreenAppleTv>();
@@ -257,7 +253,7 @@ namespace Sydenor.UI.Dashboard
 
         protected void OnMapLoaded()
         {
-            if (View.TrainingTypeToggleBar.SelectedIndex == (int) TrainingModeToggleButton.Route)
+            if (View.TrainingTypeToggleBar.SelectedIndex == (int) DashboardTrainingType.Route)
             {
                 var transparentColor = View.BackgroundImage.Color;
                 transparentColor.a = 0f;
@@ -1099,7 +1095,7 @@ namespace Sydenor.UI.Dashboard
         {
             lastRouteDetail = routeDetail;
             AltitudeChartController.SetData(routeDetail, userManager.GetUser().UnitSystem);
-            if (View.TrainingTypeToggleBar.SelectedIndex == (int) TrainingModeToggleButton.Route)
+            if (View.TrainingTypeToggleBar.SelectedIndex == (int) DashboardTrainingType.Route)
             {
                 Map.SetData(routeDetail);
             }
@@ -1155,8 +1151,8 @@ namespace Sydenor.UI.Dashboard
             if (IsDestroyed)
                 return;
 
-            if (View.TrainingTypeToggleBar.SelectedIndex != (int) TrainingModeToggleButton.OnlineRaces)
-                View.TrainingTypeToggleBar.SelectedIndex = (int) TrainingModeToggleButton.OnlineRaces;
+            if (View.TrainingTypeToggleBar.SelectedIndex != (int) DashboardTrainingType.OnlineRace)
+                View.TrainingTypeToggleBar.SelectedIndex = (int) DashboardTrainingType.OnlineRace;
 
             OnlineRacesDashboardViewController.SelectedEventChanged(message.onlinerace);
         }

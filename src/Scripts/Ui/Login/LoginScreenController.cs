@@ -15,7 +15,6 @@ using Sydenor.UI.Login;
 using Sydenor.UI.Login.SignUp;
 using Sydenor.UI.WebBrowser;
 using PeldaRia.UI.FlashMessage;
-using PeldaRia.UI.FlashMessage.Colors;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -270,7 +269,7 @@ namespace Sydenor.UI.Login {
             var settings = userDao.LoadSettings(loginManager.LoggedUserId);
 
             if (loginManager.GetLoggedUserAccountSet()) {
-                if (settings.SelectedSportProfile == SportProfile.None) {
+                if (settings.SelectedSportProfile == SportProfile.Unselected) {
                     GetComponentInParent<UIController>().ShowSportProfileSelection();
                 }
                 else {

@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Controllers.ActiveTraining;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Menu;

@@ -2,6 +2,10 @@ using System;
 
 namespace Sydenor.Backend.Device.LorvaVo.HwInterface
 {
+    public delegate void DataChangedCallback(ITgHwInterface hwInterface, int power, int cadence, int heartRate, double speed);
+
+    public delegate void OnReadyCallback(ITgHwInterface hwInterface);
+
 	public interface ITgHwInterface : IDisposable
 	{
 		event DataChangedCallback DataChangedEvent;

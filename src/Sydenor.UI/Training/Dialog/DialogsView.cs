@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using System.Collections.Generic;
 using Sydenor.UI;
-using Sydenor.UI.Common.Extensions;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.UI;

@@ -179,6 +179,8 @@ namespace Sydenor.Backend.Device
                 return this;
             }
 
+            public DeviceInfoBuilder AddAttributes(params SydenorAttribute[] attr) => AddAttributes((IEnumerable<SydenorAttribute>)attr);
+
             public DeviceInfoBuilder AddAttributes(IEnumerable<SydenorAttribute> attr)
             {
                 if (attr == null)

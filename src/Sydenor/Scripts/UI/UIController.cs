@@ -6,14 +6,12 @@ using Caliburn.Micro;
 using Facebook.Unity;
 using Firebase;
 using Sydenor.Backend.AR;
-using Sydenor.Backend.Analytics.Firebase;
 using Sydenor.Backend.Analytics.GoogleAnalytic;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Crashlytics;
 using Sydenor.Backend.Event;
+using Sydenor.Backend.Graphics;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Login;
-using Sydenor.Backend.Misc;
 using Sydenor.Backend.Monitoring.Messages;
 using Sydenor.Backend.Platform;
 using Sydenor.Backend.Refreshing;
@@ -21,6 +19,7 @@ using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Updater;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils.IO;
 using Sydenor.Translation;
 using Sydenor.UI.Common;
@@ -46,7 +45,6 @@ using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Profiling;
-using Logger = PeldaRia.Logging.Logger;
 
 namespace Sydenor.UI {
     public class UIController : MonoBehaviourWithLog,
@@ -214,6 +212,7 @@ namespace Sydenor.UI {
 
         private void InitBackend() {
             try {
+                IoC.Get<AppSettingsManager>().Init();
                 IoC.Get<PlatformMethods>().Init();
                 IoC.Get<ARManager>().Init();
                 IoC.Get<RouteVideoManager>().Init();
@@ -273,7 +272,7 @@ namespace Sydenor.UI {
                 googleAnalytics.UserProperties = new GaUserProperties(userData);
 
                 var loggedUser = userDao.LoadSettings(loginManager.LoggedUserId);
-                var displaySportOnboarding = loggedUser.SelectedSportProfile == SportProfileType.Default;
+                var displaySportOnboarding = loggedUser.SelectedSportProfile == SportProfile.Unselected;
 
                 if (displaySportOnboarding)
                 {

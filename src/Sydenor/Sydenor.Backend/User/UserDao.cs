@@ -54,7 +54,7 @@ namespace Sydenor.Backend.User
             return res;
         }
         
-        public UserSettingsData LoadSettings(int id, bool create = false)
+        public UserSettingsData LoadSettings(int id, bool create = true)
         {
             var key = GetUserSettingsDataKey(id);
             var settings = storage.LoadJson<UserSettingsData>(key);

@@ -84,7 +84,7 @@ namespace Sydenor.Backend.Training.Riders
 
         double GetCurrentValue(SydenorAttribute attribute);
 
-        void Update(double trainingTime);
+        void Update(double trainingTime = 0);
     }
 
     public interface IRouteRider : IRider

@@ -3,7 +3,7 @@ namespace Sydenor.UI.Device
     using Factories;
     using PeldaRia.UI;
     using PeldaRia.Utils.Formatters;
-    using Sydenor.Utils.Units;
+    using static Sydenor.Utils.Units;
     using UnityEngine;
 
     /// <summary>

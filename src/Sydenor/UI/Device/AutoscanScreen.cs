@@ -5,7 +5,7 @@ namespace Sydenor.UI.Device
     using Common;
     using Common.Navigation;
     using Common.Screens;
-    using I18n;
+    using static Sydenor.I18n;
     using PeldaRia.UI;
     using UnityEngine;
 

@@ -1,8 +1,6 @@
 namespace Sydenor.UI.Factories
 {
-    using Effects;
     using PeldaRia.UI;
-    using I18n;
     using UnityEngine;
 
     /// <summary>
@@ -25,11 +23,11 @@ namespace Sydenor.UI.Factories
         /// </summary>
         /// <param name="parent">The parent rect to create the label within.</param>
         /// <param name="fontSize">The font size of the label.</param>
-        /// <param name="typeFace">The type face of the label.</param>
+        /// <param name="fontTypeFace">The type face of the label.</param>
         /// <returns>The created label.</returns>
-        public static UILabel Create(Transform parent, int fontSize = 16, FontTypeFace typeFace = FontTypeFace.Proportional)
+        public static UILabel Create(Transform parent, int fontSize = 16, FontTypeFace fontTypeFace = FontTypeFace.Proportional)
         {
-            return Create(parent, null, fontSize, typeFace);
+            return Create(parent, null, fontSize, fontTypeFace);
         }
         
         /// <summary>

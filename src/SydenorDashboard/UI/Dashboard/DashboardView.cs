@@ -1,5 +1,4 @@
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Dashboard;
 using PeldaRia.UI;
 using PeldaRia.UI.PageView;
 using UnityEngine;

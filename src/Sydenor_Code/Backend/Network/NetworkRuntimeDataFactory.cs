@@ -17,7 +17,7 @@ public static class NetworkRuntimeDataFactory {
 			Username = training.MainRider.Username,
 			Id = training.MainRider.UserId,
 			IsRace = training.Race,
-			Gender = training.MainRider.Gender == Parameters.Gender.Female ? RiderGender.Female : RiderGender.Male,
+			Gender = training.MainRider.Gender == User.UserGender.Female ? RiderGender.Female : RiderGender.Male,
 			Color = GetMPColor(training.MainRider.UserColor),
 			ColorSkin = GetMPColor(training.MainRider.SkinColor),
 			JerseyId = (ushort) training.MainRider.JerseyId,

@@ -21,7 +21,7 @@ public class NetworkRuntimeDataUpdatePeriod {
 		HighRatePeriod = DefaultHighRatePeriod;
 	}
 
-	public void UpdateLowRatePeriod (int mtuSize, int ridersCount, int highRatePacketCount) {
+	public void UpdateLowRatePeriod (int mtuSize, int ridersCount, int highRatePacketCount = HighRatePacketCount) {
 		int dataCountPerPacket = (mtuSize - RuntimeDataPacketHeaderSize) / RuntimeDataSize;
 		LowRatePeriod = Math.Max(
 			(ridersCount - highRatePacketCount * dataCountPerPacket + highRatePacketCount - 1) / dataCountPerPacket,

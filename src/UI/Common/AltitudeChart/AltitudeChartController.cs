@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using I18n;
+using static Sydenor.I18n;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.AR;

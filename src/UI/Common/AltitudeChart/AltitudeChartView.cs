@@ -1,5 +1,4 @@
 using System;
-using FontConfig;
 using PeldaRia.Utils.Extensions;
 using PeldaRia.UI;
 using UnityEngine;

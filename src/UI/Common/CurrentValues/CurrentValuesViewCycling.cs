@@ -1,4 +1,3 @@
-using FontConfig;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Device;
 using Sydenor.UI.Factories;

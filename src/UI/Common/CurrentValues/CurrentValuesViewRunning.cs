@@ -1,4 +1,3 @@
-using FontConfig;
 using Sydenor.UI.Device;
 using Sydenor.UI.Factories;
 using Sydenor.Utils;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using I18n.Platform;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;

@@ -1,4 +1,3 @@
-using I18n.Platform;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;

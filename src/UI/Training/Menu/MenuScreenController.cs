@@ -1,12 +1,10 @@
 using System;
 using Caliburn.Micro;
 using Sydenor.Backend.Device;
-using Sydenor.ConfigLib;
 using Sydenor.UI.Device;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;
 using PeldaRia;
-using PeldaRia.Configuration.Build;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Training.Menu

@@ -1,7 +1,7 @@
 using Sydenor.UI.Factories;
 using Sydenor.UI.Menu;
 using PeldaRia;
-using PeldaRia.Configuration.Build;
+using PeldaRia.UI;
 using UnityEngine;
 
 namespace Sydenor.UI.Training.Menu

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Sydenor.Backend.Utils {
     public static class FastJsonUtils {
-        public static void RemoveTypesFromJson(IDictionary<string, object> dict) {
+        public static void RemoveTypesFromJson(this IDictionary<string, object> dict) {
             dict.Remove("$type");
 
             foreach (var value in dict.Values) {
@@ -26,7 +26,7 @@ namespace Sydenor.Backend.Utils {
             }
         }
 
-        public static T ConvertJsonToObject<T>(IDictionary<string, object> dict, string fieldName, bool useSavedType = true) {
+        public static T ConvertJsonToObject<T>(this IDictionary<string, object> dict, string fieldName, bool useSavedType = true) {
             var child = JsonConvertor.GetValue(dict, fieldName);
 
             if (child != null) {
@@ -43,7 +43,7 @@ namespace Sydenor.Backend.Utils {
             return default;
         }
 
-        public static T ConvertJsonToObject<T>(IDictionary<string, object> dict, bool useSavedType = true) {
+        public static T ConvertJsonToObject<T>(this IDictionary<string, object> dict, bool useSavedType = true) {
             if (!useSavedType) {
                 dict.Remove("$type");
             }

@@ -15,7 +15,6 @@ using Sydenor.Backend.Training.Riders.Checkers;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.AR;
-using Sydenor.UI.Common.Controllers;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Menu.Settings;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PeldaRia.UI;
-using PeldaRia.UI.Constraint;
 using UnityEngine;
 
 namespace Sydenor.UI.Login {

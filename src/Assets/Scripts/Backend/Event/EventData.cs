@@ -113,7 +113,7 @@ namespace Sydenor.Backend.Event {
                 Racers = json.GetJsonArray("participants").ParseList(ParseOnlineRaceRiderData),
                 LeaderId = groupRideJson.GetInt("leader_id"),
                 MagnetModeSpline = groupRideJson.GetJsonArray("magnetspline").ParseList(ParseSplineData),
-                MagnetModeTeleportGap = groupRideJson.GetDouble("teleportgap", fallbackValue: 60),
+                MagnetModeTeleportGap = groupRideJson.GetDouble("teleportgap", defVal: 60),
             };
         }
 

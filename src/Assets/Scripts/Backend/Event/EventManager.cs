@@ -12,7 +12,7 @@ using UnityEngine;
 namespace Sydenor.Backend.Event {
     public class EventManager : EventAggregatorSubscriber {
         
-        private const string NtpServer = "time.google.com";
+        private static readonly string NtpServer = Settings.AppConfig.NtpServer;
         private static readonly TimeSpan SynchronizationValidTimeSpan = TimeSpan.FromMinutes(60);
 
         private readonly int userId;

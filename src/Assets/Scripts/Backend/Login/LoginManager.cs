@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Logging;
-using Sydenor.Backend.Model.Extensions;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;

@@ -1,9 +1,7 @@
 using System.Timers;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Event;
-using Sydenor.Backend.Simulator;
 using Sydenor.Backend.Training;
-using Sydenor.Backend.Training.Output;
 using Sydenor.Backend.Training.Riders;
 using MPCommon.Messages;
 

@@ -146,14 +146,14 @@ namespace Sydenor.Backend.Network
                 case ClientState.ServerRefusedOldClient:
                     this.NeedAppUpdateOrBanned = true;
                     ClientConnectionStateChanged?.Invoke(e);
-                    Analytics.CustomEvent("MultiplayerOldVersion");
+                    UnityEngine.Analytics.Analytics.CustomEvent("MultiplayerOldVersion");
                     EndClient();
                     break;
 
                 case ClientState.Banned:
                     this.NeedAppUpdateOrBanned = true;
                     ClientConnectionStateChanged?.Invoke(e);
-                    Analytics.CustomEvent("MultiplayerRoomBan");
+                    UnityEngine.Analytics.Analytics.CustomEvent("MultiplayerRoomBan");
                     EndClient();
                     break;
 
@@ -161,7 +161,7 @@ namespace Sydenor.Backend.Network
                     if (alreadyFlagReceived)
                     {
                         ClientConnectionStateChanged?.Invoke(e);
-                        Analytics.CustomEvent("MultiplayerRiderAlreadyConnected");
+                        UnityEngine.Analytics.Analytics.CustomEvent("MultiplayerRiderAlreadyConnected");
                     }
                     else
                     {

@@ -1,6 +1,6 @@
+using Sydenor.Backend.Event;
 using System.Collections.Generic;
 using Sydenor.Backend.OnlineRace;
-using Sydenor.UI.Common.ListView;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using PeldaRia.Utils.Units;
@@ -12,7 +12,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
     {
         private const string RecycleId = "OnlineRaceView";
 
-        public List<OnlineRaceData> Data = new List<OnlineRaceData>();
+        public List<EventData> Data = new List<EventData>();
 
         private readonly UnitSystem unitSystem;
         private readonly int loggedUserId;

@@ -1,4 +1,3 @@
-using Sydenor.UI.Common.ListView;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;

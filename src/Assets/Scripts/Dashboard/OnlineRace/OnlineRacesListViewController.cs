@@ -1,3 +1,4 @@
+using Sydenor.Backend.Event;
 using System;
 using System.Collections.Generic;
 using Sydenor.Backend.OnlineRace;
@@ -9,9 +10,9 @@ namespace Sydenor.UI.Dashboard.OnlineRace
     {
         private OnlineRacesListView view;
 
-        public Action<OnlineRaceData> OnlineRaceSelectionChanged { get; set; }
+        public Action<EventData> OnlineRaceSelectionChanged { get; set; }
 
-        public List<OnlineRaceData> Data
+        public List<EventData> Data
         {
             get => ((OnlineRacesDataSource)view.DataSource).Data;
             set
@@ -35,13 +36,13 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             });
         }
 
-        public void AddItem(OnlineRaceData onlineRace)
+        public void AddItem(EventData onlineRace)
         {
             Data.Add(onlineRace);
             Data = Data;
         }
 
-        public void RemoveItem(OnlineRaceData onlineRace)
+        public void RemoveItem(EventData onlineRace)
         {
             Data.Remove(onlineRace);
             Data = Data;

@@ -135,6 +135,12 @@ namespace Sydenor.Backend.Device.Commands
             
             return (status, data) => 
             {  
+                // Devices answer numbers in their own width (short, ushort...): widen them to T
+                if (data != null && data is not T && data.GetType().IsPrimitive && typeof(T).IsPrimitive)
+                {
+                    data = Convert.ChangeType(data, typeof(T));
+                }
+
                 if (data != null && data is not T)
                 {
                     action(new CommandResponseStatus(status.Type, CommandResponseCode.TypeMismatch), null);

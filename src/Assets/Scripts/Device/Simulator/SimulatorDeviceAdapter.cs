@@ -15,7 +15,7 @@ using Sydenor.UI.Device.Extensions;
 using PeldaRia.Extensions;
 using PeldaRia.Maths;
 using PeldaRia.Utils;
-using ConnectionInterface = Sydenor.Backend.Device.Extensions.ConnectionInterface;
+using ConnectionInterface = Sydenor.Backend.Device.ConnectionInterface;
 
 namespace Sydenor.Backend.Device.Simulator
 {

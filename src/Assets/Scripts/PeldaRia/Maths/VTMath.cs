@@ -17,7 +17,7 @@ namespace PeldaRia.Maths
             return value;
         }
 
-        public static double Clamp(double value, double min, double max)
+        public static double Clamp(this double value, double min, double max)
         {
             if (value < min)
                 return min;

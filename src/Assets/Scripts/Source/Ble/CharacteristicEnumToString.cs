@@ -1,7 +1,7 @@
 using Sydenor.Backend.Device.Ble.HeartRate;
 
 namespace Sydenor.Backend.Device.Ble {
-	using Settings = I18n.Settings;
+	using static Sydenor.I18n;
 
 	public static class CharacteristicEnumToString {
 		public static string ToString(SensorLocation type) {

@@ -3,7 +3,6 @@ using PeldaRia.Maths;
 using AiUnity.NLog.Core;
 using AiUnity.Common.Extensions;
 using Sydenor.Backend.Activity;
-using Sydenor.Backend.Sound;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.Workout;
@@ -110,7 +109,7 @@ namespace Sydenor.Backend.Training
 			}
 
 			activity.Name = Workout.Name;
-			activity.TrainingType = Workout.IsFtpTest() ? ActivityTrainingType.FtpTest : ActivityTrainingType.Workout;
+			activity.TrainingType = Workout.IsFtpTest() ? ActivityTrainingType.FTPTest : ActivityTrainingType.Workout;
 			activity.Race = false;
 			activity.Distance = MainRider.WorkoutDistance;
 

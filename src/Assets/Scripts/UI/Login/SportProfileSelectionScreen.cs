@@ -112,8 +112,8 @@ namespace Sydenor.UI.Login
             overlayView.Size = Size;
             overlayView.Layout(0.5f, 0.5f, 0.5f, 0.5f, 0, 0, 0, 0);
 
-            cyclingButton.Layout(0.25f, 0.5f);
-            runningButton.Layout(0.75f, 0.5f);
+            cyclingButton.Layout(0.25f, 0.5f, 0.5f, 0.5f);
+            runningButton.Layout(0.75f, 0.5f, 0.5f, 0.5f);
 
             betaLabelView.Layout(0.5f, 1.35f, 0.5f, 0.5f, 0, 0, 0, 0);
             betaLabel.Layout(0.5f, 0.5f, 0.5f, 0.5f, 0, 0, 0, 0);

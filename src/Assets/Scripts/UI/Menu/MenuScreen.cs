@@ -1,6 +1,5 @@
 using UnityEngine;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Utils.Extensions;
 
 namespace Sydenor.UI.Menu
 {

@@ -3,15 +3,14 @@ using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using Sydenor.UI.ChangeRoute.Filter;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Dashboard;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using EventData = Sydenor.Backend.Event.EventData;
-using EventOrder = Sydenor.Backend.Event.EventOrder;
-using EventOrderType = Sydenor.Backend.Event.EventOrderType;
+using EventOrder = Sydenor.UI.Dashboard.Event.EventOrder;
+using EventOrderType = Sydenor.UI.Dashboard.Event.EventOrderType;
 using EventDataExtension = Sydenor.Backend.Event.EventDataExtension;
 
 namespace Sydenor.UI.Dashboard.Event
@@ -129,7 +128,7 @@ namespace Sydenor.UI.Dashboard.Event
             RouteDetailView = UIRect.Create<OnlineRaceRouteDetailViewMobile>(transform);
             RouteDetailView.Size = new Vector2(447f, 150f);
 
-            CreateEventButton = ButtonFactory.CreateBlue(transform, icon: Resources.Load<Sprite>("Images/Icons/icon-plus"), style: ButtonStyle.Round);
+            CreateEventButton = ButtonFactory.CreateBlue(transform, null, icon: Resources.Load<Sprite>("Images/Icons/icon-plus"), style: ButtonStyle.Round);
             CreateEventButton.OnClick.AddListener(Controller.CreateEvent);
         }
         

@@ -5,7 +5,6 @@ using PeldaRia.Utils.Units;
 using Sydenor.UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = PeldaRia.Utils.Logger;
 using Sydenor.Backend.Event;
 
 namespace Sydenor.UI.Dashboard.Event

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.Common;
 using Sydenor.UI.Factories;
 using UnityEngine;
 
@@ -15,7 +14,7 @@ namespace Sydenor.UI.Dashboard.Event
         {
             base.Initialize();
             
-            lapsLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(MultiLapIcon), fontSize: 19, typeFace: FontTypeFace.Proportional);
+            lapsLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(MultiLapIcon), null, fontSize: 19, typeFace: FontTypeFace.Proportional);
             lapsLabel.Image.Size = new Vector2(16, 16);
             lapsLabel.name = "lapsLabel";
         }

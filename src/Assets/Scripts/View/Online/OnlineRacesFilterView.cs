@@ -7,7 +7,6 @@ using Sydenor.UI.Map;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using Sydenor.UI.Controls;
 using UnityEngine.Events;
 using Sydenor.Backend;
 using Sydenor.Backend.Event;

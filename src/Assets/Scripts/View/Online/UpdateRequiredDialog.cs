@@ -1,4 +1,3 @@
-using Sydenor.UI.Controls;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;

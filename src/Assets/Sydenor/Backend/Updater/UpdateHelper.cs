@@ -65,7 +65,7 @@ namespace Sydenor.Backend.Updater
         private static void OnAppVersionChanged(string newVersion, string oldVersion)
         {
             log.Info($"App version changed from {oldVersion} to {newVersion}");
-            LogOnceExtension.ClearApp();
+            Logging.LogOnceExtension.ClearApp();
 
             if (VersionComparer.Compare(oldVersion,"0.13.0", false) == 0)
             {
@@ -88,7 +88,7 @@ namespace Sydenor.Backend.Updater
         private static void OnAppVersionChangedForUser(string newVersion, string oldVersion)
         {
             log.Info($"App version changed for user from {oldVersion} to {newVersion}");
-            LogOnceExtension.ClearUser();
+            Logging.LogOnceExtension.ClearUser();
 
             if (VersionComparer.Compare("0.11.1", oldVersion) > 0)
             {

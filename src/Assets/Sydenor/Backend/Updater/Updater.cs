@@ -77,7 +77,7 @@ namespace Sydenor.Backend.Updater
 
         public void Update()
         {
-            if (InstallerDownloadStatus == InstallerFileDownloadStatus.Idle ||
+            if (InstallerDownloadStatus == InstallerFileDownloadStatus.None ||
                 InstallerDownloadStatus == InstallerFileDownloadStatus.Failed)
             {
                 DownloadInstaller();
@@ -106,7 +106,7 @@ namespace Sydenor.Backend.Updater
             };
             DownloaderResult result = await installerDownloader.DownloadAsync();
             installerDownloader = null;
-            if (result.Status == DownloaderResultStatus.Success || result.Status == DownloaderResultStatus.NotModified)
+            if (result.Status == DownloaderResultStatus.Downloaded || result.Status == DownloaderResultStatus.NotModified)
             {
                 InstallerDownloadStatus = InstallerFileDownloadStatus.Downloaded;
             }
@@ -120,7 +120,7 @@ namespace Sydenor.Backend.Updater
         {
             var downloader = new DownloaderToFile(AppConfig.UpdaterUrl, GetInstallerInfoFileLocalPath());
             var result = await downloader.DownloadAsync();
-            if (result.Status != DownloaderResultStatus.Success)
+            if (result.Status != DownloaderResultStatus.Downloaded)
             {
                 log.Warn("Update file info download failed");
                 return;

@@ -1,9 +1,7 @@
 using System;
 using Sydenor.Backend.Route.Video;
 using Sydenor.UI.Dialog;
-using Sydenor.UI.Drawer;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Screen.HUD.TrainingModeSelection;
 using PeldaRia;
 using PeldaRia.UI.FlashMessage;
 

@@ -76,23 +76,23 @@ namespace Sydenor.Backend.Training.Physics
             model.AddPoint(0, BaseRoadBikeScaleFactor);
             model.AddPoint(0.03, 1.3542);
             model.AddPoint(0.06, 1.4375);
-            cdAModel.Add(BikeType.RoadBike, model);
+            cdAModel.Add(BikeType.Road, model);
 
             model = new LinearSpline();
             model.AddPoint(0, 1);
             model.AddPoint(0.03, 1.1458);
             model.AddPoint(0.06, 1.4375);
-            cdAModel.Add(BikeType.Mtb, model);
+            cdAModel.Add(BikeType.TimeTrial, model);
 
             model = new LinearSpline();
             model.AddPoint(0, 1);
-            pteModel.Add(BikeType.RoadBike, model);
+            pteModel.Add(BikeType.Road, model);
 
             model = new LinearSpline();
             model.AddPoint(0.03, 1);
             model.AddPoint(0.05, 0.98);
             model.AddPoint(0.08, 0.94);
-            pteModel.Add(BikeType.Mtb, model);
+            pteModel.Add(BikeType.TimeTrial, model);
 
             slopeInterpolator = new LinearSpline();
             slopeInterpolator.AddPoint(0, 0);

@@ -256,22 +256,22 @@ namespace Sydenor.Backend.Device.Ble.Ftms
             }
             if (value.InstantPower.HasValue)
             {
-                CheckAndAddCapabilities(SydenorAttribute.Power, DeviceSourceType.CyclingPower, addAsPrimary: true);
+                CheckAndAddCapabilities(SydenorAttribute.Power, DeviceSourceType.CyclingPower, warnMismatch: true);
                 RecordValue(SydenorAttribute.Power, value.InstantPower.Value);
             }
             if (value.InstantSpeed.HasValue)
             {
-                CheckAndAddCapabilities(SydenorAttribute.Speed, DeviceSourceType.CyclingSpeedToPower, addAsPrimary: true);
+                CheckAndAddCapabilities(SydenorAttribute.Speed, DeviceSourceType.CyclingSpeedToPower, warnMismatch: true);
                 RecordValue(SydenorAttribute.Speed, value.InstantSpeed.Value);
             }
             if (value.InstantCadence.HasValue)
             {
-                CheckAndAddCapabilities(SydenorAttribute.Cadence, DeviceSourceType.CyclingCadence, addAsPrimary: true);
+                CheckAndAddCapabilities(SydenorAttribute.Cadence, DeviceSourceType.CyclingCadence, warnMismatch: true);
                 RecordValue(SydenorAttribute.Cadence, value.InstantCadence.Value);
             }
             if (value.HeartRate.HasValue)
             {
-                CheckAndAddCapabilities(SydenorAttribute.HeartRate, DeviceSourceType.HeartRate, addAsPrimary: true);
+                CheckAndAddCapabilities(SydenorAttribute.HeartRate, DeviceSourceType.HeartRate, warnMismatch: true);
                 RecordValue(SydenorAttribute.HeartRate, value.HeartRate.Value);
             }
             InvokeCharacteristicChanged(value);

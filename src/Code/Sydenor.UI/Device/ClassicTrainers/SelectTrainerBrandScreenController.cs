@@ -8,8 +8,6 @@ using Sydenor.Backend.Device.ClassicTrainers;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.Device.Trainers.Extensions;
 using Sydenor.UI.Factories;
-using PeldaRia.Local;
-using PeldaRia.Types;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.FlashMessage;
 using PeldaRia.UI.ListView;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.AR;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Profile;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Models;
-using Sydenor.UI.Common.Profile;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;

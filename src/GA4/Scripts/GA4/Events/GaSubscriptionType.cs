@@ -2,6 +2,12 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Subscription;
 
 namespace Sydenor.Backend.Analytics.GoogleAnalytic {
+    public enum GaSubscriptionType {
+        Free,
+        Trial,
+        Premium,
+    }
+
     public static class GaSubscriptionTypeExtension {
         public static GaSubscriptionType FromUserData(UserData data) {
             if (data.Subscription.Type == UserSubscriptionType.Premium ||

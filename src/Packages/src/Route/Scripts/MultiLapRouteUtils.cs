@@ -45,7 +45,7 @@ namespace Sydenor.Backend.Route
             return currentLap < 0 ? 0 : currentLap;
         }
 
-        public static double GetLapDistance(double distance, double lapLength)
+        public static double GetLapDistance(this double distance, double lapLength)
         {
             Int32 currentLap = GetCurrentLap(distance, lapLength);
             return distance - (currentLap * lapLength);

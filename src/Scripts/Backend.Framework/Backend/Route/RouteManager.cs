@@ -118,7 +118,7 @@ namespace Sydenor.Backend.Route
             return recommendedCacheSync.Get();
         }
 
-        public async Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId, CancellationToken token)
+        public async Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId, CancellationToken token = default)
         {
             var routeDetail = await detailCacheSync.GetFreshAsync(routeId, token);
             if (routeDetail == null)

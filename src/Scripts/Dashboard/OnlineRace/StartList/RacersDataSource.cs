@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.User.Settings;
-using Sydenor.UI.Common.ListView;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;

@@ -9,7 +9,7 @@ using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.AR;
 using PeldaRia.UI;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using Sydenor.Backend;
 using PeldaRia.AR;
 using Sydenor.UI.Video;
@@ -641,7 +641,7 @@ namespace Sydenor.UI.AR
 				
 				GameObject riderObject;
 				RiderRenderer riderRenderer;
-				if (rider.Gender == Gender.Male)
+				if (rider.Gender == UserGender.Male)
 				{
 					riderObject = Instantiate(BikerMalePrefab);
 					riderObject.name = "RiderMale " + rider.Id;
@@ -686,7 +686,7 @@ namespace Sydenor.UI.AR
 			{
 				GameObject riderObject;
 				RunnerRenderer runnerRenderer;
-				if (rider.Gender == Gender.Male)
+				if (rider.Gender == UserGender.Male)
 				{
 					riderObject = Instantiate(RunnerMalePrefab);
 					riderObject.name = "RunnerMale " + rider.Id;
@@ -1336,7 +1336,7 @@ namespace Sydenor.UI.AR
 						string value = PercentFormatter.FormatValue(ftpPercentage);
 						valueView.SetValue(value);
 					}
-					else if (PowerUnit == PowerUnit.WattKg)
+					else if (PowerUnit == PowerUnit.WattPerKg)
 					{
 						double wattsKg = 0;
 						if (rider.Weight > 0)

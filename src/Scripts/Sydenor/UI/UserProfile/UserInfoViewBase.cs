@@ -152,7 +152,7 @@ namespace Sydenor.UI.UserProfile
 			Avatar.BorderColor = userColor;
 			Avatar.CareerLogoUrl = careerLogoUrl;
 
-			var weightStrings = weight.FormatWeightParts(unitSystem);
+			var weightStrings = ((double)weight).FormatWeightParts(unitSystem);
 			WeightLabel.Text = I18n.Other.Get("userProfileWeightFormat", weightStrings[1]);
 			WeightInput.Text = weightStrings[0];
 
@@ -160,7 +160,7 @@ namespace Sydenor.UI.UserProfile
 			HeightLabel.Text = I18n.Other.Get("userProfileHeightFormat", heightStrings[1]);
 			HeightInput.Text = heightStrings[0];
 
-			var ftpStrings = ftp.FormatPowerParts();
+			var ftpStrings = ((double)ftp).FormatPowerParts();
 			FtpLabel.Text = I18n.Other.Get("userProfileFtpFormat", ftpStrings[1]);
 			FtpInput.Text = ftpStrings[0];
 		}

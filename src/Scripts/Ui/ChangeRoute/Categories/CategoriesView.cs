@@ -4,7 +4,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using Sydenor.Backend.Category;
 using Sydenor.UI.Common;
-using PeldaRia.UI.Factories;
 using PeldaRia.UI.Util;
 using UnityEngine;
 

@@ -16,7 +16,7 @@ namespace Sydenor.UI.ChangeRoute.Filter
             LabelFactory.SetStyle(this.Label, 19, FontTypeFace.Proportional);
             this.AddComponent<MouseOverPointer>();
 
-            if (UIScreenUtil.Platform() == MobileDevicePlatform.Android)
+            if (PeldaRia.BuildConfig.IsAndroid)
             {
                 this.Label.FontSize = 16;
             }

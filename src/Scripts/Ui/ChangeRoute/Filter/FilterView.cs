@@ -16,7 +16,7 @@ namespace Sydenor.UI.ChangeRoute.Filter
         public Action<RouteOrderType> OrderTypeAction { get; set; }
         public Action<RouteOrder> OrderAction { get; set; }
 
-        private float ButtonWidth { get => UIScreenUtil.Platform() == MobileDevicePlatform.Android ? 120 : 150; }
+        private float ButtonWidth { get => PeldaRia.BuildConfig.IsAndroid ? 120 : 150; }
 
         public FilterButton DefaultButton { get; private set; }
         public FilterButton AlphabeticalButton { get; private set; }

@@ -69,17 +69,17 @@ namespace Sydenor.UI.Dashboard.Event
             eventAuthorLabel.Size = new Vector2(110, 14);
             eventAuthorLabel.Color = Colors.White;
 
-            eventStartLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(ClockIconPath), fontSize: 14, font: Fonts.DriveMonoExtraBold);
+            eventStartLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(ClockIconPath), null, fontSize: 14, font: Fonts.DriveMonoExtraBold);
             eventStartLabel.name = "eventStartLabel";
             eventStartLabel.Image.Size = eventStartLabel.Image.NativeSize / 2;
             eventStartLabel.HorizontalAlignment = HorizontalAlignment.Center;
 
-            ridersLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(RiderIconPath), fontSize: 16, font: Fonts.DriveMonoExtraBold);
+            ridersLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(RiderIconPath), null, fontSize: 16, font: Fonts.DriveMonoExtraBold);
             ridersLabel.name = "ridersLabel";
             ridersLabel.Image.Size = new Vector2(16, 16);
             ridersLabel.HorizontalAlignment = HorizontalAlignment.Right;
 
-            eventLengthLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(LengthIconPath), fontSize: 14, font: Fonts.DriveMonoExtraBold);
+            eventLengthLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(LengthIconPath), null, fontSize: 14, font: Fonts.DriveMonoExtraBold);
             eventLengthLabel.name = "eventLengthLabel";
             eventLengthLabel.Image.Size = eventLengthLabel.Image.NativeSize / 2;
             eventLengthLabel.HorizontalAlignment = HorizontalAlignment.Right;
@@ -105,7 +105,7 @@ namespace Sydenor.UI.Dashboard.Event
             multiLapIcon.Sprite = Resources.Load<Sprite>(MultiLapIconPath);
             multiLapIcon.Size = new Vector2(16, 16);
 
-            groupRideLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(GroupRideIconPath), text: "Group Ride", fontSize: 14, font: FontTypeFace.Proportional);
+            groupRideLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(GroupRideIconPath), text: "Group Ride", fontSize: 14, typeFace: FontTypeFace.Proportional);
             groupRideLabel.name = "groupRideLabel";
             groupRideLabel.Image.Size = new Vector2(20, 20);
             groupRideLabel.TrimSize();

@@ -45,7 +45,7 @@ namespace Sydenor.UI.Dashboard.Event
             registerLabel.name = "registerLabel";
             registerLabel.Size = new Vector2(225, 33);
 
-            countdownLabel = ImageLabelFactory.Create(registerLayout.transform, Resources.Load<Sprite>(CountdownIcon), fontSize: 16, font: Fonts.DriveMonoExtraBold);
+            countdownLabel = ImageLabelFactory.Create(registerLayout.transform, Resources.Load<Sprite>(CountdownIcon), null, fontSize: 16, font: Fonts.DriveMonoExtraBold);
             countdownLabel.name = "countdownLabel";
             countdownLabel.Size = new Vector2(225, 20);
             countdownLabel.Space = 2;
@@ -64,9 +64,9 @@ namespace Sydenor.UI.Dashboard.Event
             startCountdownBackground.Sprite = Resources.Load<Sprite>(CountdownBackground);
             startCountdownBackground.Size = startCountdownBackground.NativeSize / 2;
 
-            startCountdownBackground.ImageType = Image.Type.Filled;
-            startCountdownBackground.FillMethod = Image.FillMethod.Radial360;
-            startCountdownBackground.ImageComponent.fillOrigin = (int)Image.Origin360.Top;
+            startCountdownBackground.ImageType = UnityEngine.UI.Image.Type.Filled;
+            startCountdownBackground.FillMethod = UnityEngine.UI.Image.FillMethod.Radial360;
+            startCountdownBackground.ImageComponent.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
             startCountdownBackground.ImageComponent.fillClockwise = false;
 
             startCountdownLabel = LabelFactory.Create(startCountdownBackground.transform, 36, Fonts.DriveMonoExtraBold);
@@ -79,7 +79,7 @@ namespace Sydenor.UI.Dashboard.Event
             inProgressStartLabel.Text = I18n.Dashboard.Get("enterButton");
             inProgressStartLabel.Size = new Vector2(225, 33);
 
-            raceTimeLabel= ImageLabelFactory.Create(inProgressLayout.transform, Resources.Load<Sprite>(ClockIcon), fontSize: 16, font: Fonts.DriveMonoExtraBold);
+            raceTimeLabel= ImageLabelFactory.Create(inProgressLayout.transform, Resources.Load<Sprite>(ClockIcon), null, fontSize: 16, font: Fonts.DriveMonoExtraBold);
             raceTimeLabel.name = "raceTimeLabel";
             raceTimeLabel.Image.Size = raceTimeLabel.Image.NativeSize / 2;
             raceTimeLabel.Space = 2;

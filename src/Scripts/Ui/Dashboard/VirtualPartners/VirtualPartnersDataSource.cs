@@ -56,7 +56,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners {
       item.SetCareerLevel(vp.UserCareerLevelName);
       item.SetTime(vp.Duration.TotalSeconds);
       item.SetDeviceName(vp.DeviceName);
-      if (powerUnit == PowerUnit.Watts) {
+      if (powerUnit == PowerUnit.WattPerKg) {
         item.SetPower(vp.AveragePowerPerKg);
       } else {
         item.SetFtp(vp.UserFtp);

@@ -4,8 +4,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.UI.ChangeRoute.Visualization.RouteOverview;
-using Sydenor.UI.Routes.API;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Units;
 

@@ -4,8 +4,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
-using PeldaRia.DebugUtils;
-using PeldaRia.PlatformUtils;
 
 
 namespace Sydenor.UI.DebugBar.Cache

@@ -5,7 +5,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;
-using PeldaRia.UI.TouchScrolling.ListView;
 using System;
 using System.Collections;
 using System.Collections.Generic;

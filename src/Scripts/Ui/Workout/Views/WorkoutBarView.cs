@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using PeldaRia.UI;
-using PeldaRia.UI.Animation;
 using Sydenor.Backend.Workout;
 using PeldaRia.Utils.Formatters;
 using Sydenor.UI.Factories;

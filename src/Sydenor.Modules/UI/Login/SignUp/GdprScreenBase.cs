@@ -68,11 +68,11 @@ namespace Sydenor.UI.Login.SignUp
       }
       catch (ApiErrorException ex)
       {
-        FlashMessageFactory.CreateError(ex.Error.Message, FlashMessage.FlashMessageLocation.Bottom, 6).Show();
+        FlashMessageFactory.CreateError(ex.Error.Message, PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom, 6).Show();
       }
       catch (Exception ex)
       {
-        FlashMessageFactory.CreateError(ex.Message, FlashMessage.FlashMessageLocation.Bottom, 6).Show();
+        FlashMessageFactory.CreateError(ex.Message, PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom, 6).Show();
       }
       finally
       {

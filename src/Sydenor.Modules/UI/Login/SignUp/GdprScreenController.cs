@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Login;
 using Sydenor.UI.Common.Screens;
 

@@ -1,8 +1,6 @@
 using System;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.NetworkChecking;
-using Sydenor.Backend.Sensors;
-using Sydenor.Backend.Sensors.Bluetooth.Device;
 using Sydenor.Backend.User;
 using Sydenor.UI.Device;
 using Sydenor.UI.Device.Extensions;

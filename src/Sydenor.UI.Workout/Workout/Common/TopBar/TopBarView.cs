@@ -3,7 +3,6 @@ using Sydenor.Backend.Http;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using Sydenor.UI.UserProfile;
-using Sydenor.UI.Workout.Common.QuitButton;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Sydenor.Backend.User;
 using Sydenor.UI.Common;
 using Sydenor.UI.UserProfile;
-using Sydenor.UI.Workout.Presentation;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using UnityEngine;

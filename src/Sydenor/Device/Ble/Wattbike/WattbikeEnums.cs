@@ -5,7 +5,9 @@ namespace Sydenor.Backend.Device.Ble.Wattbike
         Atom0X1A = 26,
         Pt0X1C = 28,
         Nucleus0X1D = 29,
-        AtomX0X1E = 30
+        AtomX0X1E = 30,
+        Atom0X1C = 28,
+        Atom0X26 = 38
     }
 
     public enum WattbikeCommand : byte

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using Sydenor.UI.Common;
-using Sydenor.UI.Utils;
-using Sydenor.Workout;
 using SimpleFileBrowser;
 using UnityEngine;
 

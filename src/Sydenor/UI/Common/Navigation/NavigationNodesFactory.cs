@@ -10,7 +10,7 @@ namespace Sydenor.UI.Common.Navigation
 {
     public static class NavigationNodesFactory
     {
-        public static (List<Node>, Node, Node) GetListNodes(UINavigation navigation, IListView list)
+        public static (List<Node>, Node, Node) GetListNodes(this UINavigation navigation, IListView list)
         {
             var nodes = list.VisibleItems.Select(item => navigation.Add(item.SelectableComponent)).ToList();
     
@@ -44,7 +44,7 @@ namespace Sydenor.UI.Common.Navigation
                         .Up(up);
         }
 
-        public static void CreateDialogsNavigation(UINavigation navigation, DialogsView view, Node firstDialogMainButton, Node lastDialogMainButton, Node down, Node up)
+        public static void CreateDialogsNavigation(this UINavigation navigation, DialogsView view, Node firstDialogMainButton, Node lastDialogMainButton, Node down = null, Node up = null)
         {
             for (var i = 0; i < view.GetDialogsCount(); i++)
             {

@@ -1,5 +1,6 @@
 namespace Sydenor.UI.Dashboard.OnlineRace
 {
+    using Sydenor.Backend.Event;
     using Sydenor.Backend.OnlineRace;
     using Sydenor.Backend.User.Settings;
 
@@ -7,9 +8,9 @@ namespace Sydenor.UI.Dashboard.OnlineRace
     {
         public const int DefaultLimit = 100;
 
-        public static ApiOnlineRaceFilter CreateFilterFor(OnlineRacesListFilter filterType, SportProfile sportProfile)
+        public static ApiEventFilter CreateFilterFor(OnlineRacesListFilter filterType, SportProfile sportProfile)
         {
-            var modelFilter = new ApiOnlineRaceFilter(DefaultLimit)
+            var modelFilter = new ApiEventFilter(DefaultLimit)
             {
                 Status = RaceListFilterToRaceStatus(filterType),
             };
@@ -33,13 +34,13 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             return modelFilter;
         }
 
-        public static ApiOnlineRaceStatus? RaceListFilterToRaceStatus(OnlineRacesListFilter filterType)
+        public static ApiEventStatus? RaceListFilterToRaceStatus(OnlineRacesListFilter filterType)
         {
             switch(filterType)
             {
-                case OnlineRacesListFilter.Current: return ApiOnlineRaceStatus.Active;
+                case OnlineRacesListFilter.Current: return ApiEventStatus.Active;
                 case OnlineRacesListFilter.My: return null;
-                case OnlineRacesListFilter.Upcoming: return ApiOnlineRaceStatus.Planned;
+                case OnlineRacesListFilter.Upcoming: return ApiEventStatus.Planned;
                 default:
                     return null;
             }

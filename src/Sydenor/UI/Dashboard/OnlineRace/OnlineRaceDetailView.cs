@@ -55,14 +55,14 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             this.layout.spacing = 10;
 
-            this.startTimeLabel = ImageLabelFactory.Create(raceInfo.transform, Resources.Load<Sprite>(OnlineRaceDetailViewBase.ClockIconPath), fontSize: 19, fontTypeFace: FontTypeFace.Proportional);
+            this.startTimeLabel = ImageLabelFactory.Create(raceInfo.transform, Resources.Load<Sprite>(OnlineRaceDetailViewBase.ClockIconPath), fontSize: 19, typeFace: FontTypeFace.Proportional);
             this.startTimeLabel.Label.Color = Colors.White;
             this.startTimeLabel.Label.Alignment = TextAnchor.MiddleLeft;
             this.startTimeLabel.Image.Size = new Vector2(20, 20);
             this.startTimeLabel.Label.Width = 371;
             this.startTimeLabel.HorizontalAlignment = HorizontalAlignment.Left;
 
-            this.raceRidersLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(OnlineRaceDetailViewBase.RiderIconPath), fontSize: 19, fontTypeFace: FontTypeFace.Proportional);
+            this.raceRidersLabel = ImageLabelFactory.Create(transform, Resources.Load<Sprite>(OnlineRaceDetailViewBase.RiderIconPath), fontSize: 19, typeFace: FontTypeFace.Proportional);
             this.raceRidersLabel.name = "raceRidersLabel";
             this.raceRidersLabel.Label.Color = Colors.White;
             this.raceRidersLabel.Label.Alignment = TextAnchor.MiddleLeft;
@@ -72,7 +72,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
 
             // buttons
 
-            this.StartListButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("startListButton"), size: ButtonSize.Plain, buttonType: ButtonStyle.Plain);
+            this.StartListButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("startListButton"), size: ButtonSize.Plain, style: ButtonStyle.Plain);
             this.StartListButton.name = "StartListButton";
             this.StartListButton.OnClick.AddListener(() =>
             {
@@ -82,10 +82,10 @@ namespace Sydenor.UI.Dashboard.OnlineRace
                 }
             });
 
-            this.WatchButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("watchButton"), size: ButtonSize.Plain, buttonType: ButtonStyle.Plain);
+            this.WatchButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("watchButton"), size: ButtonSize.Plain, style: ButtonStyle.Plain);
             this.WatchButton.name = "WatchButton";
 
-            if(UIScreenUtil.Platform() == UIScreenUtil.PlatformType.Desktop)
+            if(UIScreenUtil.Platform() == PlatformType.Desktop)
             {
                 // watch button possible only on mobile platforms
                 this.WatchButton.Hidden = true;

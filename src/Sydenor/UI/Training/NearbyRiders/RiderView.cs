@@ -90,7 +90,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             RiderRankLabel.Color = Colors.White;
             RiderRankLabel.Active = false;
 
-            riderDistanceDifferenceLabel = LabelFactory.Create(transform, typeFace: FontTypeFace.Monospaced);
+            riderDistanceDifferenceLabel = LabelFactory.Create(transform, fontTypeFace: FontTypeFace.Monospaced);
             riderDistanceDifferenceLabel.name = "riderDistanceDifferenceLabel";
             riderDistanceDifferenceLabel.Color = Colors.White;
             riderDistanceDifferenceLabel.Alignment = UnityEngine.TextAnchor.MiddleRight;
@@ -102,7 +102,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             riderDistanceDifferenceUnitsLabel.Alignment = UnityEngine.TextAnchor.MiddleLeft;
             riderDistanceDifferenceUnitsLabel.Size = new UnityEngine.Vector2(25, 23);
 
-            riderValueLabel = LabelFactory.Create(transform, typeFace: FontTypeFace.Monospaced);
+            riderValueLabel = LabelFactory.Create(transform, fontTypeFace: FontTypeFace.Monospaced);
             riderValueLabel.name = "riderValueLabel";
             riderValueLabel.Color = Colors.LightGray;
             riderValueLabel.Height = 22;
@@ -227,7 +227,7 @@ namespace Sydenor.UI.Training.NearbyRiders
                     {
                         riderValueIcon.Sprite = iconFtp;
                     }
-                    else if (powerUnit == Sydenor.Backend.User.Settings.PowerUnit.WattPerKilogram && riderValueIcon.Sprite != iconWkg)
+                    else if (powerUnit == Sydenor.Backend.User.Settings.PowerUnit.WattPerKg && riderValueIcon.Sprite != iconWkg)
                     {
                         riderValueIcon.Sprite = iconWkg;
                     }

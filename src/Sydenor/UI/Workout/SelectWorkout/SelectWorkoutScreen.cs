@@ -7,6 +7,7 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
 using Sydenor.UI.Workout.Common.TabBar;
+using Sydenor.UI.Workout.Dialogs;
 using Sydenor.UI.Workout.FlashMessage;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
@@ -282,7 +283,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
             
             contentScrollView.Size = new Vector2(Width, Height - topBar.Bottom);
             contentScrollView.Content.Width = Width;
-            contentScrollView.Layout(0.5f, 0f, 0.5f, 0f, y: topBar.Bottom); 
+            contentScrollView.Layout(0.5f, 0f, 0.5f, 0f, topInset: topBar.Bottom); 
 
             titleLabel.TrimSize();
             titleLabel.Position = new Vector2(160, 80);
@@ -306,7 +307,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
             recommendedWorkoutsScrollView.Size = new Vector2(Width - 320, 416);
             recommendedWorkoutsScrollView.Content.Size = new Vector2(GetRecommendedWorkoutsContentWidth(), recommendedWorkoutsScrollView.Height);
             recommendedWorkoutsScrollView.Position = new Vector2(160, titleLabel.Bottom + 32);
-            recommendedWorkoutsCards.LayoutGroup(new Vector2(0f, 16f), RecommendedWorkoutsSpacing);
+            PeldaRia.UI.HorizontalLayout.LayoutGroup(recommendedWorkoutsCards, new Vector2(0f, 16f), RecommendedWorkoutsSpacing);
             CheckContentHeight(recommendedWorkoutsScrollView);
             
             if (recommendedWorkoutsErrorView != null) {
@@ -331,7 +332,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
                     card.Width = cardWidth;
                 }
             
-                categorizedWorkoutsCards.GridLayout(new Vector2(160, categoriesTabBarView.Bottom + 48), WorkoutsGridVerticalSpacing, WorkoutsGridHorizontalSpacing, columnCount);
+                PeldaRia.UI.GridLayout.LayoutGroup(categorizedWorkoutsCards, new Vector2(160, categoriesTabBarView.Bottom + 48), WorkoutsGridVerticalSpacing, WorkoutsGridHorizontalSpacing, columnCount);
                 CheckContentHeight(categorizedWorkoutsCards.LastOrDefault());
             }
             

@@ -8,6 +8,8 @@ namespace Sydenor.Backend.User.Subscription.Store
         DeviceIgnored = 4084,
         UserHasSubscription = 4085,
         SubscriptionVerificationFailed = 4086,
+        ErrorApiSubscriptionUserIsSoftDeleted = 4087,
+        ErrorApiSubscriptionUserNotFound = 4088,
         SubscriptionVerificationFailed2 = 4089
     }
 }

@@ -57,7 +57,7 @@ namespace Sydenor.UI.ChangeRoute
 
 	        var routesNodes = new List<Node>();
 	        
-	        foreach (var view in RouteListView.VisibleItems)
+	        foreach (RouteViewsListViewItem view in RouteListView.VisibleItems)
 	        {
 	            for (var i = 0; i < view.Count; i ++)
 	            {

@@ -1,4 +1,3 @@
-using PeldaRia.Gameplay;
 using UnityEngine;
 
 namespace PeldaRia.AR

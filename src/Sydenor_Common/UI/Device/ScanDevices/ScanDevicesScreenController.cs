@@ -1,9 +1,7 @@
 using AiUnity.Common.Log;
 using AiUnity.NLog.Unity;
 using Caliburn.Micro;
-using Sydenor.Backend.Crash;
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Device.Controllable.Bike;
 using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Training;

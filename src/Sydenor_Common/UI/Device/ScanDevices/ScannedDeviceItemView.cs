@@ -169,17 +169,17 @@ namespace Sydenor.UI.Device
                             interfaceImageView.Color = Colors.White;
                             break;
 
-                        case AntDeviceType.Cadence:
+                        case AntDeviceType.CadenceOnly:
                             interfaceImageView.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "Ant/ANT_CAD"));
                             interfaceImageView.Color = Colors.White;
                             break;
 
-                        case AntDeviceType.Speed:
+                        case AntDeviceType.SpeedOnly:
                             interfaceImageView.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "Ant/ANT_SPD"));
                             interfaceImageView.Color = Colors.White;
                             break;
 
-                        case AntDeviceType.FootPod:
+                        case AntDeviceType.StrideSpeedAndDistance:
                             interfaceImageView.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "Ant/ANT_FSPD"));
                             interfaceImageView.Color = Colors.White;
                             break;

@@ -53,7 +53,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
 			WatchButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("watchButton"), null, ButtonSize.Plain);
 			WatchButton.name = "WatchButton";
 
-            if (UIScreenUtil.Platform() == RuntimePlatform.OSXEditor)
+            if (Application.platform == RuntimePlatform.OSXEditor)
             {
                 WatchButton.Hidden = true;
             }

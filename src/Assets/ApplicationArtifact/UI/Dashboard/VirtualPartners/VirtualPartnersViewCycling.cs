@@ -1,7 +1,6 @@
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.UI.Common.Models;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Margaret;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;

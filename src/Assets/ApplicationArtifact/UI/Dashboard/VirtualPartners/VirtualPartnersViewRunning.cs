@@ -1,5 +1,4 @@
 using Sydenor.UI.Common.Models;
-using Sydenor.UI.Margaret;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Dashboard.VirtualPartners

@@ -5,12 +5,12 @@ namespace Sydenor.Backend.User.Settings
         public const double TimeTrialBikeWeight = 9.5;
         public const double RoadBikeWeight = 7.50;
 
-        public static BikeType SafeConvert(byte value, bool specificValues)
+        public static BikeType SafeConvert(this byte value, bool specificValues)
         {
             return SafeConvert((BikeType) value, specificValues);
         }
 
-        public static BikeType SafeConvert(BikeType value, bool specificValues)
+        public static BikeType SafeConvert(this BikeType value, bool specificValues)
         {
             switch (value)
             {

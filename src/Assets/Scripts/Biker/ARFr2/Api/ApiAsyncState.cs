@@ -8,6 +8,16 @@ using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Activity.AsyncState
 {
+    /// <summary>
+    /// State of an asynchronous API process (named as the API returns it).
+    /// </summary>
+    public enum ApiAsyncState
+    {
+        Pending,
+        Finished,
+        Failed,
+    }
+
     public class ApiAsyncStateCheck : ExpRetryCheck
     {
         public readonly string Id;

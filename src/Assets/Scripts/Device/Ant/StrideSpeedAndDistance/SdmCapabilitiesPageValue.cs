@@ -8,7 +8,7 @@ namespace Sydenor.Backend.Device.Ant.StrideSpeedAndDistance {
         public SdmCapabilitiesFlags Capabilities { get; }
 
         public SdmCapabilitiesPageValue(byte[] data) : base(data) {
-            this.Capabilities = (SdmCapabilitiesFlags) data[1];
+            this.Capabilities = (SdmCapabilitiesFlags) data[2];
         }
     }
 }

@@ -1,8 +1,6 @@
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Graphs;
-using Sydenor.UI.Training.NavigationDisplay;
 using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;
 using UnityEngine;

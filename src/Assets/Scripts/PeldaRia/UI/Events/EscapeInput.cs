@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using PeldaRia.UI;
-using PeldaRia.UI.Window;
 
 namespace PeldaRia.UI.Events
 {

@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using PeldaRia.Events;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.Window;
 
 namespace PeldaRia.UI.FlashMessage
 {

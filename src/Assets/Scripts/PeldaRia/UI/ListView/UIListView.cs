@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using PeldaRia.Events;
 using PeldaRia.Utils;
 
 namespace PeldaRia.UI.ListView

@@ -24,7 +24,7 @@ namespace Sydenor.Backend.Device.Ble.Wattbike {
 							   ServiceStateChanged serviceStateChanged, ServiceCapabilitiesUpdated serviceCapabilitiesUpdated)
 				: base(serviceInfo, deviceEnvironment, bleHwInterface, serviceStateChanged, serviceCapabilitiesUpdated) {
 			if (Debug) {
-				log.Debug(serviceInfo.Format("Initializing service"));
+				log.Debug(DeviceLogFormatter.Format(serviceInfo, "Initializing service"));
 			}
 
 			if (serviceInfo.MatchGuid(BleApi.Services.WattbikeAtom)) {
@@ -32,7 +32,7 @@ namespace Sydenor.Backend.Device.Ble.Wattbike {
 			} else if (serviceInfo.MatchGuid(BleApi.Services.WattbikeAtomX)) {
 				model = Model.AtomX0X1E;
 			} else {
-				throw new ArgumentException($"Service must be one of {BleApi.Services.WattbikeAtom.GetName()} or {BleApi.Services.WattbikeAtomX.GetName()}");
+				throw new ArgumentException($"Service must be one of {BleApi.Services.WattbikeAtom.ToLogString()} or {BleApi.Services.WattbikeAtomX.ToLogString()}");
 			}
 		}
 
@@ -105,9 +105,9 @@ namespace Sydenor.Backend.Device.Ble.Wattbike {
 						systemWeightOnDevice = systemWeightParams;
 						if (command == null || command != GetAndRemoveCommand(characteristic)?.Command) {
 							if (Debug) {
-								log.Debug($"{characteristic.ToLogString()} / Mismatch command send weight");
+								log.Debug($"{DeviceLogFormatter.ToLogString(characteristic)} / Mismatch command send weight");
 							} else {
-								log.Once(this)?.Warn($"{characteristic.ToLogString()} / Mismatch command send weight");
+								log.Once(this)?.Warn($"{DeviceLogFormatter.ToLogString(characteristic)} / Mismatch command send weight");
 							}
 
 							return;

@@ -3,7 +3,6 @@ using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.UI;
 using PeldaRia.UI;
-using PeldaRia.UnityUtils;
 
 namespace Sydenor.UI.DebugBar
 {

@@ -2,12 +2,10 @@ using System;
 using Caliburn.Micro;
 using Sydenor.Backend.Training.Quality;
 using Sydenor.Utils;
-using PeldaRia.Log;
 using PeldaRia.UI.Controller;
 using UnityEngine;
 using UnityEngine.Profiling;
 using PeldaRia.UI;
-using PeldaRia.UnityUtils;
 
 namespace Sydenor.UI.DebugBar
 {

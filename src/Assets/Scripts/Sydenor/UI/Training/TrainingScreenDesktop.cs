@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Training.Dialog.WorkoutCue;
-using Sydenor.UI.Training.FindRider;
 using Sydenor.UI.Training.Magnet;
 using Sydenor.UI.Training.NearbyRiders;
 using Sydenor.UI.Training.RidersList;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Sydenor.UI.Training.FindRider;
 using Sydenor.UI.Training.Magnet;
 using Sydenor.UI.Training.NearbyRiders;
 using Sydenor.UI.Training.RidersList;

@@ -1,9 +1,5 @@
-using Sydenor.UI.Controls;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Training.ControlValuesView;
-using Sydenor.UI.Training.Dialog.WorkoutCue;
-using Sydenor.UI.Training.FindRider;
 using Sydenor.UI.Training.Magnet;
 using Sydenor.UI.Training.MultiLap;
 using Sydenor.UI.Training.NearbyRiders;

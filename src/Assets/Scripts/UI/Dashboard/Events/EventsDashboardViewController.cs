@@ -20,7 +20,6 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Factories;
 using Sydenor.Backend.User;
-using PeldaRia.Log;
 using PeldaRia.Maths;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.FlashMessage;
@@ -66,7 +65,7 @@ namespace Sydenor.UI.Dashboard.Event {
 
         private UIFlashMessage ntpSyncFailedFlashMessage;
 
-        private EventOrderType orderType = EventOrderType.Date;
+        private EventOrderType orderType = EventOrderType.StartTime;
         private EventOrder order;
         private EventsListFilter currentFilter = EventsListFilter.Current;
         private CacheSync<EventsListFilter, List<EventData>> eventCache;
@@ -160,7 +159,7 @@ namespace Sydenor.UI.Dashboard.Event {
             if (dataExpired) {
                 View.SetWaiting(true);
                 EventsListFilter oldFilter = currentFilter;
-                var data = await eventCache.GetFreshAsync(currentFilter);
+                var data = await eventCache.GetFreshAsync(currentFilter, CancellationToken.None);
                 if (View.IsDestroyed() || !isActiveAndEnabled) {
                     return;
                 }
@@ -422,17 +421,17 @@ namespace Sydenor.UI.Dashboard.Event {
 
         private List<EventData> OrderList(List<EventData> list) {
             var nowPlusSevenDays = DateTime.UtcNow.AddDays(7);
-            if (order == EventOrder.Incresing) {
+            if (order == EventOrder.Ascending) {
                 return list
                     .OrderByDescending(r => r.IsExclusive && r.StartTimeUtc <= nowPlusSevenDays ? 1 : 0)
                     .ThenByDescending(r => r.IsUserRegistered(LoggedUserId) && r.StartTimeUtc <= nowPlusSevenDays ? 1 : 0)
-                    .ThenBy(r => orderType == EventOrderType.Date ? r.StartTimeUtc.Ticks : r.Distance)
+                    .ThenBy(r => orderType == EventOrderType.StartTime ? r.StartTimeUtc.Ticks : r.Distance)
                     .ToList();
             } else {
                 return list
                     .OrderByDescending(r => r.IsExclusive && r.StartTimeUtc <= nowPlusSevenDays ? 1 : 0)
                     .ThenByDescending(r => r.IsUserRegistered(LoggedUserId) && r.StartTimeUtc <= nowPlusSevenDays ? 1 : 0)
-                    .ThenByDescending(r => orderType == EventOrderType.Date ? r.StartTimeUtc.Ticks : r.Distance)
+                    .ThenByDescending(r => orderType == EventOrderType.StartTime ? r.StartTimeUtc.Ticks : r.Distance)
                     .ToList();
             }
         }

@@ -6,7 +6,7 @@ using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Image = PeldaRia.UI.UIImage;
-using Colors = Sydenor.UI.Factories.Colors;
+using Colors = Sydenor.UI.Colors;
 using ButtonStyle = Sydenor.UI.Factories.ButtonStyle;
 
 namespace Sydenor.UI.Device.Running

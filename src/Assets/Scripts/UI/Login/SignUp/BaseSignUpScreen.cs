@@ -1,5 +1,4 @@
 using Sydenor.Backend.Login;
-using Sydenor.Backend.Util;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using Sydenor.Utils;
 

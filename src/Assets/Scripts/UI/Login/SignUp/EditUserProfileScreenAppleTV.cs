@@ -1,5 +1,4 @@
 using Sydenor.Backend.User;
-using Sydenor.Backend.Util;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using PeldaRia.UI;
 using PeldaRia.UI.PageView;
 
 using Sydenor.Backend.User;

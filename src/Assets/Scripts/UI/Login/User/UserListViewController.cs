@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Sydenor.Backend.Login;
 using Sydenor.Backend.User;
-using Sydenor.Backend.Util;
 
 using PeldaRia.UI.Controller;
 

@@ -1,6 +1,5 @@
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;
-using Sydenor.Backend.Models;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;
@@ -11,13 +10,10 @@ using Sydenor.UI.Workout.Common;
 using Sydenor.UI.Workout.Common.TabBar;
 using Sydenor.UI.Workout.Dialogs;
 using Sydenor.UI.Workout.SelectWorkout;
-using Sydenor.UI.Workout.SelectWorkout.Chart;
-using Sydenor.UI.Workout.SelectWorkout.Elevation;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
-using PeldaRia.UI.Tileboard;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;
 using Color = UnityEngine.Color;
@@ -32,8 +28,8 @@ namespace Sydenor.UI.Workout.Activity {
 
 		public ActivityDetailScreenController Controller { get; private set; }
 
-		public override TopBar.BreadCrumbNavigationMode BreadCrumbNavigationMode {
-			get { return TopBar.BreadCrumbNavigationMode.TopMost; }
+		public override Common.TopBar.BreadCrumbNavigationMode BreadCrumbNavigationMode {
+			get { return Common.TopBar.BreadCrumbNavigationMode.TopMost; }
 		}
 
 		#region Views
@@ -180,7 +176,7 @@ namespace Sydenor.UI.Workout.Activity {
 
 					var newFtpColor = Colors.Workouts.White;
 					effortView.SetTitles(I18n.Workout.Get("newFtpValue"), I18n.Workout.Get("basedOnYourPerformance"));
-					effortView.SetContent(activity.FtpTestResult.NewValue.FormatPower(), newFtpColor);
+					effortView.SetContent(Units.FormatPower(activity.FtpTestResult.NewValue), newFtpColor);
 				} else {
 					effortView.Hidden = true;
 				}
@@ -196,7 +192,7 @@ namespace Sydenor.UI.Workout.Activity {
 			}
 
 			durationView.SetTitles(I18n.Workout.Get("duration"), "");
-			durationView.SetContent(activity.TotalTime.Format(TimeFormat.Style1));
+			durationView.SetContent(TimeFormatter.Format(activity.TotalTime, TimeFormat.Style1));
 			
 			var powerBuffer = mainRider.GetSamplesBuffer(SydenorAttribute.Power);
 			if (powerBuffer != null) {
@@ -276,7 +272,7 @@ namespace Sydenor.UI.Workout.Activity {
 			
 			updateFtpDialog = UIRect.Create<BaseDialog>();
 			updateFtpDialog.SetTitle(I18n.Workout.Get("updateFtpDialogTitle").ToUpper());
-			updateFtpDialog.SetMessage(string.Format(I18n.Workout.Get("updateFtpDialogMessage"), newValue.FormatPower()));
+			updateFtpDialog.SetMessage(string.Format(I18n.Workout.Get("updateFtpDialogMessage"), Units.FormatPower(newValue)));
 			
 			var updateAction = new PeldaRia.UI.Dialogs.DialogAction(I18n.Workout.Get("updateFtpDialogUpdateButton"),  
 				DialogActionStyle.Default, () => {

@@ -2,8 +2,6 @@ using System;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;
-using Sydenor.Backend.SelectedRider;
-using Sydenor.Backend.Tiles;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;

@@ -4,6 +4,7 @@ using Sydenor.UI.Training;
 using Sydenor.UI.Training.Menu;
 using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.Training.Controls;
+using Sydenor.UI.Workout.Dialogs;
 using Sydenor.UI.Workout.Training.Dialogs;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;

@@ -7,7 +7,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;
-using PeldaRia.UI.UGUI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

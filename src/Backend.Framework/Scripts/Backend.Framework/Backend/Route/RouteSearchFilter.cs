@@ -1,4 +1,3 @@
-using PeldaRia.Api;
 using Sydenor.Backend.User.Settings;
 
 namespace Sydenor.Backend.Route

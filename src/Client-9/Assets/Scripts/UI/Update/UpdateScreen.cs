@@ -71,7 +71,7 @@ namespace Sydenor.UI.Update
             changelogContainer.Size = new Vector2(background.Width - 32, 200);
             changelogContainer.Horizontal = false;
 
-            changelogLabel = LabelFactory.Create(changelogContainer.Content.transform, size: 16, fontToUse: Fonts.WorkSansBold);
+            changelogLabel = LabelFactory.Create(changelogContainer.Content.transform, fontSize: 16, font: Fonts.WorkSansBold);
             changelogLabel.Color = Colors.White;
             changelogLabel.Size = new Vector2(background.Width - 32, 0);
             changelogLabel.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
@@ -84,7 +84,7 @@ namespace Sydenor.UI.Update
             updateProgressbar.Size = new Vector2(280, 8);
             updateProgressbar.Active = false;
 
-            downloadedLabel = LabelFactory.Create(background.transform, size: 12, fontToUse: Fonts.DriveMonoExtraBold);
+            downloadedLabel = LabelFactory.Create(background.transform, fontSize: 12, font: Fonts.DriveMonoExtraBold);
             downloadedLabel.Color = Colors.LightGray;
             downloadedLabel.Size = new Vector2(background.Width, 20);
 

@@ -62,7 +62,7 @@ namespace Sydenor.UI.UserProfile
             {
                 FlashMessageFactory
                     .CreateWarning(I18n.Other.Get("userProfileEmailNotVerified"),
-                        FlashMessage.FlashMessageLocation.Bottom, 6)
+                        PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom, 6)
                     .Show();
             }
 

@@ -1,6 +1,4 @@
 using Sydenor.UI.Dashboard.Event;
-using PeldaRia.UI.Progress;
-using PeldaRia.UI.ScrollRects;
 using UnityEngine;
 
 namespace Sydenor.UI.Dashboard {

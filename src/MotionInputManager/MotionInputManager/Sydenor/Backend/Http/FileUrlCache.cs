@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AiUnity.NLog.Core;
-using Sydenor.Backend.Http.HttpResult;
 using Sydenor.Backend.Utils.IO;
 using Sydenor.Backend.Utils.Threading;
 using PeldaRia.Logging;

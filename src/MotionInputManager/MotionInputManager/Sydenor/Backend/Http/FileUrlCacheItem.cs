@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
-using Sydenor.Backend.Http.HttpResult;
 using Sydenor.Backend.Utils.Threading;
 using PeldaRia.Logging;
 

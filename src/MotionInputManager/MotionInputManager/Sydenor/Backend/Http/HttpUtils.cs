@@ -33,7 +33,7 @@ namespace Sydenor.Backend.Http
 	        request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(mediaType));
         }
 
-        public static void AddRequestMessageHeaderAcceptJson(HttpRequestMessage request)
+        public static void AddRequestMessageHeaderAcceptJson(this HttpRequestMessage request)
         {
 	        AddRequestMessageHeaderAccept(request, "application/json");
         }

@@ -19,9 +19,9 @@ namespace Sydenor.Backend.Route
             {
                 switch (type)
                 {
-                    case OperationFavouriteType.Set:
+                    case OperationFavouriteType.Add:
                         return HttpMethod.Put;
-                    case OperationFavouriteType.Unset:
+                    case OperationFavouriteType.Remove:
                         return HttpMethod.Delete;
                     default:
                         return HttpMethod.Delete;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using PeldaRia.Serialization;
-using PeldaRia.Exceptions;
 using Sydenor.Backend.Training.Timer;
 
 namespace Sydenor.Backend.Training.Sample

@@ -1,4 +1,3 @@
-using PeldaRia.Serialization;
 using System;
 
 namespace Sydenor.Backend.Training.Sample

@@ -1,6 +1,6 @@
 using Sydenor.Backend.Device;
 using PeldaRia.Utils.Formatters;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 
 namespace Sydenor.UI.Device
 {

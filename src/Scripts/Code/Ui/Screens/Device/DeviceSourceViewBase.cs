@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Device;
-using PeldaRia.Collections;
 using PeldaRia.UI;
 using Sydenor.UI.Factories;
 using UnityEngine;

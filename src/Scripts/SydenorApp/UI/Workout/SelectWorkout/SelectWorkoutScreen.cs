@@ -6,19 +6,16 @@ using System.Threading.Tasks;
 using AiUnity.Common.Extensions;
 using Caliburn.Micro;
 using Sydenor.Backend.Category;
-using Sydenor.Backend.Popup;
 using Sydenor.Backend.TrainingPeaks;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
-using Sydenor.UI.ActivityIndicator;
 using Sydenor.UI.Common;
 using Sydenor.UI.Workout.Common;
-using Sydenor.UI.Workout.Detail;
 using Sydenor.UI.Workout.Dialogs;
 using Sydenor.UI.Workout.FlashMessage;
 using Sydenor.UI.Workout.WorkoutDetail;
+using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.Screen;
 
 namespace Sydenor.UI.Workout.SelectWorkout
 {
@@ -141,7 +138,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         loadingWorkoutsOfDay = true;
         CheckActivityIndicator();
 
-        trainingPeaksWorkoutsOfDay = await trainingPeaksManager.GetTrainingPeaksWorkoutsOfDay(forceLoad: false, CancellationToken.None);
+        trainingPeaksWorkoutsOfDay = await trainingPeaksManager.GetTrainingPeaksWorkoutsOfDay(includeUnsupported: false, CancellationToken.None);
       }
       catch (ApiNotAuthorizedException)
       {

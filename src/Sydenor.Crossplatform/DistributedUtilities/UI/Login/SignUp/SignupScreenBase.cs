@@ -1,4 +1,4 @@
-using I18n;
+using static Sydenor.I18n;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;

@@ -86,13 +86,13 @@ namespace Sydenor.Backend.Device.Ble.Tacx
                     return ProcessBasicCommand(
                         command,
                         characteristic,
-                        (power) => new PowerParams(power), SendTargetPower
+                        (int power) => new PowerParams(power), SendTargetPower
                     );
                 case CommandType.SetSimParameters:
                     return ProcessBasicCommand(
                         command,
                         characteristic,
-                        (simParams) => new ComposedParams<TrackParams, WindParams>(
+                        (SimModeParameters simParams) => new ComposedParams<TrackParams, WindParams>(
                             new TrackParams(simParams, settings), 
                             new WindParams(simParams, settings)
                         ), SendSimParams
@@ -145,7 +145,7 @@ namespace Sydenor.Backend.Device.Ble.Tacx
 
             SubscribeCharacteristic(
                 tacxFecReadCharacteristic,
-                TacxFecReadCharacteristicSubscribed, TacxFecReadCharacteristicRead, useCrcValidation: true
+                TacxFecReadCharacteristicSubscribed, TacxFecReadCharacteristicRead, required: true
             );
         }
 
@@ -196,7 +196,7 @@ namespace Sydenor.Backend.Device.Ble.Tacx
                     targetPowerOnDevice = null;
                     targetSimParamsOnDevice = null;
 
-                    BleCommand waitingCommand = GetAndRemoveCommand(characteristic, command.Type);
+                    CommandWrapper waitingCommand = GetAndRemoveCommand(characteristic, command.Type);
                     SendCommand(waitingCommand?.Command);
                 }
             );

@@ -131,7 +131,7 @@ namespace Sydenor.UI.Dashboard {
         }
 
         public void Handle(RouteSelectedMessage message) {
-            if (IsDestroyed || message.Context != RouteSelectionContext.Categories) {
+            if (IsDestroyed || message.Context != RouteSelectionContext.DashboardRoute) {
                 return;
             }
             HandleSelectedRouteAsync(message.RouteId);

@@ -4,7 +4,6 @@ using Sydenor.UI.Dashboard.RecommendedRoutes;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Dashboard.VirtualPartners;
 using PeldaRia.UI;
-using PeldaRia.UI.ScrollRects;
 using UnityEngine;
 using UnityEngine.UI;
 

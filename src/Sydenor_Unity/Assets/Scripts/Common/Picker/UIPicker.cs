@@ -106,8 +106,8 @@ namespace Sydenor.UI.Common.Picker {
 				UIPickerItem<T> top = this.GetPickerItemAbove(i);
 				UIPickerItem<T> bottom = this.GetPickerItemBelow(i);
 
-				Navigation nav = item.ButtonComponent.navigation;
-				nav.mode = Navigation.Mode.Explicit;
+				UnityEngine.UI.Navigation nav = item.ButtonComponent.navigation;
+				nav.mode = UnityEngine.UI.Navigation.Mode.Explicit;
 
 				nav.selectOnLeft = left != null ? left.ButtonComponent : null;
 				nav.selectOnRight = right != null ? right.ButtonComponent : null;

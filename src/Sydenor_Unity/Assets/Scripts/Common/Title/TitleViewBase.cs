@@ -17,7 +17,7 @@ namespace Sydenor.UI.Common.Title {
 
 		public HorizontalLayoutGroup LeftSideLayout { get; private set; }
 
-		public int GetHeight() { return UIScreenUtil.Platform() == UIScreenUtil.PlatformTypes.Desktop ? 75 : 100; }
+		public int GetHeight() { return UIScreenUtil.Platform() == PlatformType.Desktop ? 75 : 100; }
 
 		protected override void Initialize() {
 			base.Initialize();

@@ -19,13 +19,13 @@ namespace Sydenor.UI.Training.AltitudeChart
 
 		public double RouteLength { get; set; }
 
-		private TrainingAltitudeChartView View => view as TrainingAltitudeChartView;
+		private TrainingAltitudeChartView View => aly as TrainingAltitudeChartView;
 		
 		protected override void Awake()
 		{
 			base.Awake();
 			
-			view = GetComponent<TrainingAltitudeChartView>();
+			aly = GetComponent<TrainingAltitudeChartView>();
 		}
 
 		public void SetUpdateResolver(RidersUpdateResolver updateResolver)

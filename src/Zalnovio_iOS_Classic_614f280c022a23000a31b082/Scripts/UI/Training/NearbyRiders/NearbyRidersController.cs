@@ -244,7 +244,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             var power = rider.GetCurrentValue(SydenorAttribute.Power);
             switch (PowerUnit)
             {
-                case PowerUnit.WattsKg:
+                case PowerUnit.WattPerKg:
                     return power / rider.Weight;
                 case PowerUnit.Ftp:
                     return power / rider.Ftp * 100;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Event;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -10,7 +11,7 @@ namespace Sydenor.Backend.OnlineRace
     {
         SportProfile ActiveSportProfile { get; set; }
 
-        IReadOnlyList<OnlineRaceData> OnlineRaces { get; }
+        IReadOnlyList<EventData> OnlineRaces { get; }
 
         DateTime LastRefreshed { get; }
 
@@ -24,11 +25,11 @@ namespace Sydenor.Backend.OnlineRace
 
         event EventHandler<bool> ServerTimeSynchronizationFinished;
 
-        OnlineRaceData GetOnlineRace(int id);
+        EventData GetOnlineRace(int id);
 
         Task<bool> RefreshOnlineRacesFromApi();
 
-        Task<OnlineRaceData> GetOnlineRaceDetailFromApi(int raceId, CancellationToken token);
+        Task<EventData> GetOnlineRaceDetailFromApi(int raceId, CancellationToken token);
 
         Task Register(CancellationToken cancellationToken, int raceId, string password);
 

@@ -13,7 +13,7 @@ namespace Sydenor.Backend.Device.Ble.Ftms
         }
 
         public CircumferenceParams(byte[] data)
-            : base(data, requiredIncomingSize: 2)
+            : base(data, requiredSize: 2)
         {
             Circumference = BitConvertHelper.ToUInt16(data, index: 0) / (double)10;
         }

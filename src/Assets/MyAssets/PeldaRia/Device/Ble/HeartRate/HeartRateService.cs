@@ -67,7 +67,7 @@ namespace Sydenor.Backend.Device.Ble.HeartRate
                         c,
                         HrmCharacteristicSubscribed,
                         HrmCharacteristicRead,
-                        readValueSilent: true
+                        required: true
                     );
                 }
 

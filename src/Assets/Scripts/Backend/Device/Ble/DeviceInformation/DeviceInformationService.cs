@@ -43,7 +43,7 @@ namespace Sydenor.Backend.Device.Ble.DeviceInformation
                     AddAndReadCharacteristic(characteristic);
                 }
             });
-            State = CheckState() ? ServiceState.Running : ServiceState.Failed;
+            State = CheckState() ? ServiceState.Ready : ServiceState.Failed;
         }
 
         protected override BleCharacteristicInfo GetCharacteristicForCommandType(CommandType type)

@@ -4,7 +4,6 @@ using Sydenor.Backend.Device.Ant.Common;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Collection;
 using AiUnity.NLog.Core;
 using Sydenor.Backend.Settings;
 

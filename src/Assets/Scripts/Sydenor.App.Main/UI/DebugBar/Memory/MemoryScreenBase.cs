@@ -1,6 +1,5 @@
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
-using PeldaRia.UnityUtils;
 using UnityEngine;
 using PeldaRia.UI;
 

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using PeldaRia.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -107,7 +107,7 @@ namespace Sydenor.Backend.Device.Ble.Csc
 			{
 				return;
 			}
-			if(!CheckAndAddCapabilities (SydenorAttribute.Speed, DeviceSourceType.CyclingSpeedToPower, true)) return;
+			CheckAndAddCapabilities(SydenorAttribute.Speed, DeviceSourceType.CyclingSpeedToPower, true);
 			try
 			{
 				var num = BleMathHelper.WheelFrequency(this.lastWheelRevolution, value.WheelRevolution, CscService.WheelRevolutionTimeResolution);
@@ -129,7 +129,7 @@ namespace Sydenor.Backend.Device.Ble.Csc
 			{
 				return;
 			}
-			if(!CheckAndAddCapabilities (SydenorAttribute.Cadence, DeviceSourceType.CyclingCadence, true)) return;
+			CheckAndAddCapabilities(SydenorAttribute.Cadence, DeviceSourceType.CyclingCadence, true);
 			try
 			{
 				var num = BleMathHelper.CrankFrequency(this.lastCrankRevolution, value.CrankRevolution);

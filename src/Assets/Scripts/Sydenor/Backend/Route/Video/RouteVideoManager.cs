@@ -195,10 +195,10 @@ namespace Sydenor.Backend.Route.Video
                 Info = videoInfo,
                 Paused = false,
                 Running = true,
-                Downloader = new DownloaderToFile(url: videoInfo.Url, filePath: path)
+                Downloader = new DownloaderToFile(requestUri: videoInfo.Url, filePath: path)
                 {
                     KeepTempFile = true,
-                    RetryPolicy = new DownloaderRetryPolicy(retries: 5,
+                    RetryPolicy = new DownloaderRetryPolicy(retryCount: 5,
                         DownloaderRetryPolicy.ExpDelayGenerator),
                     RequestTimeout = VideoDownloadRequestTimeout
                 },

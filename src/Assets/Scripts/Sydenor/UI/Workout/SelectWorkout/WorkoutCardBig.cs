@@ -1,7 +1,6 @@
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
-using Sydenor.Utils.Formatters;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using System;
@@ -68,7 +67,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         this.titleLabel.Text = workout.Name;
         this.descriptionLabel.Text = workout.Description;
         this.workoutDurationView.SetTitles(I18n.Workout.Get("duration"), I18n.Workout.Get("withoutCooldownLabel"));
-        this.workoutDurationView.SetContent(TimeFormatter.Format(workout.Duration));
+        this.workoutDurationView.SetContent(TimeFormatter.Format(workout.Duration, TimeFormat.Style1));
         this.workoutChartView.SetTitles(I18n.Workout.Get("profile"), this.CreateMinMaxLabel(workout.Intervals, workout.Type));
         this.workoutChartView.SetContent(workout);
         this.workoutTssView.SetTitles(I18n.Workout.Get("tss").ToUpper(), I18n.Workout.Get("trainingStressScore"));

@@ -1,11 +1,10 @@
-using Sydenor.Backend.Rating;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.Common;
-using Sydenor.Utils.Formatters;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using PeldaRia.UI;
+using PeldaRia.Utils.Formatters;
 using System;
 using UnityEngine;
 
@@ -84,7 +83,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         this.BorderWidth = this.BorderThickness;
         this.foreground.Hidden = false;
         this.titleLabel.Text = workout.Name;
-        this.durationValueLabel.Text = TimeFormatter.Format(workout.Duration);
+        this.durationValueLabel.Text = TimeFormatter.Format(workout.Duration, TimeFormat.Style1);
         this.tssValueLabel.Text = TssFormatter.Format((double) workout.Tss);
         this.plot.Generate(workout, (int) this.plot.Width, (int) this.plot.Height);
         this.ratingView.SetRating(workout.Rating);

@@ -101,7 +101,7 @@ namespace Sydenor.UI.Dashboard.Challenge
                 descriptionLabel.Text = HtmlUtils.StripHtml(challenge.Descshort);
             }
             registeredUsersLabel.Text = I18n.Dashboard.Get(challenge.RacersCount == 1 ? "challengesRider" : "challengesRiders", challenge.RacersCount);
-            if (challenge.Status == ChallengeStatus.Active)
+            if (challenge.Status == ChallengeStatus.Planned)
             {
                 int challengeDaysLeft = challenge.DateFrom.Subtract(System.DateTime.Now).Days;
                 timeInfoLabel.Text = I18n.Dashboard.Get(challengeDaysLeft > 1 ? "challengesStartInDays" : "challengesStartInDay", challengeDaysLeft);

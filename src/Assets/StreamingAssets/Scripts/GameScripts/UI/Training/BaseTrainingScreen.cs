@@ -1,13 +1,10 @@
 using Sydenor.Backend;
 using Sydenor.Backend.Analytics;
-using Sydenor.Backend.Analytics.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Metrics;
 using Sydenor.Utils;
 using PeldaRia.UI;
-using PeldaRia.Utils.Reporting.Crash;
 using UnityEngine;
 
 namespace Sydenor.UI.Training

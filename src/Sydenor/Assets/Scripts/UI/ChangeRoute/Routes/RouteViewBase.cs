@@ -53,13 +53,13 @@ namespace Sydenor.UI.ChangeRoute.Routes
             profileImageView.Color = profileImageViewColor;
             profileImageView.Tinted = true;
 
-            nameLabel = LabelFactory.Create(that: transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
+            nameLabel = LabelFactory.Create(transform, 16, FontTypeFace.Proportional);
             nameLabel.name = nameof(nameLabel);
             nameLabel.Color = Colors.White;
             nameLabel.Alignment = TextAnchor.MiddleLeft;
             nameLabel.FontSize = FontSize;
 
-            lengthLabel = ImageLabelFactory.Create(that: transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
+            lengthLabel = ImageLabelFactory.Create(transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
             lengthLabel.name = nameof(lengthLabel);
             lengthLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "icon-dist"));
             lengthLabel.Image.Size = lengthLabel.Image.NativeSize / 2;
@@ -67,7 +67,7 @@ namespace Sydenor.UI.ChangeRoute.Routes
             lengthLabel.Space = 5;
             lengthLabel.Label.FontSize = FontSize;
 
-            climbLabel = ImageLabelFactory.Create(that: transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
+            climbLabel = ImageLabelFactory.Create(transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
             climbLabel.name = nameof(climbLabel);
             climbLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "icon-asc"));
             climbLabel.Image.Size = climbLabel.Image.NativeSize / 2;
@@ -77,7 +77,7 @@ namespace Sydenor.UI.ChangeRoute.Routes
             climbLabel.Space = 5;
             climbLabel.Label.FontSize = FontSize;
 
-            averageSlopeLabel = ImageLabelFactory.Create(that: transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
+            averageSlopeLabel = ImageLabelFactory.Create(transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
             averageSlopeLabel.name = nameof(averageSlopeLabel);
             averageSlopeLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "icon-slope-avg"));
             averageSlopeLabel.Image.Size = averageSlopeLabel.Image.NativeSize / 2;
@@ -85,7 +85,7 @@ namespace Sydenor.UI.ChangeRoute.Routes
             averageSlopeLabel.Space = 7;
             averageSlopeLabel.Label.FontSize = FontSize;
 
-            maxSlopeLabel = ImageLabelFactory.Create(that: transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
+            maxSlopeLabel = ImageLabelFactory.Create(transform, fontSize: 16, typeFace: FontTypeFace.Proportional);
             maxSlopeLabel.name = nameof(maxSlopeLabel);
             maxSlopeLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "icon-slope-max"));
             maxSlopeLabel.Image.Size = maxSlopeLabel.Image.NativeSize / 2;
@@ -105,7 +105,7 @@ namespace Sydenor.UI.ChangeRoute.Routes
                     arImage.Size = arImage.NativeSize / 2; 
 
 
-            ratingView = Create<RatingView>(trans: transform, name: null);
+            ratingView = Create<RatingView>(transform, null);
         }
 
         public void SetVideoQuality(int quality)

@@ -48,7 +48,7 @@ namespace Sydenor.UI.Factories
 
         public static UIButton CreateBlue(
             Transform parent,
-            string text,
+            string text = null,
             Sprite icon = null,
             ButtonSize size = ButtonSize.Plain,
             ButtonStyle style = ButtonStyle.Plain
@@ -118,7 +118,7 @@ namespace Sydenor.UI.Factories
 
         public static UIButton CreateOrange(
             Transform parent,
-            string text,
+            string text = null,
             Sprite icon = null,
             ButtonSize size = ButtonSize.Plain,
             ButtonStyle style = ButtonStyle.Plain
@@ -156,7 +156,7 @@ namespace Sydenor.UI.Factories
 
         public static UIButton CreateBlack25(
             Transform parent,
-            string text,
+            string text = null,
             Sprite icon = null,
             ButtonSize size = ButtonSize.Plain,
             ButtonStyle style = ButtonStyle.Plain)
@@ -173,7 +173,7 @@ namespace Sydenor.UI.Factories
             Color backgroundColor,
             Color labelColor,
             Color borderColor, 
-            int borderSize,
+            int borderSize = 2,
             Sprite icon = null,
             ButtonSize size = ButtonSize.Plain,
             ButtonStyle style = ButtonStyle.Plain
@@ -268,10 +268,10 @@ namespace Sydenor.UI.Factories
 
         public static UIButton Create(
             Transform parent,
-            string text,
-            Sprite icon,
-            ButtonSize size,
-            ButtonStyle style
+            string text = null,
+            Sprite icon = null,
+            ButtonSize size = ButtonSize.Plain,
+            ButtonStyle style = ButtonStyle.Plain
         )
         {
             var button = UIRect.Create<UIButton>(parent, null);

@@ -1,12 +1,10 @@
 using System;
 using PeldaRia.UI;
-using PeldaRia.UI.List;
 using PeldaRia.UI.Util;
 using Sydenor.Backend.Event;
 using Sydenor.UI.Common;
 using Sydenor.UI.ChangeRoute.Filter;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Listeners;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -77,7 +75,7 @@ namespace Sydenor.UI.Dashboard.Event
 			raceRidersLabel.Label.Width = 100;
 			raceRidersLabel.HorizontalAlignment = HorizontalAlignment.Left;
 			
-			StartListButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("startListButton"), onClick: null,
+			StartListButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("startListButton"), null,
 				ButtonSize.Plain, ButtonStyle.Plain);
 			StartListButton.name = "StartListButton";
 			StartListButton.OnClick.AddListener(() =>
@@ -88,11 +86,11 @@ namespace Sydenor.UI.Dashboard.Event
 				}
 			});
 
-			WatchButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("watchButton"), onClick: null,
+			WatchButton = ButtonFactory.CreateWhite25(transform, I18n.Dashboard.Get("watchButton"), null,
 				ButtonSize.Plain, ButtonStyle.Plain);
 			WatchButton.name = "WatchButton";
 			
-			if (UIScreenUtil.Platform() == RuntimePlatform.OSXEditor)
+			if (Application.platform == RuntimePlatform.OSXEditor)
 			{
 				WatchButton.Hidden = true;
 			}

@@ -1,6 +1,6 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using System;
@@ -109,10 +109,10 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       else
       {
         this.nameLabel.Text = route.Name;
-        string[] strArray1 = Sydenor.Utils.Units.UnitExtensions.FormatDistanceParts(route.Length, unitSystem);
+        string[] strArray1 = Sydenor.Utils.Units.FormatDistanceParts(route.Length, unitSystem);
         this.lengthLabel.Text = strArray1[0];
         this.lengthUnitLabel.Text = strArray1[1];
-        string[] strArray2 = Sydenor.Utils.Units.UnitExtensions.FormatClimbParts(route.Upclimb, unitSystem);
+        string[] strArray2 = Sydenor.Utils.Units.FormatClimbParts(route.Upclimb, unitSystem);
         this.climbLabel.Text = strArray2[0];
         this.climbUnitLabel.Text = strArray2[1];
         this.flagImage.CountryCode = route.CountryCode;

@@ -4,7 +4,6 @@ using Sydenor.Backend.Event;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Screens;
-using PeldaRia.UI.Utils;
 using PeldaRia.Utils.Clocks;
 using Caliburn.Micro;
 using System.Threading;
@@ -86,7 +85,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList
         {
             screen.ShowLoading(true);
             lastLoadDataAttempt = Clock.Now;
-            if (EventType == EventType.OnlineRace)
+            if (EventType == EventType.Race)
             {
                 eventDetail = await eventManager.GetOnlineRaceDetailFromApi(Id, CurrentSportProfile, CancellationToken.None);
             }

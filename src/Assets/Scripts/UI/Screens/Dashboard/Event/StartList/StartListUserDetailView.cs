@@ -2,8 +2,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Factories;
-using PeldaRia.UI.Sizers;
 using UnityEngine;
 
 namespace Sydenor.UI.Dashboard.Event.StartList

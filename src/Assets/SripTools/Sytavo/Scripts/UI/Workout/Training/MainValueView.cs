@@ -1,5 +1,4 @@
 using Sydenor.UI.Device;
-using PeldaRia.Core;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,5 @@
 using Sydenor.Backend;
-using PeldaRia.Core.Rendering.Views;
 using PeldaRia.UI;
-using PeldaRia.Utils.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sydenor.Backend;
 using Sydenor.Backend.Training.Riders;
-using PeldaRia.Core;
 using PeldaRia.UI;
 using UnityEngine;
 

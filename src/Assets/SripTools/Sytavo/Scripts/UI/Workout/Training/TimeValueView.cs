@@ -1,8 +1,5 @@
 using Sydenor.Utils;
-using PeldaRia.Core;
-using PeldaRia.Core.Rendering.Views;
 using PeldaRia.UI;
-using PeldaRia.Utils.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 

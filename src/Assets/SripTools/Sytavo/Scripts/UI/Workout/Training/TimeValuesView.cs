@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Sydenor.Backend;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Utils;
-using PeldaRia.Core;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using PeldaRia;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;

@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using System.Collections.Generic;
-using Sydenor.UI.Common.Scroller;
 
 namespace Sydenor.UI.Menu.Activity {
   public abstract class LastActivitiesScreenBase : ScreenWithBackground {

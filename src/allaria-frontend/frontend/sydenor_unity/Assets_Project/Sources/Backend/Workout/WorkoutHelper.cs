@@ -27,7 +27,7 @@ namespace Sydenor.Backend.Workout
             }
         }
 
-        public static PeldaRia.Utils.Formatters.UnitFormatter GetUnitFormatter(WorkoutType workoutType)
+        public static PeldaRia.Utils.Formatters.UnitFormatter GetUnitFormatter(this WorkoutType workoutType)
         {
             switch (workoutType)
             {

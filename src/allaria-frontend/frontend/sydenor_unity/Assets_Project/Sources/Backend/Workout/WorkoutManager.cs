@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Authentication;
 using Sydenor.Backend.Category;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Info;

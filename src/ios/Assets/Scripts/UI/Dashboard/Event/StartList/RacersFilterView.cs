@@ -4,8 +4,6 @@ using PeldaRia.UI.Controller;
 using Sydenor.UI.ChangeRoute.Filter;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Listeners;
-using Sydenor.UI.TextField;
 using UnityEngine;
 
 using static Sydenor.UI.Dashboard.Event.StartList.StartListScreenController;

@@ -2,7 +2,6 @@ using Sydenor.Backend.Event;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Utils;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
@@ -87,7 +86,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList
 
 			NeedsLayoutChildren = true;
 
-			genderImage.Sprite = Resources.Load<Sprite>(data.Gender == Gender.Male ? MaleIconPath : FemaleIconPath);
+			genderImage.Sprite = Resources.Load<Sprite>(data.Gender == Backend.User.UserGender.Male ? MaleIconPath : FemaleIconPath);
 		}
 
 		protected override void Initialize()

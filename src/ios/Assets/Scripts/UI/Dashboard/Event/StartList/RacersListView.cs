@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Sydenor.Backend.Event;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.List;
 using PeldaRia.UI.ListView;
 using Sydenor.UI.Factories;
 using UnityEngine;

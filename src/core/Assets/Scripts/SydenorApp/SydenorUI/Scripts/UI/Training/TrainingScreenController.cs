@@ -26,7 +26,6 @@ using Sydenor.UI.Training.Magnet;
 using PeldaRia.UI;
 using PeldaRia.UI.FlashMessage;
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Localization;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Platform;
 using Sydenor.Backend.Route.VirtualPartner;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Event;
 using System;
 using System.Linq;
 using System.Threading;
@@ -37,7 +38,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 
 		private StartListScreenBase screen;
 
-		private OnlineRaceData onlineRace;
+		private EventData onlineRace;
 
 		private OnlineRaceManager onlineRaceManager;
 		

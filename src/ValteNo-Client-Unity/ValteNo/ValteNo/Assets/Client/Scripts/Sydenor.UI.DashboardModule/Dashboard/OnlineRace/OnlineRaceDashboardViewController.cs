@@ -1,9 +1,10 @@
+using Sydenor.Backend.Event;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Route;
-using Sydenor.Backend.Route.ActivityStreams;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Info;
+using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
@@ -11,7 +12,6 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Dashboard.RouteDetail;
 using Sydenor.UI.Factories;
 using PeldaRia;
-using PeldaRia.CommonExtensions;
 using PeldaRia.Maths;
 using PeldaRia.UI;
 using PeldaRia.UI.FlashMessage;
@@ -57,21 +57,21 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         private OnlineRaceOrder order;
 
         private OnlineRacesListFilter currentFilter;
-        private CacheSync<OnlineRacesListFilter, List<OnlineRaceData>> raceCache;
+        private CacheSync<OnlineRacesListFilter, List<EventData>> raceCache;
 
         private RouteDetailViewController RouteDetailController => View.RouteDetailView.Controller;
 
-        private readonly Dictionary<OnlineRacesListFilter, List<OnlineRaceData>> raceData = new Dictionary<OnlineRacesListFilter,List<OnlineRaceData>>()
+        private readonly Dictionary<OnlineRacesListFilter, List<EventData>> raceData = new Dictionary<OnlineRacesListFilter,List<EventData>>()
         {
-            { OnlineRacesListFilter.Current, new List<OnlineRaceData>() },
-            { OnlineRacesListFilter.My, new List<OnlineRaceData>() },
-            { OnlineRacesListFilter.Upcoming, new List<OnlineRaceData>() },
+            { OnlineRacesListFilter.Current, new List<EventData>() },
+            { OnlineRacesListFilter.My, new List<EventData>() },
+            { OnlineRacesListFilter.Upcoming, new List<EventData>() },
         };
         
         [Obsolete("Not obsolete, but wrong use, see https://wiki.example/ui")]
         public DashboardScreenController DashboardController { get; set; }
 
-        public OnlineRaceData SelectedRace { get; private set; }
+        public EventData SelectedRace { get; private set; }
 
         public int LoggedUserId => loggedUser.Id;
 
@@ -88,9 +88,9 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             loggedUser = userManager.GetUser();
             activeSportProfile = userManager.GetSettings().SelectedSportProfile;
 
-            raceCache = new CacheSync<OnlineRacesListFilter,List<OnlineRaceData>>(
-                loadFromMemoryFunc: LoadFromMemory, 
-                loadFromApiFunc: LoadRaceFromApi,
+            raceCache = new CacheSync<OnlineRacesListFilter,List<EventData>>(
+                fromCache: LoadFromMemory, 
+                fromApiAsync: LoadRaceFromApi,
                 CacheExpirationSpan);
         }
 
@@ -98,7 +98,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
         {
         }
 
-        private List<OnlineRaceData> LoadFromMemory(OnlineRacesListFilter filter)
+        private List<EventData> LoadFromMemory(OnlineRacesListFilter filter)
         {
             return raceData[filter];
         }
@@ -205,7 +205,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             
             View.SetWaiting(true);
             var filter = currentFilter;
-            var races = await raceCache.GetFreshAsync(filter);
+            var races = await raceCache.GetFreshAsync(filter, CancellationToken.None);
             if (View.IsDestroyed() || !isActiveAndEnabled)
             {
                 return;
@@ -222,23 +222,23 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             }
         }
 
-        private async Task<List<OnlineRaceData>> LoadRaceFromApi(OnlineRacesListFilter filterType, CancellationToken token)
+        private async Task<List<EventData>> LoadRaceFromApi(OnlineRacesListFilter filterType, CancellationToken token)
         {
             try
             {
-                ApiOnlineRaceFilter filter = ApiOnlineRaceStatusHelper.CreateFilterFor(filterType, activeSportProfile);
-                return await raceManager.GetRacesFromApi(filter, token) ?? new List<OnlineRaceData>();
+                ApiEventFilter filter = ApiOnlineRaceStatusHelper.CreateFilterFor(filterType, activeSportProfile);
+                return await raceManager.GetRacesFromApi(filter, token) ?? new List<EventData>();
             }
             catch (Exception e)
             {
                 log.Error("Error when getting race list", e);
-                return new List<OnlineRaceData>();
+                return new List<EventData>();
             }
         }
 
-        private void UpdateRaces(List<OnlineRaceData> races)
+        private void UpdateRaces(List<EventData> races)
         {
-            races = races ?? new List<OnlineRaceData>();
+            races = races ?? new List<EventData>();
             raceData[currentFilter] = races;
             UpdateSelectedRace();
             
@@ -505,12 +505,12 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             }
         }
 
-        private OnlineRaceData GetOnlineRace(int raceId)
+        private EventData GetOnlineRace(int raceId)
         {
             return raceData.SelectMany(kv => kv.Value).FirstOrDefault(r => r.Id == raceId);
         }
 
-        private List<OnlineRaceData> OrderList(List<OnlineRaceData> list)
+        private List<EventData> OrderList(List<EventData> list)
         {
             var nowPlusSevenDays = DateTime.UtcNow.AddDays(7);
             
@@ -556,7 +556,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             }
             else
             {
-                List<OnlineRaceData> filtered;
+                List<EventData> filtered;
 
                 filtered = raceData[OnlineRacesListFilter.Current].Where(r => r.Name.ToLower().Contains(keyword.ToLower())).ToList();
                 View.CurrentRacesList.Controller.Data = this.OrderList(filtered);
@@ -585,7 +585,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace
             ReloadRaces();
         }
 
-        public void SelectedOnlineRaceChanged(OnlineRaceData race)
+        public void SelectedOnlineRaceChanged(EventData race)
         {
             SelectedRace = race;
             if (SelectedRace == null)

@@ -1,0 +1,6 @@
+namespace Sydenor.UI.Device.ClassicTrainers
+{
+    public class LevelsListViewDataSource : TrainersListViewDataSource
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Analytics.GoogleAnalytic
+{
+    public enum GaLoginType
+    {
+        Standard,
+        Facebook,
+        Apple,
+        Remembered,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Analytics {
+    public enum VideoUseType {
+        none,
+        stream,
+        download,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Analytics.GoogleAnalytic {
+    public enum GaAppType {
+        Unknown,
+        Desktop,
+        OSX,
+        Android,
+        iOS,
+        tvOS,
+    }
+}

@@ -1,0 +1,10 @@
+namespace PeldaRia.Extensions
+{
+    public static class DoubleExtension
+    {
+        public static bool IsNotANumber(this double value)
+        {
+            return double.IsNaN(value);
+        }
+    }
+}

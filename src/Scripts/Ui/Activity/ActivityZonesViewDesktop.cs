@@ -1,0 +1,7 @@
+namespace Sydenor.UI.Activity
+{
+    public class ActivityZonesViewDesktop : ActivityZonesViewBase
+    {
+        protected override float ViewWidth => 447;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sydenor.UI.Dashboard.BikeSelection
+{
+    public class BikeSelectionScreenAppleTv : BikeSelectionScreenDesktop
+    {
+    }
+}

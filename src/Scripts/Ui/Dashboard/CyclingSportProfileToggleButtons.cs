@@ -1,0 +1,8 @@
+namespace Sydenor.UI.Dashboard
+{
+    public enum CyclingSportProfileToggleButtons
+    {
+        Cycling,
+        Running
+    }
+}

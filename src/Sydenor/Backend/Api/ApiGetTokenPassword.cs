@@ -1,0 +1,50 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend.Api.OAuth2;
+
+namespace Sydenor.Backend.Api
+{
+    /// <summary>
+    /// Obtains the OAuth2 token of the user by user name and password; the OAuth2 client of <see cref="ApiManager"/>
+    /// keeps it.
+    /// </summary>
+    public class ApiGetTokenPassword
+    {
+        private readonly ApiManager apiManager;
+        private readonly string username;
+        private readonly string password;
+
+        public ApiGetTokenPassword(string username, string password)
+        {
+            apiManager = IoC.Get<ApiManager>();
+            this.username = username;
+            this.password = password;
+        }
+
+        public async Task<OAuth2Token> SendAsync()
+        {
+            OAuth2Token token;
+            try
+            {
+                token = await apiManager.GetOAuthClient().GetTokenPasswordAsync(username, password);
+            }
+            catch (HttpRequestException e)
+            {
+                throw new ApiNetworkException(e.Message, e);
+            }
+            catch (TimeoutException e)
+            {
+                throw new ApiNetworkException("API token request timed out", e);
+            }
+
+            if (token == null)
+            {
+                throw new ApiWrongResponseException("API returned no token");
+            }
+
+            return token;
+        }
+    }
+}

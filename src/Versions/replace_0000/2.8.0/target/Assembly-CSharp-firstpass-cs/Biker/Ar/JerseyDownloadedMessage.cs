@@ -1,0 +1,12 @@
+namespace Sydenor.Backend.AR
+{
+    public class JerseyDownloadedMessage
+    {
+        public readonly ARJerseyData Jersey;
+
+        public JerseyDownloadedMessage(ARJerseyData jersey)
+        {
+            this.Jersey = jersey;
+        }
+    }
+}

@@ -1,0 +1,278 @@
+// Stand-in for the Unity player: does the first scene's part and no more. It builds the scene's objects (the canvas
+// object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
+// UIControllerPreloader and its serialized fields), writes config.ini with the stand-ins' loopback URLs, runs frames,
+// and carries out the typed commands: screen, click, type, key, wait, quit.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Sydenor.UI;
+using Sydenor.UI.Common;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Sydenor.Player
+{
+    public sealed class Player
+    {
+        public const float FrameTime = 1f / 30f;
+
+        readonly Stopwatch clock = Stopwatch.StartNew();
+        double lastFrame;
+
+        public GameObject Canvas { get; private set; }
+
+        // Builds the scene; serverUrl is where the API server stand-in listens.
+        public void Start(string dataRoot, string serverUrl)
+        {
+            Application.HostDataRoot = dataRoot;
+            WriteConfig(serverUrl);
+            PlayerLoop.Initialize();
+
+            var eventSystem = new GameObject("EventSystem");
+            eventSystem.AddComponent<EventSystem>();
+            eventSystem.AddComponent<StandaloneInputModule>();
+
+            Canvas = new GameObject("Canvas", typeof(RectTransform));
+            Canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            Canvas.AddComponent<MyCanvasScaler>();
+            Canvas.AddComponent<GraphicRaycaster>();
+
+            var splash = new GameObject("Preloader", typeof(RectTransform));
+            splash.SetActive(false);
+            splash.transform.SetParent(Canvas.transform, false);
+            var preloader = splash.AddComponent<UIControllerPreloader>();
+            Set(preloader, "gameObjectToPlaceUIController", Canvas);
+            Set(preloader, "background", Child<Image>(splash, "Background"));
+            Set(preloader, "logo", Child<Image>(splash, "Logo"));
+            Set(preloader, "text", Child<Text>(splash, "Text"));
+            Set(preloader, "fadeDuration", 0.3f);
+            Set(preloader, "delay", 0.2f);
+            Set(preloader, "minimumLogoDelay", 0.5f);
+            splash.SetActive(true);
+        }
+
+        // The override file that AppConfig reads after the build's settings: every URL points at this machine.
+        static void WriteConfig(string serverUrl)
+        {
+            string dir = Application.persistentDataPath;
+            string server = serverUrl.TrimEnd('/');
+            File.WriteAllText(Path.Combine(dir, "config.ini"), string.Join("\n",
+                "; written by the player stand-in: the API server stand-in on this machine",
+                $"ApiUrl = {server}/",
+                $"ApiGatewayUrl = {server}/gateway",
+                $"CdnUrl = {server}/cdn",
+                $"GaUrl = {server}/ga",
+                $"MyWeb = {server}/web",
+                $"FeatureFlagUrl = {server}/feature-flag",
+                $"TranslationDataUrl = {server}/ar-translations",
+                $"UpdaterUrl = {server}/update/ar_mac_update.txt",
+                $"NtpServer = 127.0.0.1",
+                "") + "\n");
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
+
+        // Runs frames for the given time, at the player's frame rate and in real time.
+        public void Run(float seconds)
+        {
+            double end = clock.Elapsed.TotalSeconds + seconds;
+            do
+            {
+                Frame();
+                double wait = lastFrame + FrameTime - clock.Elapsed.TotalSeconds;
+                if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
+            }
+            while (clock.Elapsed.TotalSeconds < end && !PlayerLoop.IsQuitting);
+        }
+
+        void Frame()
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            float dt = lastFrame == 0 ? FrameTime : (float)Math.Min(now - lastFrame, 0.25);
+            lastFrame = now;
+            PlayerLoop.RunFrame(dt);
+            Input.EndFrame();
+        }
+
+        // Carries out one typed command and returns what it prints.
+        public string Execute(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return "";
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "screen":
+                    return Screen();
+                case "wait":
+                    Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                    return "";
+                case "click":
+                    return Settle(Click(arg));
+                case "type":
+                    return Settle(Type(arg));
+                case "key":
+                    if (!Enum.TryParse(arg, true, out KeyCode key)) return $"no key {arg}\n";
+                    Input.PressKey(key);
+                    return Settle("");
+                case "quit":
+                    Quit();
+                    return "";
+                default:
+                    return $"unknown command: {parts[0]} (screen, click, type, key, wait, quit)\n";
+            }
+        }
+
+        string Settle(string output)
+        {
+            Run(0.3f);
+            return output;
+        }
+
+        public void Quit()
+        {
+            Application.Quit();
+            Frame();
+        }
+
+        static IEnumerable<GameObject> Active()
+        {
+            foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
+                foreach (var go in Walk(root))
+                    yield return go;
+        }
+
+        static IEnumerable<GameObject> Walk(GameObject go)
+        {
+            if (!go.activeInHierarchy) yield break;
+            yield return go;
+            foreach (Transform child in go.transform)
+                foreach (var g in Walk(child.gameObject))
+                    yield return g;
+        }
+
+        static string PathOf(GameObject go)
+        {
+            var names = new List<string>();
+            for (var t = go.transform; t != null; t = t.parent) names.Insert(0, t.name);
+            return string.Join("/", names);
+        }
+
+        // Each active object that shows a text or takes input, with its path and state.
+        public string Screen()
+        {
+            var sb = new StringBuilder();
+            foreach (var go in Active())
+            {
+                var states = new List<string>();
+                var input = go.GetComponent<InputField>();
+                if (input != null)
+                    states.Add($"InputField \"{input.text}\"" + (input.placeholder is Text p && p.text.Length > 0 ? $" placeholder \"{p.text}\"" : "") + (input.interactable ? "" : " (disabled)"));
+                var button = go.GetComponent<Button>();
+                if (button != null) states.Add("Button" + (button.interactable ? "" : " (disabled)"));
+                var toggle = go.GetComponent<Toggle>();
+                if (toggle != null) states.Add($"Toggle {(toggle.isOn ? "on" : "off")}");
+                var text = go.GetComponent<Text>();
+                if (text != null && !string.IsNullOrEmpty(text.text) && !IsInputPart(go)) states.Add($"Text \"{text.text}\"");
+                if (states.Count > 0) sb.Append(PathOf(go)).Append(": ").AppendLine(string.Join(", ", states));
+            }
+            return sb.ToString();
+        }
+
+        static bool IsInputPart(GameObject go)
+        {
+            var field = go.GetComponentInParent<InputField>();
+            return field != null && (field.textComponent?.gameObject == go || field.placeholder?.gameObject == go);
+        }
+
+        static string Label(GameObject go) => string.Join(" ", go.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)));
+
+        static bool Matches(GameObject go, string what) =>
+            string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
+
+        // Clicks the active button or toggle whose name or text is the given one.
+        public string Click(string what)
+        {
+            var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault();
+            if (target == null) return $"nothing to click: {what}\n";
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            return "";
+        }
+
+        // Types into the active input field whose name or placeholder is the given one, then ends the edit.
+        public string Type(string arg)
+        {
+            var fields = Active().Select(go => go.GetComponent<InputField>()).Where(f => f != null).ToList();
+            var field = fields.Where(f => arg.StartsWith(f.gameObject.name + " ", StringComparison.OrdinalIgnoreCase)
+                                          || f.placeholder is Text p && p.text.Length > 0 && arg.StartsWith(p.text + " ", StringComparison.OrdinalIgnoreCase))
+                              .OrderByDescending(f => Math.Max(f.gameObject.name.Length, (f.placeholder as Text)?.text.Length ?? 0)).FirstOrDefault();
+            if (field == null) return $"no input field for: {arg}\n";
+            string name = arg.StartsWith(field.gameObject.name + " ", StringComparison.OrdinalIgnoreCase) ? field.gameObject.name : ((Text)field.placeholder).text;
+            EventSystem.current.SetSelectedGameObject(field.gameObject);
+            field.text = arg.Substring(name.Length + 1);
+            EventSystem.current.SetSelectedGameObject(null);
+            return "";
+        }
+    }
+
+    public static class Program
+    {
+        // Usage: Player [--server URL] [--data DIR]; commands are read from standard input, one a line.
+        // Without --server, the API server stand-in is started on 127.0.0.1:5080, keeping its state in the data folder.
+        public static int Main(string[] args)
+        {
+            string server = null;
+            string data = Environment.CurrentDirectory;
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--server") server = args[++i];
+                else if (args[i] == "--data") data = Path.GetFullPath(args[++i]);
+            }
+            Directory.CreateDirectory(data);
+            Sydenor.Server.ApiServer apiServer = null;
+            if (server == null)
+            {
+                apiServer = Sydenor.Server.ApiServer.Start(Sydenor.Server.ApiServer.DefaultUrl, null, Path.Combine(data, "server-state.json"));
+                server = apiServer.Url;
+            }
+            var player = new Player();
+            player.Start(data, server);
+            player.Run(3f);
+            var lines = new System.Collections.Concurrent.BlockingCollection<string>();
+            new System.Threading.Thread(() =>
+            {
+                string l;
+                while ((l = Console.ReadLine()) != null) lines.Add(l);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+            while (!PlayerLoop.IsQuitting)
+            {
+                if (lines.TryTake(out var line, (int)(Player.FrameTime * 1000)))
+                {
+                    Console.Write(player.Execute(line));
+                    Console.Out.Flush();
+                }
+                else if (lines.IsCompleted) player.Quit();
+                else player.Run(0f);
+            }
+            apiServer?.Stop();
+            return PlayerLoop.ExitCode ?? 0;
+        }
+    }
+}

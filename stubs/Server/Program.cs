@@ -1,0 +1,35 @@
+// Stand-in for the Sydenor API server: the console program. Usage: Server [--url URL] [--data DIR] [--state FILE]
+// (defaults: http://127.0.0.1:5080/, data/ next to the binary, no state file); serves until Ctrl+C or SIGTERM.
+using System;
+using System.IO;
+using System.Threading;
+
+namespace Sydenor.Server
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string url = ApiServer.DefaultUrl, data = null, state = null;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--url": url = args[i + 1]; break;
+                    case "--data": data = Path.GetFullPath(args[i + 1]); break;
+                    case "--state": state = Path.GetFullPath(args[i + 1]); break;
+                    default: Console.Error.WriteLine("Usage: Server [--url URL] [--data DIR] [--state FILE]"); return 2;
+                }
+            }
+            var server = ApiServer.Start(url, data, state);
+            server.Logged += line => Console.WriteLine(line);
+            Console.WriteLine("Sydenor API server stand-in listening on " + server.Url);
+            var done = new ManualResetEventSlim();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.Set(); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => done.Set();
+            done.Wait();
+            server.Stop();
+            return 0;
+        }
+    }
+}

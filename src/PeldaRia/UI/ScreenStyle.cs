@@ -3,7 +3,6 @@ namespace PeldaRia.UI
 	public enum ScreenStyle
 	{
 		Plain,
-		Overlay,
-		Insert
+		Overlay
 	}
 }

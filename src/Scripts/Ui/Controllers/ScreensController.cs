@@ -132,7 +132,7 @@ namespace PeldaRia.UI.Controller
                     screen.Active = hide;
                 }
 
-                if (screen.Style == ScreenStyle.Insert)
+                if (screen.Style == ScreenStyle.Plain)
                 {
                     hide = false;
                 }

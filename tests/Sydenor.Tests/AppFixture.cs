@@ -1,29 +1,99 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Sydenor.Server;
 using Xunit;
 
 namespace Sydenor.Tests
 {
     // The program as a user starts it: the API server stand-in and the player running the first scene, once per test run
-    // (the app's bootstrapper runs once per process, as in Unity).
+    // (the app's bootstrapper runs once per process, as in Unity). The player has its own main thread, which runs frames
+    // between the tests' commands, as the player program does.
     public sealed class AppFixture : IDisposable
     {
+        readonly BlockingCollection<Action> jobs = new BlockingCollection<Action>();
+        readonly Thread mainThread;
+        Player.Player player;
+
         public AppFixture()
         {
             DataRoot = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataRoot);
             Server = ApiServer.Start($"http://127.0.0.1:{FreePort()}/", null, null);
-            Player = new Player.Player();
-            Player.Start(DataRoot, Server.Url);
-            Player.Run(4f);
+            mainThread = new Thread(MainLoop) { IsBackground = true, Name = "Player main thread" };
+            mainThread.Start();
+            OnPlayer(p =>
+            {
+                p.Start(DataRoot, Server.Url);
+                p.Run(4f);
+                return 0;
+            });
         }
 
         public string DataRoot { get; }
         public ApiServer Server { get; }
-        public Player.Player Player { get; }
+
+        void MainLoop()
+        {
+            player = new Player.Player();
+            while (!jobs.IsCompleted)
+            {
+                if (jobs.TryTake(out var job, (int)(Player.Player.FrameTime * 1000))) job();
+                else if (UnityEngine.PlayerLoop.IsMainThread) player.Run(0f);
+            }
+        }
+
+        public T OnPlayer<T>(Func<Player.Player, T> action)
+        {
+            var done = new TaskCompletionSource<T>();
+            jobs.Add(() =>
+            {
+                try
+                {
+                    done.SetResult(action(player));
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.GetAwaiter().GetResult();
+        }
+
+        public string Execute(string command) => OnPlayer(p => p.Execute(command));
+
+        public string Screen() => OnPlayer(p => p.Screen());
+
+        // Runs frames until the active UI shows the text, for at most the given time; returns the screen.
+        public string WaitFor(string text, float seconds = 10f)
+        {
+            return OnPlayer(p =>
+            {
+                string screen = p.Screen();
+                for (float waited = 0f; !screen.Contains(text) && waited < seconds; waited += 0.2f)
+                {
+                    p.Run(0.2f);
+                    screen = p.Screen();
+                }
+                return screen;
+            });
+        }
+
+        // Back to the login screen as the menu's log out does, whatever the previous test left.
+        public void LogOut()
+        {
+            OnPlayer(p =>
+            {
+                UnityEngine.Object.FindObjectOfType<Sydenor.UI.UIController>().Logout();
+                p.Run(0.5f);
+                return 0;
+            });
+            Assert.Contains("LoginScreenDesktop", WaitFor("LoginScreenDesktop"));
+        }
 
         static int FreePort()
         {
@@ -36,6 +106,12 @@ namespace Sydenor.Tests
 
         public void Dispose()
         {
+            OnPlayer(p =>
+            {
+                p.Quit();
+                return 0;
+            });
+            jobs.CompleteAdding();
             Server.Stop();
         }
     }

@@ -15,7 +15,7 @@ namespace Sydenor.Tests
         [Fact]
         public void TheSceneStartsOnTheLoginScreen()
         {
-            string screen = app.Player.Screen();
+            string screen = app.Screen();
 
             Assert.Contains("LoginScreenDesktop/loginBox/NameInput: InputField \"\" placeholder \"Email\"", screen);
             Assert.Contains("LoginScreenDesktop/loginBox/PasswordInput: InputField \"\" placeholder \"Password\"", screen);

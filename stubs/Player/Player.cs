@@ -31,6 +31,7 @@ namespace Sydenor.Player
         public void Start(string dataRoot, string serverUrl)
         {
             Application.HostDataRoot = dataRoot;
+            authorizeUrl = serverUrl.TrimEnd('/') + "/oauth2/authorize";
             WriteConfig(serverUrl);
             PlayerLoop.Initialize();
 
@@ -108,6 +109,34 @@ namespace Sydenor.Player
             lastFrame = now;
             PlayerLoop.RunFrame(dt);
             Input.EndFrame();
+            Browse();
+        }
+
+        string authorizeUrl;
+        int urlsSeen;
+
+        // The browser's part: a URL that the app asked to open on the API server stand-in's oauth2/authorize is fetched
+        // in the background, following its redirect (to the app's local listener) as a browser would.
+        void Browse()
+        {
+            for (; urlsSeen < Application.OpenedUrls.Count; urlsSeen++)
+            {
+                string url = Application.OpenedUrls[urlsSeen];
+                if (!url.StartsWith(authorizeUrl, StringComparison.OrdinalIgnoreCase)) continue;
+                System.Threading.Tasks.Task.Run(async () =>
+                {
+                    try
+                    {
+                        using var http = new System.Net.Http.HttpClient();
+                        using var response = await http.GetAsync(url);
+                        Console.Error.WriteLine($"[Browser] {response.RequestMessage.RequestUri} -> {(int)response.StatusCode}");
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine($"[Browser] {url} failed: {e.Message}");
+                    }
+                });
+            }
         }
 
         // Carries out one typed command and returns what it prints.
@@ -190,6 +219,7 @@ namespace Sydenor.Player
                 if (toggle != null) states.Add($"Toggle {(toggle.isOn ? "on" : "off")}");
                 var text = go.GetComponent<Text>();
                 if (text != null && !string.IsNullOrEmpty(text.text) && !IsInputPart(go)) states.Add($"Text \"{text.text}\"");
+                if (states.Count > 0 && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == go) states.Add("selected");
                 if (states.Count > 0) sb.Append(PathOf(go)).Append(": ").AppendLine(string.Join(", ", states));
             }
             return sb.ToString();
@@ -206,10 +236,11 @@ namespace Sydenor.Player
         static bool Matches(GameObject go, string what) =>
             string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
 
-        // Clicks the active button or toggle whose name or text is the given one.
+        // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one.
         public string Click(string what)
         {
-            var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault();
+            var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault()
+                         ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault(); // e.g. list view items
             if (target == null) return $"nothing to click: {what}\n";
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             return "";

@@ -49,6 +49,7 @@ namespace Sydenor.Backend.Utils {
             SymmetricAlgorithm symmetricAlgorithm = DES.Create();
             symmetricAlgorithm.Mode = CipherMode.CBC;
             symmetricAlgorithm.Key = GenGibberish();
+            symmetricAlgorithm.IV = new byte[8];
             return symmetricAlgorithm;
         }
 

@@ -33,7 +33,8 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
 		/// <summary>
 		/// ANT+ managed network key.
 		/// </summary>
-		private static readonly byte[] AntPlusNetworkKey = { 0xB9, 0xA5, 0x21, 0xFB, 0xBD, 0x72, 0xC3, 0x45 };
+		// Placeholder: the licensed ANT+ network key is supplied with the build, as the other keys of the app are.
+		private static readonly byte[] AntPlusNetworkKey = new byte[8];
 
 		// MESG_MAX_SIZE_VALUE, the receive buffer holds the message contents starting by the channel number
 		private const int RxBufferSize = 41;

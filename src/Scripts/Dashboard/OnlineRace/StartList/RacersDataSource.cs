@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Sydenor.Backend.OnlineRace;
+using Sydenor.Backend.Event;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
@@ -11,7 +11,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
     {
         private const string RecycleId = "RacersView";
         
-        public List<OnlineRaceRiderData> Data = new List<OnlineRaceRiderData>();
+        public List<EventRiderData> Data = new List<EventRiderData>();
         private readonly PowerUnit powerUnit;
 
         public RacersDataSource(PowerUnit powerUnit)

@@ -1,4 +1,4 @@
-using Sydenor.Backend.OnlineRace;
+using Sydenor.Backend.Event;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
@@ -13,7 +13,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 {
 	public class RacersListItemView : UIListViewItem
 	{
-		public OnlineRaceRiderData Data { get; private set; }
+		public EventRiderData Data { get; private set; }
 
 		public const int ViewHeight = 80;
 		
@@ -57,7 +57,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 			}
 		}
 
-		public void SetData(OnlineRaceRiderData data, PowerUnit powerUnit)
+		public void SetData(EventRiderData data, PowerUnit powerUnit)
 		{
 			Data = data;
 			avatarView.Url = data.AvatarUrl;
@@ -73,7 +73,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 			flagImageView.Url = AppConfig.CdnUrl + "/www/images/flags/" + data.CountryCode + ".png";
 			flagImageView.SetNativeSize();
 			NeedsLayoutChildren = true;
-			genderImage.Sprite = Resources.Load<Sprite>(data.Gender == OnlineRaceRiderGender.Male ? maleIconPath : femaleIconPath);
+			genderImage.Sprite = Resources.Load<Sprite>(data.Gender == Backend.User.UserGender.Male ? maleIconPath : femaleIconPath);
 		}
 		
 		protected override void Initialize()

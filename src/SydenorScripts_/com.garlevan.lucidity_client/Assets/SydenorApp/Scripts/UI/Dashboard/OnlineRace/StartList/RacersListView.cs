@@ -10,7 +10,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 	{
 		private int selectedItemUserId = -1;
 		
-		public Action<Backend.OnlineRace.OnlineRaceRiderData> RacerSelected { get; set; }
+		public Action<Backend.Event.EventRiderData> RacerSelected { get; set; }
 
 		public RacersListViewController Controller { get; private set; }
 		

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Sydenor.Backend.OnlineRace;
+using Sydenor.Backend.Event;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.UI.Controller;
 
@@ -13,7 +13,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 		
 		public PowerUnit PowerUnit { get; private set; }
 		
-		public List<OnlineRaceRiderData> Data
+		public List<EventRiderData> Data
 		{
 			get
 			{ 
@@ -38,7 +38,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 			view.DataSource = testRacingDataSource;
 		}
 		
-		public void SetItems(IEnumerable<OnlineRaceRiderData> racers)
+		public void SetItems(IEnumerable<EventRiderData> racers)
 		{
 			Data.Clear();
 			Data.AddRange(racers);

@@ -3,6 +3,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Models;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
+using Sydenor.UI.Dashboard.Event.StartList;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using UnityEngine;
@@ -120,7 +121,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 			}
 		}
 
-		private void UpdateRightColumn(Backend.OnlineRace.OnlineRaceRiderData racer)
+		private void UpdateRightColumn(Backend.Event.EventRiderData racer)
 		{
 			var racerJerseyColor = ColorUtils.FromHex(racer.JerseyColor);
 			var racerSkinColor = ColorUtils.FromHex(racer.SkinColor);
@@ -139,7 +140,7 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 			}
 			
 			CareerLevelLogoImage.Url = racer.CareerlevelLogoHorizontal;
-			userDetailView.SetUserData(racer);
+			userDetailView.SetUserData(racer, false);
 		}
 	}
 }

@@ -120,10 +120,10 @@ namespace Sydenor.UI.Dashboard.OnlineRace.StartList
 			switch (orderType)
 			{
 				case RacersOrderType.Ftp:
-					racerList.Sort((OnlineRaceRiderData a, OnlineRaceRiderData b) => (orderDirection == RacersOrderDirection.Ascending) ? a.Ftp.CompareTo(b.Ftp) : (-a.Ftp.CompareTo(b.Ftp)));
+					racerList.Sort((EventRiderData a, EventRiderData b) => (orderDirection == RacersOrderDirection.Ascending) ? a.Ftp.CompareTo(b.Ftp) : (-a.Ftp.CompareTo(b.Ftp)));
 					break;
 				case RacersOrderType.Name:
-					racerList.Sort((OnlineRaceRiderData a, OnlineRaceRiderData b) => (orderDirection == RacersOrderDirection.Ascending) ? a.Name.CompareTo(b.Name) : (-a.Name.CompareTo(b.Name)));
+					racerList.Sort((EventRiderData a, EventRiderData b) => (orderDirection == RacersOrderDirection.Ascending) ? a.Name.CompareTo(b.Name) : (-a.Name.CompareTo(b.Name)));
 					break;
 			}
 

@@ -219,6 +219,8 @@ namespace Sydenor.Player
                 if (toggle != null) states.Add($"Toggle {(toggle.isOn ? "on" : "off")}");
                 var text = go.GetComponent<Text>();
                 if (text != null && !string.IsNullOrEmpty(text.text) && !IsInputPart(go)) states.Add($"Text \"{text.text}\"");
+                var image = go.GetComponent<Image>();
+                if (image != null && !string.IsNullOrEmpty(image.sprite?.name)) states.Add($"Image \"{image.sprite.name}\"");
                 if (states.Count > 0 && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == go) states.Add("selected");
                 if (states.Count > 0) sb.Append(PathOf(go)).Append(": ").AppendLine(string.Join(", ", states));
             }

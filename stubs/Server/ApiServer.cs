@@ -3,6 +3,8 @@
 // in the JSON shapes the client's parsers read. REST answers are the bare result (object, array or value); errors are
 // HTTP 4xx with {"code":N,"message":"..."} (ApiError), OAuth2 errors {"error":"invalid_grant|invalid_client|...",
 // "error_description":"..."}, and a missing/unknown/expired bearer 401 with "error":"invalid_token".
+// It also serves the self-update files of its data folder's update/ (the version file, the installer) and records the
+// analytics hits posted to /ga (AnalyticsHits); Stop and Restart take it off the network and back.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -28,9 +30,14 @@ namespace Sydenor.Server
 
         static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-        readonly HttpListener listener = new HttpListener();
+        HttpListener listener = new HttpListener();
+        readonly List<string> analytics = new List<string>();
 
         public string Url { get; }
+        /// <summary>The folder of the seed files, and of update/ (the version file and the installer).</summary>
+        public string DataDir { get; private set; }
+        /// <summary>The JSON body of each analytics hit posted to /ga, in order.</summary>
+        public IReadOnlyList<string> AnalyticsHits { get { lock (analytics) return analytics.ToList(); } }
         public Store Store { get; }
         /// <summary>Each request handled, as "METHOD /path -> status" (for tests and the console).</summary>
         public event Action<string> Logged;
@@ -46,7 +53,7 @@ namespace Sydenor.Server
         public static ApiServer Start(string url = DefaultUrl, string dataDir = null, string statePath = null)
         {
             dataDir ??= Path.Combine(AppContext.BaseDirectory, "data");
-            var server = new ApiServer(url, new Store(dataDir, statePath));
+            var server = new ApiServer(url, new Store(dataDir, statePath)) { DataDir = dataDir };
             server.listener.Prefixes.Add(server.Url);
             server.listener.Start();
             _ = server.LoopAsync();
@@ -58,6 +65,16 @@ namespace Sydenor.Server
             if (!listener.IsListening) return;
             listener.Stop();
             listener.Close();
+        }
+
+        /// <summary>Serves again on the same URL, with the same store, after <see cref="Stop"/>.</summary>
+        public void Restart()
+        {
+            if (listener.IsListening) return;
+            listener = new HttpListener();
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            _ = LoopAsync();
         }
 
         async Task LoopAsync()
@@ -86,6 +103,8 @@ namespace Sydenor.Server
             public int Status = 200;
             public JsonNode Body;
             public string Location;
+            public byte[] File;
+            public bool Slow;
         }
 
         static Reply Ok(JsonNode body) => new Reply { Body = body };
@@ -116,7 +135,17 @@ namespace Sydenor.Server
                 var res = ctx.Response;
                 res.StatusCode = reply.Status;
                 if (reply.Location != null) res.RedirectLocation = reply.Location;
-                if (reply.Body != null && req.Method != "HEAD")
+                if (reply.File != null && req.Method != "HEAD")
+                {
+                    res.ContentType = "application/octet-stream";
+                    res.ContentLength64 = reply.File.Length;
+                    for (int at = 0; at < reply.File.Length; at += 4096)
+                    {
+                        if (reply.Slow && at > 0) System.Threading.Thread.Sleep(100); // a slow line: 40 KB/s, so that a download shows its progress
+                        res.OutputStream.Write(reply.File, at, Math.Min(4096, reply.File.Length - at));
+                    }
+                }
+                else if (reply.Body != null && req.Method != "HEAD")
                 {
                     byte[] bytes = Encoding.UTF8.GetBytes(reply.Body.ToJsonString(JsonOptions));
                     res.ContentType = "application/json; charset=utf-8";
@@ -177,7 +206,14 @@ namespace Sydenor.Server
                 case "POST features": return Features(r);
                 case "GET localization-resources": return Ok(Store.Translations());
             }
-            if (path == "ga" || path.StartsWith("ga/")) return new Reply { Status = 204 };
+            if (path == "ga" || path.StartsWith("ga/"))
+            {
+                lock (analytics) analytics.Add(r.Json?.ToJsonString() ?? "");
+                return new Reply { Status = 204 };
+            }
+            if (r.Method == "GET" && path.StartsWith("update/")) return UpdateFile(path.Substring(7));
+            // The CDN (AppConfig.CdnUrl = this server's /cdn): every image is the blank placeholder of the data folder.
+            if (r.Method == "GET" && path.StartsWith("cdn/")) return new Reply { File = File.ReadAllBytes(Path.Combine(DataDir, "placeholder.png")) };
             string[] known = { "oauth2/token", "oauth2/access_token", "oauth/token", "oauth2/authorize", "user/profile", "user/nickavailable",
                 "user/signin/create", "user/signin/finishsocial", "user/signin/finishsignin", "user/socials/activateaccount", "user/gdpr",
                 "user/ftpreckoning", "features", "localization-resources" };
@@ -264,7 +300,15 @@ namespace Sydenor.Server
             return new Reply { Status = 401, Body = new JsonObject { ["error"] = "invalid_token", ["error_description"] = why, ["code"] = 401, ["message"] = why } };
         }
 
-        JsonObject ProfileOf(User u) { lock (Store) return u.ToProfileJson(); }
+        // The profile with its images on this server's CDN path, as the API gives them on its CDN.
+        JsonObject ProfileOf(User u)
+        {
+            JsonObject p;
+            lock (Store) p = u.ToProfileJson();
+            p["avatar"] ??= $"{Url}cdn/useravatar/{u.Id}/avatar_mobile.jpg";
+            if (p["careerlevel"] is JsonObject career) career["logo_vertical"] ??= $"{Url}cdn/www/images/career/{career["order"]}_vertical.png";
+            return p;
+        }
 
         Reply CheckClient(Request r) =>
             Store.CheckClient(r["client_id"], r["client_secret"]) ? null : Bad("Unsupported client application.", InvalidClient);
@@ -422,6 +466,22 @@ namespace Sydenor.Server
         {
             var denied = Authorized(r, out var u);
             return denied ?? Ok(JsonValue.Create(u.FtpReckoning));
+        }
+
+        #endregion
+
+        #region Update
+
+        // The self-update files in the data folder's update/ (the version file, the installer); names match in any case.
+        // In a version file (.txt), {server} stands for this server's URL (without the final slash); other files come slowly.
+        Reply UpdateFile(string name)
+        {
+            string dir = Path.Combine(DataDir, "update");
+            string file = Directory.Exists(dir) ? Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileName(f), name, StringComparison.OrdinalIgnoreCase)) : null;
+            if (file == null) return Error(404, 404, "Not found: /update/" + name);
+            bool text = file.EndsWith(".txt");
+            byte[] bytes = text ? Encoding.UTF8.GetBytes(File.ReadAllText(file).Replace("{server}", Url.TrimEnd('/'))) : File.ReadAllBytes(file);
+            return new Reply { File = bytes, Slow = !text };
         }
 
         #endregion

@@ -401,6 +401,28 @@ namespace Sydenor.Server
 
         internal JsonNode Translations() { lock (this) return translations.DeepClone(); }
 
+        /// <summary>Sets the flags of one group of features.json (anonymous, users); returns the group's previous flags.</summary>
+        public string[] SetFeatures(string group, params string[] flags)
+        {
+            lock (this)
+            {
+                var old = features[group]?.AsArray().Select(f => f.ToString()).ToArray() ?? new string[0];
+                features[group] = new JsonArray(flags.Select(f => (JsonNode)f).ToArray());
+                return old;
+            }
+        }
+
+        /// <summary>Replaces what /localization-resources serves (Localazy shape, as translations.json); returns the previous JSON.</summary>
+        public string SetTranslations(string json)
+        {
+            lock (this)
+            {
+                string old = translations.ToJsonString();
+                translations = JsonNode.Parse(json);
+                return old;
+            }
+        }
+
         #endregion
     }
 }

@@ -109,7 +109,8 @@ namespace Sydenor.Backend.Http {
 						Interlocked.Exchange(ref this.downloadedBytes, requestParams.ByteOffset);
 
 						using (var stream = await resp.Content.ReadAsStreamAsync()) {
-							stream.ReadTimeout = (int)RequestTimeout.TotalMilliseconds;
+							if (stream.CanTimeout)
+								stream.ReadTimeout = (int)RequestTimeout.TotalMilliseconds;
 
 							var buffer = new byte[Downloader.DefaultBufferSize];
 							int bytesRead;

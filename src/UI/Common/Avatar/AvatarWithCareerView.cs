@@ -27,6 +27,7 @@ namespace Sydenor.UI.Common.Avatar
             careerLogo = UIRect.Create<UICachedImageView>(transform, "careerLogo");
             careerLogo.Hidden = true;
             careerLogo.BackgroundColor = Colors.Clear;
+            careerLogo.Loaded = () => careerLogo.Image.Color = Colors.White;
         }
 
         protected override void LayoutChildren()

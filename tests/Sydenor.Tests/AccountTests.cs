@@ -14,21 +14,10 @@ namespace Sydenor.Tests
             app.LogOut();
         }
 
-        void LogInToTheDashboard(string email, string password)
-        {
-            app.Execute("type Email " + email);
-            app.Execute("type Password " + password);
-            app.Execute("click LOG IN");
-            app.WaitFor("SportProfileSelectionScreen");
-            app.Execute("click Cycling");
-            app.WaitFor("Road bike");
-            app.Execute("click Road bike");
-        }
-
         [Fact]
         public void ARememberedUserLogsInByAClickAndLogsOutFromTheMenu()
         {
-            LogInToTheDashboard("rider@sydenor.test", "Rider123!");
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
             Assert.Contains("nameLabel: Text \"rider\"", app.WaitFor("nameLabel: Text \"rider\""));
 
             app.Execute("click menuButton");
@@ -47,7 +36,7 @@ namespace Sydenor.Tests
         [Fact]
         public void ARefreshTokenRefusedByTheApiLogsTheUserOut()
         {
-            LogInToTheDashboard("rider@sydenor.test", "Rider123!");
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
             app.WaitFor("nameLabel: Text \"rider\"");
             var user = app.Server.Store.FindByLogin("rider@sydenor.test");
             app.Server.Store.RevokeTokens(user.Id);

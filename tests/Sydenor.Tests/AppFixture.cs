@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -81,6 +82,40 @@ namespace Sydenor.Tests
                 }
                 return screen;
             });
+        }
+
+        // From the login screen to the dashboard: log in, choose cycling and the road bike.
+        public void LogInToTheDashboard(string email, string password)
+        {
+            Execute("type Email " + email);
+            Execute("type Password " + password);
+            Execute("click LOG IN");
+            WaitFor("SportProfileSelectionScreen");
+            Execute("click Cycling");
+            WaitFor("Road bike");
+            Execute("click Road bike");
+            WaitFor("DashboardScreenDesktop");
+        }
+
+        // The player program itself, started on the given data folder with the commands as its input; returns what it printed.
+        public string RunPlayer(string dataDir, string commands, string server = null)
+        {
+            var start = new ProcessStartInfo("dotnet", $"\"{typeof(Player.Player).Assembly.Location}\" --server {server ?? Server.Url} --data \"{dataDir}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            using var process = Process.Start(start);
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginErrorReadLine();
+            process.StandardInput.Write(commands);
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(60000));
+            Assert.Equal(0, process.ExitCode);
+            return output;
         }
 
         // Back to the login screen as the menu's log out does, whatever the previous test left.

@@ -24,38 +24,6 @@ namespace Sydenor.Tests
             app.LogOut();
         }
 
-        void LogInToTheDashboard()
-        {
-            app.Execute("type Email rider@sydenor.test");
-            app.Execute("type Password Rider123!");
-            app.Execute("click LOG IN");
-            app.WaitFor("SportProfileSelectionScreen");
-            app.Execute("click Cycling");
-            app.WaitFor("Road bike");
-            app.Execute("click Road bike");
-            Assert.Contains("DashboardScreenDesktop", app.WaitFor("DashboardScreenDesktop"));
-        }
-
-        string RunPlayer(string dataDir, string commands, string server = null)
-        {
-            var start = new ProcessStartInfo("dotnet", $"\"{typeof(Player.Player).Assembly.Location}\" --server {server ?? app.Server.Url} --data \"{dataDir}\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            };
-            using var process = Process.Start(start);
-            process.ErrorDataReceived += (s, e) => { };
-            process.BeginErrorReadLine();
-            process.StandardInput.Write(commands);
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(60000));
-            Assert.Equal(0, process.ExitCode);
-            return output;
-        }
-
         static string NewDataDir() => Path.Combine(Path.GetTempPath(), "sydenor-tests-" + Guid.NewGuid().ToString("N"));
 
         // Runs the action with the server's version file replaced by the given text, then puts the file back.
@@ -81,7 +49,7 @@ namespace Sydenor.Tests
         [Fact]
         public void TheTopBarShowsTheNetworkDownWhileTheServerIsStoppedAndUpWhenItIsBack()
         {
-            LogInToTheDashboard();
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
             app.Execute("click Workouts");
             Assert.Contains("networkConnectionStatusIcon: Image \"icon-network-connected\"", app.WaitFor("networkConnectionStatusIcon: Image \"icon-network-connected\""));
 
@@ -104,7 +72,7 @@ namespace Sydenor.Tests
             string data = NewDataDir();
             string screens = null;
             WithVersionFile("version: 3.1.0\nurl: {server}/update/SydenorInstaller.dmg\ndescription:\n\nSydenor 3.1.0\n#en\nFaster route loading.\n#cs\nRychlejší načítání tras.\n",
-                () => screens = RunPlayer(data, "wait 1\nscreen\nclick Update\nscreen\nwait 3\nscreen\nquit\n"));
+                () => screens = app.RunPlayer(data, "wait 1\nscreen\nclick Update\nscreen\nwait 3\nscreen\nquit\n"));
 
             Assert.Contains("MessageLabel: Text \"A new version is available. (3.1.0)\"", screens);
             Assert.Contains("UpdateScreen/UIView/UIScrollView/Viewport/Content/UILabel: Text \"Faster route loading.", screens);
@@ -117,7 +85,7 @@ namespace Sydenor.Tests
         [Fact]
         public void TheCurrentVersionShowsNoUpdate()
         {
-            string screen = RunPlayer(NewDataDir(), "wait 1\nscreen\nquit\n");
+            string screen = app.RunPlayer(NewDataDir(), "wait 1\nscreen\nquit\n");
 
             Assert.Contains("LoginScreenDesktop", screen);
             Assert.DoesNotContain("A new version is available.", screen);
@@ -128,7 +96,7 @@ namespace Sydenor.Tests
         {
             string data = NewDataDir();
             string screen = null;
-            WithVersionFile("version: 9.0.0\ndescription:\n\nNo installer\n", () => screen = RunPlayer(data, "wait 1\nscreen\nquit\n"));
+            WithVersionFile("version: 9.0.0\ndescription:\n\nNo installer\n", () => screen = app.RunPlayer(data, "wait 1\nscreen\nquit\n"));
 
             Assert.Contains("LoginScreenDesktop", screen);
             Assert.DoesNotContain("A new version is available.", screen);
@@ -143,7 +111,7 @@ namespace Sydenor.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            string screen = RunPlayer(NewDataDir(), "wait 1\nscreen\nquit\n", $"http://127.0.0.1:{port}/");
+            string screen = app.RunPlayer(NewDataDir(), "wait 1\nscreen\nquit\n", $"http://127.0.0.1:{port}/");
 
             Assert.Contains("LoginButton: Button", screen);
             Assert.DoesNotContain("A new version is available.", screen);
@@ -159,7 +127,7 @@ namespace Sydenor.Tests
             string screen;
             try
             {
-                screen = RunPlayer(NewDataDir(), "wait 2\nscreen\nquit\n");
+                screen = app.RunPlayer(NewDataDir(), "wait 2\nscreen\nquit\n");
             }
             finally
             {
@@ -177,7 +145,7 @@ namespace Sydenor.Tests
             string screens;
             try
             {
-                screens = RunPlayer(NewDataDir(), "screen\nclick languageDropdown\nclick Čeština\nwait 1\nscreen\nquit\n");
+                screens = app.RunPlayer(NewDataDir(), "screen\nclick languageDropdown\nclick Čeština\nwait 1\nscreen\nquit\n");
             }
             finally
             {
@@ -202,7 +170,7 @@ namespace Sydenor.Tests
             });
             Assert.Contains(BacktraceReports(app.DataRoot), r => r.Contains("Background services test error"));
 
-            LogInToTheDashboard();
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
             int before = app.Server.AnalyticsHits.Count;
             app.Execute("click Events");
             app.Execute("wait 2");

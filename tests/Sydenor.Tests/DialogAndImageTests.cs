@@ -18,18 +18,6 @@ namespace Sydenor.Tests
             app.LogOut();
         }
 
-        void LogInToTheDashboard()
-        {
-            app.Execute("type Email rider@sydenor.test");
-            app.Execute("type Password Rider123!");
-            app.Execute("click LOG IN");
-            app.WaitFor("SportProfileSelectionScreen");
-            app.Execute("click Cycling");
-            app.WaitFor("Road bike");
-            app.Execute("click Road bike");
-            app.WaitFor("nameLabel: Text \"rider\"");
-        }
-
         string OpenTheRideSettings()
         {
             app.Execute("click menuButton");
@@ -49,7 +37,7 @@ namespace Sydenor.Tests
         [Fact]
         public void TheLanguageDialogClosesWithNoKeepingTheLanguageAndWithOkChangingIt()
         {
-            LogInToTheDashboard();
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
             OpenTheRideSettings();
             try
             {
@@ -84,7 +72,7 @@ namespace Sydenor.Tests
         [Fact]
         public void EscapeClosesTheRideSettings()
         {
-            LogInToTheDashboard();
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
             Assert.Contains("SettingsScreenDesktop", OpenTheRideSettings());
 
             app.Execute("key Escape");
@@ -97,7 +85,7 @@ namespace Sydenor.Tests
         [Fact]
         public void TheDashboardShowsTheCareerLogoFromTheCdn()
         {
-            LogInToTheDashboard();
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
 
             var logo = app.OnPlayer(p =>
             {

@@ -9,6 +9,7 @@ using Sydenor.Backend.Activity;
 using Sydenor.Backend.Challenge;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Event;
+using Sydenor.Backend.Feature;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Refreshing;
@@ -59,6 +60,7 @@ namespace Sydenor.Backend.Login
             log.Info($"Configuring services of user {userId}");
 
             logOnceManager.SetUserId(userId);
+            container.GetInstance<FeatureManager>().SetUserId(userId);
 
             var userManager = new UserManager(user, isUserFresh);
             Add<IUserManager>(userManager);
@@ -130,6 +132,7 @@ namespace Sydenor.Backend.Login
             }
 
             logOnceManager.SetUserId(-1);
+            container.GetInstance<FeatureManager>().SetUserId(FeatureManager.UserNotLoggedIn);
         }
 
         /// <summary>

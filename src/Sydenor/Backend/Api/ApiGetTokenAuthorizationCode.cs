@@ -1,5 +1,3 @@
-using System;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.Api.OAuth2;
@@ -23,28 +21,9 @@ namespace Sydenor.Backend.Api
             this.code = code;
         }
 
-        public async Task<OAuth2Token> SendAsync()
+        public Task<OAuth2Token> SendAsync()
         {
-            OAuth2Token token;
-            try
-            {
-                token = await apiManager.GetOAuthClient().GetTokenAuthorizationCodeAsync(redirectUri, code);
-            }
-            catch (HttpRequestException e)
-            {
-                throw new ApiNetworkException(e.Message, e);
-            }
-            catch (TimeoutException e)
-            {
-                throw new ApiNetworkException("API token request timed out", e);
-            }
-
-            if (token == null)
-            {
-                throw new ApiWrongResponseException("API returned no token");
-            }
-
-            return token;
+            return apiManager.GetTokenAsync(client => client.GetTokenAuthorizationCodeAsync(redirectUri, code));
         }
     }
 }

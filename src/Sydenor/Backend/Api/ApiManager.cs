@@ -63,6 +63,33 @@ namespace Sydenor.Backend.Api
         /// <summary>
         /// Sets the logged user, whose tokens the OAuth2 client holds.
         /// </summary>
+        /// <summary>
+        /// Requests a token from the OAuth2 client, with its network and empty-answer failures as API exceptions.
+        /// </summary>
+        public async Task<OAuth2Token> GetTokenAsync(Func<SydenorOAuth2Client, Task<OAuth2Token>> request)
+        {
+            OAuth2Token token;
+            try
+            {
+                token = await request(GetOAuthClient());
+            }
+            catch (HttpRequestException e)
+            {
+                throw new ApiNetworkException(e.Message, e);
+            }
+            catch (TimeoutException e)
+            {
+                throw new ApiNetworkException("API token request timed out", e);
+            }
+
+            if (token == null)
+            {
+                throw new ApiWrongResponseException("API returned no token");
+            }
+
+            return token;
+        }
+
         public void SetUserId(int userId)
         {
             oauthClient.UserId = userId;

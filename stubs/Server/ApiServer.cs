@@ -21,7 +21,7 @@ using System.Web;
 
 namespace Sydenor.Server
 {
-    public sealed class ApiServer
+    public sealed partial class ApiServer
     {
         public const string DefaultUrl = "http://127.0.0.1:5080/";
 

@@ -159,7 +159,7 @@ namespace Sydenor.Server
     }
 
     /// <summary>The server's data. Thread-safe: every member locks the store.</summary>
-    public sealed class Store
+    public sealed partial class Store
     {
         public const int AccessTokenLifetime = 3600;
         const int CodeLifetime = 600;

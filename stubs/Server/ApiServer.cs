@@ -206,6 +206,8 @@ namespace Sydenor.Server
                 case "POST features": return Features(r);
                 case "GET localization-resources": return Ok(Store.Translations());
             }
+            var area = RouteContent(r, path);
+            if (area != null) return area;
             if (path == "ga" || path.StartsWith("ga/"))
             {
                 lock (analytics) analytics.Add(r.Json?.ToJsonString() ?? "");

@@ -183,6 +183,7 @@ namespace Sydenor.Server
             features = Read(dataDir, "features.json")?.AsObject() ?? features;
             translations = Read(dataDir, "translations.json") ?? translations;
             JsonObject state = statePath != null && File.Exists(statePath) ? JsonNode.Parse(File.ReadAllText(statePath)).AsObject() : null;
+            LoadContent(dataDir, state);
             if (state == null)
             {
                 foreach (var u in Read(dataDir, "users.json")?.AsArray() ?? new JsonArray())
@@ -209,7 +210,7 @@ namespace Sydenor.Server
             {
                 var refresh = new JsonObject();
                 foreach (var kv in refreshTokens) refresh[kv.Key] = kv.Value;
-                var state = new JsonObject { ["users"] = new JsonArray(users.Select(u => (JsonNode)u.ToJson()).ToArray()), ["refresh"] = refresh };
+                var state = new JsonObject { ["users"] = new JsonArray(users.Select(u => (JsonNode)u.ToJson()).ToArray()), ["refresh"] = refresh, ["content"] = ContentState() };
                 File.WriteAllText(statePath, state.ToJsonString());
             }
         }

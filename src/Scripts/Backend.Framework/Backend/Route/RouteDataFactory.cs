@@ -87,7 +87,7 @@ namespace Sydenor.Backend.Route
                 SuitableForCycling = json.GetBool("suitableforcycling"),
                 SuitableForRunning = json.GetBool("suitableforrunning"),
                 IsMultiLap = json.GetBool("multilap"),
-                Categories = JsonConvertor.ParseList(json.GetJsonArray("categories"), JsonConvertor.ParseInt)
+                Categories = JsonConvertor.ParseList<object, int>(json.GetJsonArray("categories"), JsonConvertor.ParseInt)
             };
         }
         

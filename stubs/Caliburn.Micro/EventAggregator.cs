@@ -1,5 +1,6 @@
 // Stand-in for Caliburn.Micro's event aggregator: IHandle<T> subscribers (held weakly) receive every published message
-// whose type is T or derives from / implements T; the caller picks the thread through the marshal action.
+// whose type is T or derives from / implements T; the caller picks the thread through the marshal action, and a
+// subscriber may have its own (e.g. the UI thread).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +21,7 @@ namespace Caliburn.Micro
     {
         bool HandlerExistsFor(Type messageType);
         void Subscribe(object subscriber);
+        void Subscribe(object subscriber, Action<Action> marshal);
         void Unsubscribe(object subscriber);
         void Publish(object message, Action<Action> marshal);
     }
@@ -36,14 +38,17 @@ namespace Caliburn.Micro
             }
         }
 
-        public void Subscribe(object subscriber)
+        public void Subscribe(object subscriber) => Subscribe(subscriber, null);
+
+        // With a marshal, the subscriber's handlers run through it (e.g. on the UI thread), whatever thread publishes.
+        public void Subscribe(object subscriber, Action<Action> marshal)
         {
             if (subscriber == null)
                 throw new ArgumentNullException(nameof(subscriber));
             lock (handlers)
             {
                 if (!handlers.Any(h => h.Matches(subscriber)))
-                    handlers.Add(new Handler(subscriber));
+                    handlers.Add(new Handler(subscriber, marshal));
             }
         }
 
@@ -71,7 +76,7 @@ namespace Caliburn.Micro
             marshal(() =>
             {
                 var messageType = message.GetType();
-                var dead = toNotify.Where(h => !h.Handle(messageType, message)).ToList();
+                var dead = toNotify.Where(h => !h.Notify(messageType, message)).ToList();
                 if (dead.Count > 0)
                 {
                     lock (handlers)
@@ -88,8 +93,11 @@ namespace Caliburn.Micro
             private readonly WeakReference reference;
             private readonly List<KeyValuePair<Type, Action<object, object>>> invokers;
 
-            public Handler(object subscriber)
+            private readonly Action<Action> marshal;
+
+            public Handler(object subscriber, Action<Action> marshal)
             {
+                this.marshal = marshal;
                 reference = new WeakReference(subscriber);
                 invokers = subscriber.GetType().GetInterfaces()
                     .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IHandle<>))
@@ -108,6 +116,17 @@ namespace Caliburn.Micro
             public bool Handles(Type messageType)
             {
                 return invokers.Any(i => i.Key.IsAssignableFrom(messageType));
+            }
+
+            // Handles the message through the subscriber's marshal, if any; returns false once the subscriber has been collected.
+            public bool Notify(Type messageType, object message)
+            {
+                if (marshal == null)
+                    return Handle(messageType, message);
+                if (IsDead)
+                    return false;
+                marshal(() => Handle(messageType, message));
+                return true;
             }
 
             // Returns false once the subscriber has been collected.

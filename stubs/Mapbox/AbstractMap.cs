@@ -141,7 +141,7 @@ namespace Mapbox.Unity.Map
         void Update()
         {
             var source = MapboxAccess.Instance.FileSource;
-            foreach (var tile in MapVisualizer.ActiveTiles.Values)
+            foreach (var tile in MapVisualizer.ActiveTiles.Values.ToList())
             {
                 if (tile.RasterDataState == TilePropertyState.Loading)
                     tile.RasterDataState = source.Get(ImageLayer.LayerSource, tile.CanonicalTileId) != null ? TilePropertyState.Loaded : TilePropertyState.Error;

@@ -119,11 +119,13 @@ namespace Sydenor.Server
             }).ToArray()));
         }
 
-        // Past rides on the route: username filter, orderby (username | duration) with orderdir, offset and limit.
+        // Past rides on the route (their average speed from the route's length): username filter, orderby (username |
+        // duration) with orderdir, offset and limit.
         Reply VirtualPartners(Request r)
         {
             int routeId = IntParam(r, "routeid");
-            if (Store.FindRoute(routeId) == null) return Error(404, 404, "Route not found: " + r["routeid"]);
+            var route = Store.FindRoute(routeId);
+            if (route == null) return Error(404, 404, "Route not found: " + r["routeid"]);
             IEnumerable<JsonObject> records = Store.RouteRecords(routeId)
                 .Where(x => string.IsNullOrEmpty(r["username"]) || x["username"].ToString().Contains(r["username"], StringComparison.OrdinalIgnoreCase));
             Func<JsonObject, IComparable> key = r["orderby"] == "username" ? x => x["username"].ToString() : r["orderby"] == "duration" ? x => (long)x["duration"] : null;
@@ -133,6 +135,7 @@ namespace Sydenor.Server
             {
                 var vp = (JsonObject)x.DeepClone();
                 vp["useravatar"] = Cdn($"useravatar/{x["userid"]}/avatar_mobile.jpg");
+                vp["speedavg"] = Math.Round(User.Num(route["length"]) / ((long)x["duration"] / 1000.0), 2); // m/s
                 return (JsonNode)vp;
             }).ToArray()));
         }

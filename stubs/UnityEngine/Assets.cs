@@ -398,12 +398,13 @@ namespace UnityEngine
             if (type == typeof(Shader)) return Shader.Find(name);
             if (type == typeof(AudioClip)) return new AudioClip { name = name };
             if (type == typeof(Mesh)) return new Mesh { name = name };
-            if (type == typeof(GameObject)) return Prefab(path ?? name, null);
+            if (type == typeof(GameObject)) return Prefab(path ?? name, (path ?? name).StartsWith("Models/") ? typeof(MeshRenderer) : null);
             if (typeof(Component).IsAssignableFrom(type)) return Prefab(path ?? name, type).GetComponent(type);
             return null;
         }
 
-        // A prefab is an empty GameObject outside the scene (with the asked component), which Instantiate copies into it.
+        // A prefab is an empty GameObject outside the scene (with the asked component; a model's has its MeshRenderer), which
+        // Instantiate copies into it.
         static GameObject Prefab(string path, Type component)
         {
             if (!prefabs.TryGetValue(path, out var go) || go == null)

@@ -67,6 +67,7 @@ namespace Sydenor.Backend.Route
             recommendedCacheSync = new CacheSyncOne<IReadOnlyList<RouteRecommendationData>>(routeDao.LoadRecommended,
                 RefreshRecommended, RecommendedSyncSpan);
             this.activeSportProfile = activeSportProfile;
+            messenger.Subscribe(this);
         }
         
         public override void ClearCachedData()

@@ -36,7 +36,7 @@ namespace Sydenor.Tests
             LogIn("rider@sydenor.test", "not-the-password");
 
             string screen = app.WaitFor("FlashMessages/UIFlashMessage/MessageLabel");
-            Assert.Contains("FlashMessages/UIFlashMessage/MessageLabel", screen);
+            Assert.Contains("FlashMessages/UIFlashMessage/MessageLabel: Text \"Wrong email or password.\"", screen);
             Assert.Contains("LoginScreenDesktop", screen);
             Assert.DoesNotContain("SportProfileSelectionScreen", screen);
         }

@@ -58,7 +58,8 @@ namespace Sydenor.Player
             splash.SetActive(true);
         }
 
-        // The override file that AppConfig reads after the build's settings: every URL points at this machine.
+        // The override file that AppConfig reads after the build's settings: every URL points at this machine, the NTP
+        // server at the time server stand-in, which listens on UDP 127.0.0.1 at the API server's port.
         static void WriteConfig(string serverUrl)
         {
             string dir = Application.persistentDataPath;
@@ -73,7 +74,7 @@ namespace Sydenor.Player
                 $"FeatureFlagUrl = {server}/feature-flag",
                 $"TranslationDataUrl = {server}/ar-translations",
                 $"UpdaterUrl = {server}/update/ar_mac_update.txt",
-                $"NtpServer = 127.0.0.1",
+                $"NtpServer = 127.0.0.1:{new Uri(serverUrl).Port}",
                 "") + "\n");
         }
 
@@ -190,6 +191,8 @@ namespace Sydenor.Player
         static IEnumerable<GameObject> Walk(GameObject go)
         {
             if (!go.activeInHierarchy) yield break;
+            // an object put away off the screen (as a recycled list item at UIRect.InactivePosition) is not seen
+            if (go.transform is RectTransform rt && (Math.Abs(rt.anchoredPosition.x) > 1e9f || Math.Abs(rt.anchoredPosition.y) > 1e9f)) yield break;
             yield return go;
             foreach (Transform child in go.transform)
                 foreach (var g in Walk(child.gameObject))
@@ -238,13 +241,15 @@ namespace Sydenor.Player
         static bool Matches(GameObject go, string what) =>
             string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
 
-        // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one.
+        // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one;
+        // else a text shown inside a click handler (a list item's line), the click going up to the handler as in Unity.
         public string Click(string what)
         {
             var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault()
-                         ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault(); // e.g. list view items
+                         ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault() // e.g. list view items
+                         ?? Active().Where(go => go.GetComponent<Text>()?.text == what && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
             if (target == null) return $"nothing to click: {what}\n";
-            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             return "";
         }
 
@@ -267,7 +272,8 @@ namespace Sydenor.Player
     public static class Program
     {
         // Usage: Player [--server URL] [--data DIR]; commands are read from standard input, one a line.
-        // Without --server, the API server stand-in is started on 127.0.0.1:5080, keeping its state in the data folder.
+        // Without --server, the API server stand-in is started on 127.0.0.1:5080, keeping its state in the data folder,
+        // and the time server stand-in on UDP 127.0.0.1:5080.
         public static int Main(string[] args)
         {
             string server = null;
@@ -279,9 +285,11 @@ namespace Sydenor.Player
             }
             Directory.CreateDirectory(data);
             Sydenor.Server.ApiServer apiServer = null;
+            Sydenor.Server.TimeServer timeServer = null;
             if (server == null)
             {
                 apiServer = Sydenor.Server.ApiServer.Start(Sydenor.Server.ApiServer.DefaultUrl, null, Path.Combine(data, "server-state.json"));
+                timeServer = Sydenor.Server.TimeServer.Start(new Uri(apiServer.Url).Port);
                 server = apiServer.Url;
             }
             var player = new Player();
@@ -305,6 +313,7 @@ namespace Sydenor.Player
                 else player.Run(0f);
             }
             apiServer?.Stop();
+            timeServer?.Stop();
             return PlayerLoop.ExitCode ?? 0;
         }
     }

@@ -212,6 +212,8 @@ namespace Sydenor.Server
                 return new Reply { Status = 204 };
             }
             if (r.Method == "GET" && path.StartsWith("update/")) return UpdateFile(path.Substring(7));
+            var eventReply = Events(r, path);
+            if (eventReply != null) return eventReply;
             // The CDN (AppConfig.CdnUrl = this server's /cdn): every image is the blank placeholder of the data folder.
             if (r.Method == "GET" && path.StartsWith("cdn/")) return new Reply { File = File.ReadAllBytes(Path.Combine(DataDir, "placeholder.png")) };
             string[] known = { "oauth2/token", "oauth2/access_token", "oauth/token", "oauth2/authorize", "user/profile", "user/nickavailable",

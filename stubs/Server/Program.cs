@@ -1,5 +1,6 @@
-// Stand-in for the Sydenor API server: the console program. Usage: Server [--url URL] [--data DIR] [--state FILE]
-// (defaults: http://127.0.0.1:5080/, data/ next to the binary, no state file); serves until Ctrl+C or SIGTERM.
+// Stand-in for the Sydenor API server: the console program. Usage: Server [--url URL] [--data DIR] [--state FILE] [--ntp PORT]
+// (defaults: http://127.0.0.1:5080/, data/ next to the binary, no state file, the URL's port); serves until Ctrl+C or
+// SIGTERM, with the time server stand-in on UDP 127.0.0.1:PORT.
 using System;
 using System.IO;
 using System.Threading;
@@ -10,7 +11,7 @@ namespace Sydenor.Server
     {
         public static int Main(string[] args)
         {
-            string url = ApiServer.DefaultUrl, data = null, state = null;
+            string url = ApiServer.DefaultUrl, data = null, state = null, ntp = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -18,17 +19,20 @@ namespace Sydenor.Server
                     case "--url": url = args[i + 1]; break;
                     case "--data": data = Path.GetFullPath(args[i + 1]); break;
                     case "--state": state = Path.GetFullPath(args[i + 1]); break;
-                    default: Console.Error.WriteLine("Usage: Server [--url URL] [--data DIR] [--state FILE]"); return 2;
+                    case "--ntp": ntp = args[i + 1]; break;
+                    default: Console.Error.WriteLine("Usage: Server [--url URL] [--data DIR] [--state FILE] [--ntp PORT]"); return 2;
                 }
             }
             var server = ApiServer.Start(url, data, state);
+            var timeServer = TimeServer.Start(ntp != null ? int.Parse(ntp) : new Uri(server.Url).Port);
             server.Logged += line => Console.WriteLine(line);
-            Console.WriteLine("Sydenor API server stand-in listening on " + server.Url);
+            Console.WriteLine("Sydenor API server stand-in listening on " + server.Url + ", time server on " + timeServer.Address);
             var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => done.Set();
             done.Wait();
             server.Stop();
+            timeServer.Stop();
             return 0;
         }
     }

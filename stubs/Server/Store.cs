@@ -182,6 +182,7 @@ namespace Sydenor.Server
                 clients[c["client_id"].ToString()] = c["client_secret"]?.ToString() ?? "";
             features = Read(dataDir, "features.json")?.AsObject() ?? features;
             translations = Read(dataDir, "translations.json") ?? translations;
+            LoadEvents(dataDir);
             JsonObject state = statePath != null && File.Exists(statePath) ? JsonNode.Parse(File.ReadAllText(statePath)).AsObject() : null;
             if (state == null)
             {

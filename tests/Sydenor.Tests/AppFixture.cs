@@ -25,6 +25,7 @@ namespace Sydenor.Tests
             DataRoot = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataRoot);
             Server = ApiServer.Start($"http://127.0.0.1:{FreePort()}/", null, null);
+            TimeServer = TimeServer.Start(new Uri(Server.Url).Port);
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "Player main thread" };
             mainThread.Start();
             OnPlayer(p =>
@@ -37,6 +38,7 @@ namespace Sydenor.Tests
 
         public string DataRoot { get; }
         public ApiServer Server { get; }
+        public TimeServer TimeServer { get; }
 
         void MainLoop()
         {
@@ -148,6 +150,7 @@ namespace Sydenor.Tests
             });
             jobs.CompleteAdding();
             Server.Stop();
+            TimeServer.Stop();
         }
     }
 

@@ -88,7 +88,7 @@ namespace Sydenor.Backend.Event {
                 IsMultiLap =  json.GetBool("multilap"),
                 Laps = json.GetInt("lapscount"),
                 Drafting = json.GetBool("isdrafting"),
-                RacerIds = json.GetJsonArray("registeredusers").ParseList(JsonConvertor.ParseInt),
+                RacerIds = JsonConvertor.ParseList<object, int>(json.GetJsonArray("registeredusers"), JsonConvertor.ParseInt),
                 AllowedLateStartSeconds = json.GetInt("latestartseconds", EventData.DefaultAllowedLateStartSecond),
                 FreeAccess = json.GetBool("isfree"),
                 ExternalRegistrationUrl = json.GetString("externalregistrationurl"),

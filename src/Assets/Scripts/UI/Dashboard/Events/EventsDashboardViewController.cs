@@ -190,7 +190,7 @@ namespace Sydenor.UI.Dashboard.Event {
                 return events ?? new List<EventData>();
             }
             catch (Exception e) {
-                log.Warn("Error when getting race list", e);
+                log.Warn(e, "Error when getting race list");
                 return new List<EventData>();
             }
         }

@@ -191,8 +191,10 @@ namespace Sydenor.Player
         static IEnumerable<GameObject> Walk(GameObject go)
         {
             if (!go.activeInHierarchy) yield break;
-            // an object put away off the screen (as a recycled list item at UIRect.InactivePosition) is not seen
-            if (go.transform is RectTransform rt && (Math.Abs(rt.anchoredPosition.x) > 1e9f || Math.Abs(rt.anchoredPosition.y) > 1e9f)) yield break;
+            // an object put away off the screen (as a recycled list item at UIRect.InactivePosition) is not seen, unless a
+            // layout group places it (the stand-in's layout groups are plain data)
+            if (go.transform is RectTransform rt && (Math.Abs(rt.anchoredPosition.x) > 1e9f || Math.Abs(rt.anchoredPosition.y) > 1e9f)
+                && go.transform.parent?.GetComponent<LayoutGroup>() == null) yield break;
             yield return go;
             foreach (Transform child in go.transform)
                 foreach (var g in Walk(child.gameObject))
@@ -259,7 +261,8 @@ namespace Sydenor.Player
             var fields = Active().Select(go => go.GetComponent<InputField>()).Where(f => f != null).ToList();
             var field = fields.Where(f => arg.StartsWith(f.gameObject.name + " ", StringComparison.OrdinalIgnoreCase)
                                           || f.placeholder is Text p && p.text.Length > 0 && arg.StartsWith(p.text + " ", StringComparison.OrdinalIgnoreCase))
-                              .OrderByDescending(f => Math.Max(f.gameObject.name.Length, (f.placeholder as Text)?.text.Length ?? 0)).FirstOrDefault();
+                              .OrderByDescending(f => Math.Max(f.gameObject.name.Length, (f.placeholder as Text)?.text.Length ?? 0))
+                              .ThenByDescending(f => EventSystem.current.currentSelectedGameObject == f.gameObject).FirstOrDefault(); // the focused one of same-named fields
             if (field == null) return $"no input field for: {arg}\n";
             string name = arg.StartsWith(field.gameObject.name + " ", StringComparison.OrdinalIgnoreCase) ? field.gameObject.name : ((Text)field.placeholder).text;
             EventSystem.current.SetSelectedGameObject(field.gameObject);

@@ -92,10 +92,22 @@ namespace Sydenor.Tests
             Execute("type Email " + email);
             Execute("type Password " + password);
             Execute("click LOG IN");
-            WaitFor("SportProfileSelectionScreen");
-            Execute("click Cycling");
-            WaitFor("Road bike");
-            Execute("click Road bike");
+            // the sport and the bike are asked only while the user's settings on this machine have no sport
+            bool askedForSport = OnPlayer(p =>
+            {
+                for (float waited = 0f; waited < 10f && !p.Screen().Contains("DashboardScreenDesktop"); waited += 0.2f)
+                {
+                    if (p.Screen().Contains("SportProfileSelectionScreen")) return true;
+                    p.Run(0.2f);
+                }
+                return false;
+            });
+            if (askedForSport)
+            {
+                Execute("click Cycling");
+                WaitFor("Road bike");
+                Execute("click Road bike");
+            }
             WaitFor("DashboardScreenDesktop");
         }
 

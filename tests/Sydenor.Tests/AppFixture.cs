@@ -25,6 +25,7 @@ namespace Sydenor.Tests
             DataRoot = Path.Combine(Path.GetTempPath(), "sydenor-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataRoot);
             Server = ApiServer.Start($"http://127.0.0.1:{FreePort()}/", null, null);
+            TimeServer = TimeServer.Start(new Uri(Server.Url).Port);
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "Player main thread" };
             mainThread.Start();
             OnPlayer(p =>
@@ -37,6 +38,7 @@ namespace Sydenor.Tests
 
         public string DataRoot { get; }
         public ApiServer Server { get; }
+        public TimeServer TimeServer { get; }
 
         void MainLoop()
         {
@@ -90,10 +92,22 @@ namespace Sydenor.Tests
             Execute("type Email " + email);
             Execute("type Password " + password);
             Execute("click LOG IN");
-            WaitFor("SportProfileSelectionScreen");
-            Execute("click Cycling");
-            WaitFor("Road bike");
-            Execute("click Road bike");
+            // the sport and the bike are asked only while the user's settings on this machine have no sport
+            bool askedForSport = OnPlayer(p =>
+            {
+                for (float waited = 0f; waited < 10f && !p.Screen().Contains("DashboardScreenDesktop"); waited += 0.2f)
+                {
+                    if (p.Screen().Contains("SportProfileSelectionScreen")) return true;
+                    p.Run(0.2f);
+                }
+                return false;
+            });
+            if (askedForSport)
+            {
+                Execute("click Cycling");
+                WaitFor("Road bike");
+                Execute("click Road bike");
+            }
             WaitFor("DashboardScreenDesktop");
         }
 
@@ -148,6 +162,7 @@ namespace Sydenor.Tests
             });
             jobs.CompleteAdding();
             Server.Stop();
+            TimeServer.Stop();
         }
     }
 

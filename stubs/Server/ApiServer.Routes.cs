@@ -197,7 +197,7 @@ namespace Sydenor.Server
                 ["id"] = id, ["title"] = c["title"].DeepClone(), ["descshort"] = c["descshort"].DeepClone(), ["logo"] = Cdn($"challenges/{id}/logo.png"),
                 ["datefrom"] = Store.FormatUtc(from), ["dateto"] = Store.FormatUtc(to),
                 ["status"] = now < from ? "planned" : now > to ? "finished" : "actual",
-                ["issigned"] = u != null && Store.IsRegistered(u.Id, id), ["iscompleted"] = false, ["racerscount"] = Store.ChallengeRacers(id),
+                ["issigned"] = u != null && Store.IsInChallenge(u.Id, id), ["iscompleted"] = false, ["racerscount"] = Store.ChallengeRacers(id),
             };
         }
 

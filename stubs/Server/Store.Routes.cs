@@ -128,7 +128,7 @@ namespace Sydenor.Server
 
         internal JsonObject FindChallenge(int id) { lock (this) return Items("challenges").FirstOrDefault(c => (int)c["id"] == id); }
 
-        internal bool IsRegistered(int userId, int challengeId) { lock (this) return challengeRegistrations.Contains((userId, challengeId)); }
+        public bool IsInChallenge(int userId, int challengeId) { lock (this) return challengeRegistrations.Contains((userId, challengeId)); }
 
         internal int ChallengeRacers(int challengeId)
         {

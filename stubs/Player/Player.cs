@@ -222,6 +222,7 @@ namespace Sydenor.Player
                 if (button != null) states.Add("Button" + (button.interactable ? "" : " (disabled)"));
                 var toggle = go.GetComponent<Toggle>();
                 if (toggle != null) states.Add($"Toggle {(toggle.isOn ? "on" : "off")}");
+                if (go.GetComponent<PeldaRia.UI.ToggleBar.UIToggleBarItem>() is { Selected: true }) states.Add("on"); // a toggle bar's highlighted item
                 var text = go.GetComponent<Text>();
                 if (text != null && !string.IsNullOrEmpty(text.text) && !IsInputPart(go)) states.Add($"Text \"{text.text}\"");
                 var image = go.GetComponent<Image>();

@@ -59,6 +59,7 @@ namespace Sydenor.Server
             info["favourite"] = u != null && Store.IsFavouriteRoute(u.Id, id);
             info["multilap"] = (bool?)route["multilap"] ?? false;
             info["videoset"] = new JsonArray();
+            if (route["arfileurl"] != null) info["arfileurl"] = Cdn(route["arfileurl"].ToString());
             return info;
         }
 

@@ -184,6 +184,7 @@ namespace Sydenor.Server
             translations = Read(dataDir, "translations.json") ?? translations;
             JsonObject state = statePath != null && File.Exists(statePath) ? JsonNode.Parse(File.ReadAllText(statePath)).AsObject() : null;
             LoadContent(dataDir, state);
+            LoadWorkouts(dataDir, state);
             if (state == null)
             {
                 foreach (var u in Read(dataDir, "users.json")?.AsArray() ?? new JsonArray())
@@ -210,7 +211,7 @@ namespace Sydenor.Server
             {
                 var refresh = new JsonObject();
                 foreach (var kv in refreshTokens) refresh[kv.Key] = kv.Value;
-                var state = new JsonObject { ["users"] = new JsonArray(users.Select(u => (JsonNode)u.ToJson()).ToArray()), ["refresh"] = refresh, ["content"] = ContentState() };
+                var state = new JsonObject { ["users"] = new JsonArray(users.Select(u => (JsonNode)u.ToJson()).ToArray()), ["refresh"] = refresh, ["content"] = ContentState(), ["workouts"] = WorkoutState() };
                 File.WriteAllText(statePath, state.ToJsonString());
             }
         }

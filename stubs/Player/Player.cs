@@ -1,7 +1,7 @@
 // Stand-in for the Unity player: does the first scene's part and no more. It builds the scene's objects (the canvas
 // object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
 // UIControllerPreloader and its serialized fields), writes config.ini with the stand-ins' loopback URLs, runs frames,
-// and carries out the typed commands: screen, click, type, key, wait, quit.
+// and carries out the typed commands: screen, click, type, key, file, wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -160,11 +160,14 @@ namespace Sydenor.Player
                     if (!Enum.TryParse(arg, true, out KeyCode key)) return $"no key {arg}\n";
                     Input.PressKey(key);
                     return Settle("");
+                case "file":
+                    SimpleFileBrowser.FileBrowser.HostSelection = arg.Length == 0 ? null : arg; // the file the user picks in the next file dialog
+                    return "";
                 case "quit":
                     Quit();
                     return "";
                 default:
-                    return $"unknown command: {parts[0]} (screen, click, type, key, wait, quit)\n";
+                    return $"unknown command: {parts[0]} (screen, click, type, key, file, wait, quit)\n";
             }
         }
 
@@ -238,11 +241,13 @@ namespace Sydenor.Player
         static bool Matches(GameObject go, string what) =>
             string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
 
-        // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one.
+        // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one,
+        // else the button that shows the text among others (e.g. a card by its title).
         public string Click(string what)
         {
             var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault()
-                         ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault(); // e.g. list view items
+                         ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault() // e.g. list view items
+                         ?? Active().Where(go => go.GetComponent<Button>() != null && go.GetComponentsInChildren<Text>().Any(t => string.Equals(t.text, what, StringComparison.OrdinalIgnoreCase))).LastOrDefault();
             if (target == null) return $"nothing to click: {what}\n";
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             return "";

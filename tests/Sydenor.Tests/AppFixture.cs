@@ -70,12 +70,14 @@ namespace Sydenor.Tests
         public string Screen() => OnPlayer(p => p.Screen());
 
         // Runs frames until the active UI shows the text, for at most the given time; returns the screen.
-        public string WaitFor(string text, float seconds = 10f)
+        public string WaitFor(string text, float seconds = 10f) => WaitFor(screen => screen.Contains(text), seconds);
+
+        public string WaitFor(Func<string, bool> shown, float seconds = 10f)
         {
             return OnPlayer(p =>
             {
                 string screen = p.Screen();
-                for (float waited = 0f; !screen.Contains(text) && waited < seconds; waited += 0.2f)
+                for (float waited = 0f; !shown(screen) && waited < seconds; waited += 0.2f)
                 {
                     p.Run(0.2f);
                     screen = p.Screen();
@@ -84,13 +86,13 @@ namespace Sydenor.Tests
             });
         }
 
-        // From the login screen to the dashboard: log in, choose cycling and the road bike.
+        // From the login screen to the dashboard: log in, choose cycling and the road bike where the app asks for them.
         public void LogInToTheDashboard(string email, string password)
         {
             Execute("type Email " + email);
             Execute("type Password " + password);
             Execute("click LOG IN");
-            WaitFor("SportProfileSelectionScreen");
+            if (!WaitFor(s => s.Contains("SportProfileSelectionScreen") || s.Contains("DashboardScreenDesktop")).Contains("SportProfileSelectionScreen")) return;
             Execute("click Cycling");
             WaitFor("Road bike");
             Execute("click Road bike");

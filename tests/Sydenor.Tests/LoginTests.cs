@@ -23,7 +23,8 @@ namespace Sydenor.Tests
         [Fact]
         public void LogInWithEmailAndPasswordGoesOnToTheSportChoice()
         {
-            Assert.Equal("", LogIn("rider@sydenor.test", "Rider123!"));
+            var user = app.Server.Store.AddUser("first.login@sydenor.test", "First123!", "firstlogin"); // no sport chosen yet in this app
+            Assert.Equal("", LogIn(user.Email, "First123!"));
 
             string screen = app.WaitFor("SportProfileSelectionScreen");
             Assert.Contains("SportProfileSelectionScreen", screen);

@@ -1,7 +1,7 @@
 // Stand-in for the Unity player: does the first scene's part and no more. It builds the scene's objects (the canvas
 // object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
 // UIControllerPreloader and its serialized fields), writes config.ini with the stand-ins' loopback URLs, runs frames,
-// and carries out the typed commands: screen, click, type, key, wait, quit.
+// and carries out the typed commands: screen, click, type, key, file, wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -161,11 +161,14 @@ namespace Sydenor.Player
                     if (!Enum.TryParse(arg, true, out KeyCode key)) return $"no key {arg}\n";
                     Input.PressKey(key);
                     return Settle("");
+                case "file":
+                    SimpleFileBrowser.FileBrowser.HostSelection = arg.Length == 0 ? null : arg; // the file the user picks in the next file dialog
+                    return "";
                 case "quit":
                     Quit();
                     return "";
                 default:
-                    return $"unknown command: {parts[0]} (screen, click, type, key, wait, quit)\n";
+                    return $"unknown command: {parts[0]} (screen, click, type, key, file, wait, quit)\n";
             }
         }
 
@@ -250,7 +253,7 @@ namespace Sydenor.Player
         {
             var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault()
                          ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault() // e.g. list view items
-                         ?? Active().Where(go => go.GetComponent<Text>()?.text == what && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
+                         ?? Active().Where(go => string.Equals(go.GetComponent<Text>()?.text, what, StringComparison.OrdinalIgnoreCase) && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
             if (target == null) return $"nothing to click: {what}\n";
             ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             return "";

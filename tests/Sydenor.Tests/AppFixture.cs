@@ -72,12 +72,14 @@ namespace Sydenor.Tests
         public string Screen() => OnPlayer(p => p.Screen());
 
         // Runs frames until the active UI shows the text, for at most the given time; returns the screen.
-        public string WaitFor(string text, float seconds = 10f)
+        public string WaitFor(string text, float seconds = 10f) => WaitFor(screen => screen.Contains(text), seconds);
+
+        public string WaitFor(Func<string, bool> shown, float seconds = 10f)
         {
             return OnPlayer(p =>
             {
                 string screen = p.Screen();
-                for (float waited = 0f; !screen.Contains(text) && waited < seconds; waited += 0.2f)
+                for (float waited = 0f; !shown(screen) && waited < seconds; waited += 0.2f)
                 {
                     p.Run(0.2f);
                     screen = p.Screen();
@@ -86,28 +88,16 @@ namespace Sydenor.Tests
             });
         }
 
-        // From the login screen to the dashboard: log in, choose cycling and the road bike.
+        // From the login screen to the dashboard: log in, choose cycling and the road bike where the app asks for them.
         public void LogInToTheDashboard(string email, string password)
         {
             Execute("type Email " + email);
             Execute("type Password " + password);
             Execute("click LOG IN");
-            // the sport and the bike are asked only while the user's settings on this machine have no sport
-            bool askedForSport = OnPlayer(p =>
-            {
-                for (float waited = 0f; waited < 10f && !p.Screen().Contains("DashboardScreenDesktop"); waited += 0.2f)
-                {
-                    if (p.Screen().Contains("SportProfileSelectionScreen")) return true;
-                    p.Run(0.2f);
-                }
-                return false;
-            });
-            if (askedForSport)
-            {
-                Execute("click Cycling");
-                WaitFor("Road bike");
-                Execute("click Road bike");
-            }
+            if (!WaitFor(s => s.Contains("SportProfileSelectionScreen") || s.Contains("DashboardScreenDesktop")).Contains("SportProfileSelectionScreen")) return;
+            Execute("click Cycling");
+            WaitFor("Road bike");
+            Execute("click Road bike");
             WaitFor("DashboardScreenDesktop");
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the Unity player: does the first scene's part and no more. It builds the scene's objects (the canvas
 // object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
-// UIControllerPreloader and its serialized fields), writes config.ini with the stand-ins' loopback URLs, runs frames,
-// and carries out the typed commands: screen, click, type, key, file, wait, quit.
+// UIControllerPreloader and its serialized fields; BrazeController once the UIController is up, as the scene's objects
+// after the bootstrapper), writes config.ini with the stand-ins' loopback URLs, runs frames, and carries out the typed
+// commands: screen, click, type, key, file, page, wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -111,7 +112,11 @@ namespace Sydenor.Player
             PlayerLoop.RunFrame(dt);
             Input.EndFrame();
             Browse();
+            if (braze == null && UnityEngine.Object.FindObjectOfType<UIController>() != null)
+                braze = new GameObject("Braze").AddComponent<Sydenor.UI.WebBrowser.BrazeController>();
         }
+
+        Sydenor.UI.WebBrowser.BrazeController braze;
 
         string authorizeUrl;
         int urlsSeen;
@@ -161,6 +166,8 @@ namespace Sydenor.Player
                     if (!Enum.TryParse(arg, true, out KeyCode key)) return $"no key {arg}\n";
                     Input.PressKey(key);
                     return Settle("");
+                case "page":
+                    return Settle(Page(arg));
                 case "file":
                     SimpleFileBrowser.FileBrowser.HostSelection = arg.Length == 0 ? null : arg; // the file the user picks in the next file dialog
                     return "";
@@ -168,7 +175,7 @@ namespace Sydenor.Player
                     Quit();
                     return "";
                 default:
-                    return $"unknown command: {parts[0]} (screen, click, type, key, file, wait, quit)\n";
+                    return $"unknown command: {parts[0]} (screen, click, type, key, file, page, wait, quit)\n";
             }
         }
 
@@ -259,6 +266,19 @@ namespace Sydenor.Player
             return "";
         }
 
+        // The embedded browsers' pages: without an argument, each browser's URL and the page functions that the app called;
+        // "NAME ARG": the page calls NAME, a function that the app registered, with the text ARG (as the Braze SDK's page
+        // calls SendMessageToUnity with a message).
+        public string Page(string arg)
+        {
+            var browsers = UnityEngine.Object.FindObjectsOfType<ZenFulcrum.EmbeddedBrowser.Browser>();
+            if (arg.Length == 0)
+                return string.Concat(browsers.Select(b => $"{PathOf(b.gameObject)}: {b.Url}\n" + string.Concat(b.CalledFunctions.Select(f =>
+                    $"  {f.name}({string.Join(", ", f.args.Select(a => a.Value == null ? "null" : $"\"{a}\""))})\n"))));
+            var parts = arg.Split(new[] { ' ' }, 2);
+            return browsers.Count(b => b.HostCallRegisteredFunction(parts[0], parts.Length > 1 ? parts[1] : "")) > 0 ? "" : $"no page function: {parts[0]}\n";
+        }
+
         // Types into the active input field whose name or placeholder is the given one, then ends the edit.
         public string Type(string arg)
         {
@@ -297,6 +317,7 @@ namespace Sydenor.Player
             {
                 apiServer = Sydenor.Server.ApiServer.Start(Sydenor.Server.ApiServer.DefaultUrl, null, Path.Combine(data, "server-state.json"));
                 timeServer = Sydenor.Server.TimeServer.Start(new Uri(apiServer.Url).Port);
+                apiServer.Store.IsIssuedStoreReceipt = UnityEngine.Purchasing.StandardPurchasingModule.IsIssuedReceipt;
                 server = apiServer.Url;
             }
             var player = new Player();

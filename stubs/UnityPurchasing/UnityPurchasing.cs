@@ -3,6 +3,8 @@
 // unless a test has called StandardPurchasingModule.TestOnlyApprovePurchases(true): then the product gets a test receipt
 // and goes through ProcessPurchase, staying pending until ConfirmPendingPurchase if the listener says so.
 // Restoring re-delivers only such test purchases and answers false when there is nothing to restore.
+// The store's own record of what it issued (StandardPurchasingModule.IsIssuedReceipt) is what a server stand-in checks a
+// receipt against.
 // Callbacks come at once, on the caller's thread.
 using System;
 using System.Collections;
@@ -164,6 +166,19 @@ namespace UnityEngine.Purchasing
         public static void TestOnlyApprovePurchases(bool approve) => purchasesApproved = approve;
 
         internal static bool PurchasesApproved => purchasesApproved;
+
+        static readonly HashSet<string> issuedReceipts = new HashSet<string>();
+
+        // Whether this store issued the receipt: an App Store receipt, or a Google Play purchase token.
+        public static bool IsIssuedReceipt(string receipt)
+        {
+            lock (issuedReceipts) return receipt != null && issuedReceipts.Contains(receipt);
+        }
+
+        internal static void Issued(string receipt)
+        {
+            lock (issuedReceipts) issuedReceipts.Add(receipt);
+        }
     }
 
     public class ConfigurationBuilder
@@ -281,6 +296,7 @@ namespace UnityEngine.Purchasing
                 payload = JsonConvert.SerializeObject(new Dictionary<string, string> { ["json"] = json, ["signature"] = "" });
             }
             else payload = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("TEST RECEIPT " + product.transactionID));
+            StandardPurchasingModule.Issued(StoreName == GooglePlay.Name ? product.transactionID : payload);
             product.receipt = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 ["Store"] = StoreName,

@@ -17,6 +17,7 @@ using Sydenor.Backend.Route;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.TrainingPeaks;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Subscription.Store;
 using Sydenor.Backend.Workout;
 
 namespace Sydenor.Backend.Login
@@ -71,6 +72,11 @@ namespace Sydenor.Backend.Login
             Add(new EventManager(userId));
             Add(new OnlineRaceManager(userId));
             Add(new TrainingPeaksManager(userId));
+            if (IapSubscriptionManager.IsCurrentPlatformSupported)
+            {
+                // elsewhere the dashboard offers the web page of the licence
+                Add(new IapSubscriptionManager(userManager));
+            }
 
             var userDeviceSetsDao = new UserDeviceSetsDao(userId);
             Add(userDeviceSetsDao);

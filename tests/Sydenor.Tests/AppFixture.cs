@@ -26,6 +26,7 @@ namespace Sydenor.Tests
             Directory.CreateDirectory(DataRoot);
             Server = ApiServer.Start($"http://127.0.0.1:{FreePort()}/", null, null);
             TimeServer = TimeServer.Start(new Uri(Server.Url).Port);
+            Server.Store.IsIssuedStoreReceipt = UnityEngine.Purchasing.StandardPurchasingModule.IsIssuedReceipt;
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "Player main thread" };
             mainThread.Start();
             OnPlayer(p =>
@@ -99,6 +100,15 @@ namespace Sydenor.Tests
             WaitFor("Road bike");
             Execute("click Road bike");
             WaitFor("DashboardScreenDesktop");
+        }
+
+        // A new account (no subscription), logged in on the shared app: cycling on a road bike, on the dashboard.
+        public Server.User LogInAsANewUser()
+        {
+            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var user = Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
+            LogInToTheDashboard(user.Email, "Secret123!");
+            return user;
         }
 
         // The player program itself, started on the given data folder with the commands as its input; returns what it printed.

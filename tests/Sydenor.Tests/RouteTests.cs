@@ -24,14 +24,7 @@ namespace Sydenor.Tests
             app.LogOut();
         }
 
-        // A new account, logged in on the shared app: cycling on a road bike, on the dashboard.
-        Server.User LogInAsANewUser()
-        {
-            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
-            app.LogInToTheDashboard(user.Email, "Secret123!");
-            return user;
-        }
+        Server.User LogInAsANewUser() => app.LogInAsANewUser();
 
         static string[] Names(string screen, string label) =>
             Regex.Matches(screen, label + ": Text \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();

@@ -59,12 +59,14 @@ namespace Sydenor.Player
         }
 
         // The override file that AppConfig reads after the build's settings: every URL points at this machine, the NTP
-        // server at the time server stand-in, which listens on UDP 127.0.0.1 at the API server's port.
+        // server at the time server stand-in, which listens on UDP 127.0.0.1 at the API server's port. Other settings
+        // already in the file (e.g. ShowDebugBar = true) are kept.
         static void WriteConfig(string serverUrl)
         {
-            string dir = Application.persistentDataPath;
+            string file = Path.Combine(Application.persistentDataPath, "config.ini");
             string server = serverUrl.TrimEnd('/');
-            File.WriteAllText(Path.Combine(dir, "config.ini"), string.Join("\n",
+            var lines = new List<string>
+            {
                 "; written by the player stand-in: the API server stand-in on this machine",
                 $"ApiUrl = {server}/",
                 $"ApiGatewayUrl = {server}/gateway",
@@ -75,7 +77,11 @@ namespace Sydenor.Player
                 $"TranslationDataUrl = {server}/ar-translations",
                 $"UpdaterUrl = {server}/update/ar_mac_update.txt",
                 $"NtpServer = 127.0.0.1:{new Uri(serverUrl).Port}",
-                "") + "\n");
+            };
+            string Key(string line) => line.Split('=')[0].Trim();
+            if (File.Exists(file))
+                lines.AddRange(File.ReadAllLines(file).Where(l => l.Contains('=') && !l.TrimStart().StartsWith(";") && lines.All(w => Key(w) != Key(l))));
+            File.WriteAllText(file, string.Join("\n", lines) + "\n");
         }
 
         static T Child<T>(GameObject parent, string name) where T : Component
@@ -244,8 +250,10 @@ namespace Sydenor.Player
 
         static string Label(GameObject go) => string.Join(" ", go.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)));
 
+        // By its name, the end of its path (e.g. UIView/UIColorPickerItem, an item of an open palette) or the text it shows.
         static bool Matches(GameObject go, string what) =>
-            string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
+            string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || what.Contains('/') && PathOf(go).EndsWith("/" + what, StringComparison.OrdinalIgnoreCase)
+            || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
 
         // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one;
         // else a text shown inside a click handler (a list item's line), the click going up to the handler as in Unity.
@@ -259,18 +267,19 @@ namespace Sydenor.Player
             return "";
         }
 
-        // Types into the active input field whose name or placeholder is the given one, then ends the edit.
+        // Types into the active input field whose name or placeholder is the given one (no text empties it), then ends the edit.
         public string Type(string arg)
         {
             var fields = Active().Select(go => go.GetComponent<InputField>()).Where(f => f != null).ToList();
+            arg += " ";
             var field = fields.Where(f => arg.StartsWith(f.gameObject.name + " ", StringComparison.OrdinalIgnoreCase)
                                           || f.placeholder is Text p && p.text.Length > 0 && arg.StartsWith(p.text + " ", StringComparison.OrdinalIgnoreCase))
                               .OrderByDescending(f => Math.Max(f.gameObject.name.Length, (f.placeholder as Text)?.text.Length ?? 0))
                               .ThenByDescending(f => EventSystem.current.currentSelectedGameObject == f.gameObject).FirstOrDefault(); // the focused one of same-named fields
-            if (field == null) return $"no input field for: {arg}\n";
+            if (field == null) return $"no input field for: {arg.TrimEnd()}\n";
             string name = arg.StartsWith(field.gameObject.name + " ", StringComparison.OrdinalIgnoreCase) ? field.gameObject.name : ((Text)field.placeholder).text;
             EventSystem.current.SetSelectedGameObject(field.gameObject);
-            field.text = arg.Substring(name.Length + 1);
+            field.text = arg.Length > name.Length + 1 ? arg.Substring(name.Length + 1, arg.Length - name.Length - 2) : "";
             EventSystem.current.SetSelectedGameObject(null);
             return "";
         }

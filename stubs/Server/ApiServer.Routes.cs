@@ -58,7 +58,7 @@ namespace Sydenor.Server
                 info[key] = route[key]?.DeepClone();
             info["favourite"] = u != null && Store.IsFavouriteRoute(u.Id, id);
             info["multilap"] = (bool?)route["multilap"] ?? false;
-            info["videoset"] = new JsonArray();
+            info["videoset"] = VideoSet(route);
             if (route["arfileurl"] != null) info["arfileurl"] = Cdn(route["arfileurl"].ToString());
             return info;
         }
@@ -90,7 +90,7 @@ namespace Sydenor.Server
             {
                 ["latitude"] = p[0].DeepClone(), ["longitude"] = p[1].DeepClone(), ["distance"] = distances[i].DeepClone(), ["altitude"] = p[2].DeepClone(),
             }).ToArray());
-            detail["videopoints"] = new JsonArray();
+            detail["videopoints"] = VideoPoints(route);
             detail["pois"] = new JsonArray(Splits(route).Select(s => (JsonNode)new JsonObject { ["name"] = s.Name, ["distance"] = s.Distance, ["issplit"] = true }).ToArray());
             var records = Store.RouteRecords((int)route["id"]);
             detail["record"] = records.Count == 0 ? 0 : records.Min(x => (long)x["duration"]);

@@ -92,7 +92,7 @@ namespace Sydenor.Server
 
         sealed class Request
         {
-            public string Method, Path, Bearer;
+            public string Method, Path, Bearer, Range;
             public NameValueCollection Params = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
             public JsonNode Json;
             public string this[string key] => Params[key];
@@ -105,6 +105,8 @@ namespace Sydenor.Server
             public string Location;
             public byte[] File;
             public bool Slow;
+            public string ContentRange;
+            public int BreakAt = -1;
         }
 
         static Reply Ok(JsonNode body) => new Reply { Body = body };
@@ -135,6 +137,7 @@ namespace Sydenor.Server
                 var res = ctx.Response;
                 res.StatusCode = reply.Status;
                 if (reply.Location != null) res.RedirectLocation = reply.Location;
+                if (reply.ContentRange != null) res.AddHeader("Content-Range", reply.ContentRange);
                 if (reply.File != null && req.Method != "HEAD")
                 {
                     res.ContentType = "application/octet-stream";
@@ -142,6 +145,7 @@ namespace Sydenor.Server
                     for (int at = 0; at < reply.File.Length; at += 4096)
                     {
                         if (reply.Slow && at > 0) System.Threading.Thread.Sleep(100); // a slow line: 40 KB/s, so that a download shows its progress
+                        if (reply.BreakAt >= 0 && at >= reply.BreakAt) { res.Abort(); return; } // a broken line
                         res.OutputStream.Write(reply.File, at, Math.Min(4096, reply.File.Length - at));
                     }
                 }
@@ -167,6 +171,7 @@ namespace Sydenor.Server
             req.Params.Add(HttpUtility.ParseQueryString(r.Url.Query));
             string auth = r.Headers["Authorization"];
             if (auth != null && auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) req.Bearer = auth.Substring(7).Trim();
+            req.Range = r.Headers["Range"];
             if (!r.HasEntityBody) return;
             string body;
             using (var reader = new StreamReader(r.InputStream, r.ContentEncoding ?? Encoding.UTF8)) body = reader.ReadToEnd();
@@ -206,7 +211,7 @@ namespace Sydenor.Server
                 case "POST features": return Features(r);
                 case "GET localization-resources": return Ok(Store.Translations());
             }
-            var area = RouteContent(r, path) ?? WorkoutContent(r, path);
+            var area = RouteContent(r, path) ?? WorkoutContent(r, path) ?? Media(r, path);
             if (area != null) return area;
             if (path == "ga" || path.StartsWith("ga/"))
             {

@@ -317,11 +317,38 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
+    // An asset bundle of the stand-in is a zip archive: each image entry (.png, .jpg) is a texture named after the entry
+    // (without its extension), holding the image's bytes. A file that is not such an archive does not load (null).
     public sealed class AssetBundle : Object
     {
-        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null;
-        public static AssetBundle LoadFromMemory(byte[] binary) => binary != null && binary.Length > 0 ? new AssetBundle() : null;
-        public Object[] LoadAllAssets() => new Object[0];
+        readonly List<Object> assets = new List<Object>();
+
+        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? Load(File.ReadAllBytes(path), Path.GetFileName(path)) : null;
+        public static AssetBundle LoadFromMemory(byte[] binary) => binary != null && binary.Length > 0 ? Load(binary, "memory") : null;
+
+        static AssetBundle Load(byte[] bytes, string bundleName)
+        {
+            var bundle = new AssetBundle { name = bundleName };
+            try
+            {
+                using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(bytes), System.IO.Compression.ZipArchiveMode.Read);
+                foreach (var entry in zip.Entries.Where(e => e.Name.EndsWith(".png", StringComparison.OrdinalIgnoreCase) || e.Name.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)))
+                {
+                    using var data = new MemoryStream();
+                    using (var s = entry.Open()) s.CopyTo(data);
+                    var texture = new Texture2D(4, 4) { name = Path.GetFileNameWithoutExtension(entry.Name) };
+                    texture.LoadImage(data.ToArray());
+                    bundle.assets.Add(texture);
+                }
+            }
+            catch (InvalidDataException)
+            {
+                return null;
+            }
+            return bundle;
+        }
+
+        public Object[] LoadAllAssets() => assets.ToArray();
         public T LoadAsset<T>(string name) where T : Object => Resources.Placeholder(typeof(T), name) as T;
         public Object LoadAsset(string name, Type type) => Resources.Placeholder(type, name);
         public string[] GetAllAssetNames() => new string[0];

@@ -1,7 +1,8 @@
 // Stand-in for Mapbox's map component (AbstractMap) with its layers, tile provider and visualizer. It keeps the options it
 // is given, places the map on the Web Mercator plane around its center, and makes one tile object per tile the provider
 // asks for. Tile data comes only from the registered caches (no network): a tile's raster or height data settles one
-// frame after the tile is made, Loaded if a cache holds it, Error otherwise. No terrain is decoded: elevations are 0.
+// frame after the tile is made, Loaded if a cache holds it, Error otherwise. No terrain is decoded: elevations are 0; a
+// tile with colliders on has a flat MeshCollider of its size.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,7 +136,17 @@ namespace Mapbox.Unity.Map
             tile.Material = tileMaterial;
             tile.RasterDataState = string.IsNullOrEmpty(ImageLayer.LayerSource) ? TilePropertyState.None : TilePropertyState.Loading;
             tile.HeightDataState = Terrain.ElevationType == ElevationLayerType.FlatTerrain ? TilePropertyState.None : TilePropertyState.Loading;
+            if (Terrain.Collider) go.AddComponent<MeshCollider>().sharedMesh = FlatTileMesh();
             return tile;
+        }
+
+        // A tile's ground: a flat square of the tile's size around its centre (elevations are 0).
+        static Mesh FlatTileMesh()
+        {
+            const float h = UnityTileSize / 2;
+            var mesh = new Mesh { vertices = new[] { new Vector3(-h, 0, -h), new Vector3(h, 0, -h), new Vector3(-h, 0, h), new Vector3(h, 0, h) }, triangles = new[] { 0, 2, 1, 1, 2, 3 } };
+            mesh.RecalculateBounds();
+            return mesh;
         }
 
         void Update()

@@ -2,7 +2,8 @@
 // for the stand-in, of the size the seed gives, that no player decodes; a Range request is answered from its offset, on a
 // slow line so that a download shows its progress), the AR file of an AR route (ARData as gzip JSON, made from the route's
 // points: one camera position and rotation per video frame along the trajectory, from the video points; a panorama), and
-// the AssetBundle stand-in's bundles (zip archives of images): a panorama, and the jersey textures (jersey, helm, bike).
+// the AssetBundle stand-in's bundles (zip archives of images): a panorama, and the jersey textures (jersey, helm, bike) that
+// the client asks for with its model and platform (texture_male_osx).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -40,7 +41,7 @@ namespace Sydenor.Server
                 var video = (route["videos"]?.AsArray() ?? new JsonArray()).FirstOrDefault(v => VideoPath(route, v) == m.Groups[2].Value);
                 return video == null ? null : VideoFile(r, (long)video["size"]);
             }
-            m = Regex.Match(path, @"^cdn/jerseys/(\d+)/texture$");
+            m = Regex.Match(path, @"^cdn/jerseys/(\d+)/texture(_[a-z]+)*$");
             if (m.Success) return new Reply { File = Bundle("jersey", "helm", "bike") };
             return null;
         }

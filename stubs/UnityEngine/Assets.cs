@@ -430,8 +430,8 @@ namespace UnityEngine
             return null;
         }
 
-        // A prefab is an empty GameObject outside the scene (with the asked component; a model's has its MeshRenderer), which
-        // Instantiate copies into it.
+        // A prefab is an empty GameObject outside the scene (with the asked component; a model's has its MeshRenderer with a
+        // material), which Instantiate copies into it.
         static GameObject Prefab(string path, Type component)
         {
             if (!prefabs.TryGetValue(path, out var go) || go == null)
@@ -440,7 +440,11 @@ namespace UnityEngine
                 go.MakeAsset();
                 prefabs[path] = go;
             }
-            if (component != null && go.GetComponent(component) == null) go.AddComponent(component);
+            if (component != null && go.GetComponent(component) == null)
+            {
+                var added = go.AddComponent(component);
+                if (added is Renderer renderer) renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = go.name };
+            }
             return go;
         }
     }

@@ -9,11 +9,28 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] materialsField = new Material[0];
+        bool materialInstanced;
 
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled;
-        public Material material { get => materialsField.Length > 0 ? materialsField[0] : null; set => materialsField = new[] { value }; }
-        public Material sharedMaterial { get => material; set => material = value; }
+
+        // As in Unity, the first use of material gives the renderer its own copy of the shared material.
+        public Material material
+        {
+            get
+            {
+                if (!materialInstanced && materialsField.Length > 0 && materialsField[0] != null)
+                {
+                    materialsField = (Material[])materialsField.Clone();
+                    materialsField[0] = new Material(materialsField[0]);
+                    materialInstanced = true;
+                }
+                return materialsField.Length > 0 ? materialsField[0] : null;
+            }
+            set { materialsField = new[] { value }; materialInstanced = true; }
+        }
+
+        public Material sharedMaterial { get => materialsField.Length > 0 ? materialsField[0] : null; set { materialsField = new[] { value }; materialInstanced = false; } }
         public Material[] materials { get => materialsField; set => materialsField = value ?? new Material[0]; }
         public Material[] sharedMaterials { get => materials; set => materials = value; }
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
@@ -140,7 +157,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.one);
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.one);
     }
 
     public class BoxCollider : Collider
@@ -157,6 +174,20 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+
+        // The world bounds of the mesh's bounds (placed, scaled and turned with the object).
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sharedMesh == null) return base.bounds;
+                Bounds local = sharedMesh.bounds;
+                var world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+                for (int i = 1; i < 8; i++)
+                    world.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z)));
+                return world;
+            }
+        }
     }
 
     public struct Ray

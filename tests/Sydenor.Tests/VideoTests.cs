@@ -64,7 +64,7 @@ namespace Sydenor.Tests
             Assert.Contains("No videos downloaded.", app.WaitFor("No videos downloaded."));
             Assert.False(File.Exists(VideoFile));
 
-            app.Execute("key Escape");
+            app.Execute("click CloseButton");
             app.WaitFor("DownloadButton");
             app.Execute("click DownloadButton");
             OpenTheVideoManager();

@@ -1,3 +1,7 @@
+using PeldaRia.AR;
+using Sydenor.Backend.User;
+using UnityEngine;
+
 namespace Sydenor.UI.Common.Models
 {
     /// <summary>
@@ -5,5 +9,9 @@ namespace Sydenor.UI.Common.Models
     /// </summary>
     public abstract class RunnerModelView : BaseModelView
     {
+        protected override GameObject GetCharacterPrefab(UserGender gender)
+        {
+            return gender == UserGender.Female ? ARModelLoader.GetRunnerFemaleTrainingPrefab() : ARModelLoader.GetRunnerMaleTrainingPrefab();
+        }
     }
 }

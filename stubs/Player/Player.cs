@@ -1,7 +1,7 @@
 // Stand-in for the Unity player: does the first scene's part and no more. It builds the scene's objects (the canvas
 // object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
 // UIControllerPreloader and its serialized fields), writes config.ini with the stand-ins' loopback URLs, runs frames,
-// and carries out the typed commands: screen, click, type, key, file, wait, quit.
+// and carries out the typed commands: screen, click, type, key, file, ble (the Bluetooth stand-in), wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -34,6 +34,7 @@ namespace Sydenor.Player
             authorizeUrl = serverUrl.TrimEnd('/') + "/oauth2/authorize";
             WriteConfig(serverUrl);
             PlayerLoop.Initialize();
+            Sydenor.Devices.BlePlugin.Register(); // the OSXBLEPlugin stand-in's handlers
 
             var eventSystem = new GameObject("EventSystem");
             eventSystem.AddComponent<EventSystem>();
@@ -164,11 +165,13 @@ namespace Sydenor.Player
                 case "file":
                     SimpleFileBrowser.FileBrowser.HostSelection = arg.Length == 0 ? null : arg; // the file the user picks in the next file dialog
                     return "";
+                case "ble":
+                    return Settle(Sydenor.Devices.BlePlugin.Command(arg));
                 case "quit":
                     Quit();
                     return "";
                 default:
-                    return $"unknown command: {parts[0]} (screen, click, type, key, file, wait, quit)\n";
+                    return $"unknown command: {parts[0]} (screen, click, type, key, file, ble, wait, quit)\n";
             }
         }
 
@@ -245,7 +248,8 @@ namespace Sydenor.Player
         static string Label(GameObject go) => string.Join(" ", go.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)));
 
         static bool Matches(GameObject go, string what) =>
-            string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
+            string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase)
+            || what.Contains('/') && PathOf(go).EndsWith("/" + what, StringComparison.OrdinalIgnoreCase); // the end of its path, e.g. powerSourceView/ChangeButton
 
         // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one;
         // else a text shown inside a click handler (a list item's line), the click going up to the handler as in Unity.

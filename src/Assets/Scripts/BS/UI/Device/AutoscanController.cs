@@ -15,7 +15,7 @@ namespace Sydenor.Backend.Device.Autoscan
 {
     /// <summary>
     /// Scans for devices and connects the first suitable one for each empty source of the bike device set
-    /// (trainer and power first). Calls the completion action when the set is complete or the scan times out.
+    /// (trainer and power first), one after the other. Calls the completion action when the set is complete or the scan times out.
     /// </summary>
     public class AutoscanController : IHandle<DeviceDiscoveredMessage>, IHandle<DeviceConnectionStatusChangedMessage>, IDisposable
     {
@@ -62,7 +62,8 @@ namespace Sydenor.Backend.Device.Autoscan
         public void Handle(DeviceDiscoveredMessage message)
         {
             var deviceSet = deviceSetManager.BikeDeviceSet;
-            if (finished || deviceSet == null)
+            // one device at a time: setting a source releases the devices that the set does not hold
+            if (finished || deviceSet == null || pendingDevices.Count > 0)
             {
                 return;
             }

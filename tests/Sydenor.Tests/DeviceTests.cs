@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Sydenor.Tests
+{
+    // The rider's Bluetooth sensors through the OSXBLEPlugin stand-in: its simulated trainer ("Smart Trainer 4217"),
+    // heart-rate strap ("HRM Strap 3051"), speed and cadence sensor and footpod, driven by the player's ble command.
+    [Collection("app")]
+    public class DeviceTests
+    {
+        const string Trainer = "Smart Trainer 4217", Strap = "HRM Strap 3051";
+        const string LogIn = "type Email {0}\ntype Password Secret123!\nclick LOG IN\nwait 3\nclick Cycling\nwait 1\nclick Road bike\nwait 3\n";
+
+        readonly AppFixture app;
+
+        public DeviceTests(AppFixture app)
+        {
+            this.app = app;
+            app.LogOut();
+        }
+
+        string NewUser()
+        {
+            string name = "d" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            return app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name).Email;
+        }
+
+        // Connect with nothing paired runs the autoscan, which pairs the trainer and the strap, then shows them.
+        string AutoscanAsANewUser()
+        {
+            app.LogInToTheDashboard(NewUser(), "Secret123!");
+            app.Execute("click Connect");
+            return app.WaitFor(s => s.Contains("heartRateSourceView/NameLabel: Text \"" + Strap) && s.Contains("powerSourceView/ConnectionStatusLabel: Text \"Connected"));
+        }
+
+        [Fact]
+        public void TheScanListsTheSensorsWithTheirSignalAndThePairedOnesStayAcrossARestart()
+        {
+            string dataDir = Path.Combine(app.DataRoot, "devices-" + Guid.NewGuid().ToString("N"));
+            // with the radio off, Connect's autoscan finds nothing and leaves the user on the paired devices
+            string first = app.RunPlayer(dataDir, "ble off\n" + string.Format(LogIn, NewUser()) + "click Connect\nwait 1\nble on\nwait 1\n" +
+                                                  "click powerSourceView/ChangeButton\nwait 3\nscreen\nclick " + Trainer + "\nwait 3\nclick CloseButton\nwait 1\n" +
+                                                  "click heartRateSourceView/ChangeButton\nwait 3\nclick " + Strap + "\nwait 3\nclick CloseButton\nwait 1\nquit\n");
+            Assert.Contains("ScannedDeviceItemView[0]/nameLabel: Text \"" + Trainer + "\"", first);
+            Assert.Contains("ScannedDeviceItemView[0]/signalImageView/UIImage: Image \"signal-", first);
+
+            // the ble command's state line parts the two screens
+            string second = app.RunPlayer(dataDir, "wait 3\nclick CurrentValuesViewCycling\nwait 3\nscreen\nble\n" +
+                                                   "click heartRateSourceView/ChangeButton\nwait 2\nclick Disconnect\nwait 1\nclick CloseButton\nwait 1\nscreen\nquit\n");
+            int unpaired = second.IndexOf("ble BLEStatePowerOn", StringComparison.Ordinal);
+            string paired = second.Substring(0, unpaired), after = second.Substring(unpaired);
+            Assert.Contains("powerSourceView/NameLabel: Text \"" + Trainer + "\"", paired);
+            Assert.Contains("controllableSourceView/NameLabel: Text \"" + Trainer + "\"", paired);
+            Assert.Contains("heartRateSourceView/NameLabel: Text \"" + Strap + "\"", paired);
+            // unpaired, the strap's heart rate is gone from the dashboard, the trainer's power is there
+            Assert.Contains("CurrentValuesViewCycling/powerLabel: Text", after);
+            Assert.DoesNotContain("CurrentValuesViewCycling/heartRateLabel", after);
+        }
+
+        [Fact]
+        public void TheDashboardShowsTheRidersPowerCadenceAndHeartRateFromTheSensors()
+        {
+            AutoscanAsANewUser();
+            app.Execute("ble power 200");
+            app.Execute("ble cadence 85");
+            app.Execute("ble heartrate 140");
+            app.Execute("click CloseButton");
+            string dashboard = app.WaitFor(s => s.Contains("powerLabel: Text \"200\"") && s.Contains("heartRateLabel: Text \"140\""));
+            Assert.Contains("CurrentValuesViewCycling/powerLabel: Text \"200\"", dashboard);
+            Assert.Contains("CurrentValuesViewCycling/cadenceLabel: Text \"85\"", dashboard);
+            Assert.Contains("CurrentValuesViewCycling/heartRateLabel: Text \"140\"", dashboard);
+
+            app.Execute("ble power 260");
+            Assert.Contains("CurrentValuesViewCycling/powerLabel: Text \"260\"", app.WaitFor("powerLabel: Text \"260\""));
+        }
+
+        [Fact]
+        public void WithBluetoothOffConnectSaysSo()
+        {
+            app.LogInToTheDashboard(NewUser(), "Secret123!");
+            app.Execute("ble off");
+            try
+            {
+                app.Execute("click Connect");
+                Assert.Contains("MessageLabel: Text \"Bluetooth is turned off.\"", app.WaitFor("Bluetooth is turned off."));
+            }
+            finally
+            {
+                app.Execute("ble on");
+            }
+        }
+
+        [Fact]
+        public void ASensorThatGoesOutOfRangeIsShownDisconnectedAndReconnectsWhenBack()
+        {
+            AutoscanAsANewUser();
+            app.Execute("ble away " + Strap);
+            try
+            {
+                string away = app.WaitFor(s => !s.Contains("heartRateSourceView/ConnectionStatusLabel: Text \"Connected\""));
+                Assert.Contains("heartRateSourceView/NameLabel: Text \"" + Strap + "\"", away);
+                Assert.DoesNotContain("heartRateSourceView/ConnectionStatusLabel: Text \"Connected\"", away);
+            }
+            finally
+            {
+                app.Execute("ble back " + Strap);
+            }
+            Assert.Contains("heartRateSourceView/ConnectionStatusLabel: Text \"Connected\"", app.WaitFor("heartRateSourceView/ConnectionStatusLabel: Text \"Connected\""));
+        }
+    }
+}

@@ -76,6 +76,33 @@ namespace Sydenor.Tests
         }
 
         [Fact]
+        public void AClassicTrainerFromTheCatalogueGivesThePowerOfItsCurveAtTheSpeedSensorsSpeed()
+        {
+            app.LogInToTheDashboard(NewUser(), "Secret123!");
+            app.Execute("ble off"); // no autoscan pairing: the trainer stays off the set
+            app.Execute("click Connect");
+            app.WaitFor("CyclingPairedDevicesScreenDesktop");
+            app.Execute("ble on");
+            app.Execute("ble speed 20");
+            app.Execute("click speedSourceView/ChangeButton");
+            app.WaitFor("Kinetic");
+            app.Execute("click Kinetic");
+            app.Execute("click Fluid 2");
+            app.WaitFor("700 x 23C");
+            app.Execute("click 700 x 23C");
+            app.Execute("click CONTINUE");
+            app.WaitFor("nameLabel: Text \"Speed Cadence 7730\"");
+            app.Execute("click Speed Cadence 7730");
+            app.WaitFor("SelectedDeviceView/NameLabel: Text \"Speed Cadence 7730\"");
+            app.Execute("click CloseButton");
+            app.Execute("click CloseButton");
+            // Kinetic Fluid 2 in the server's catalogue: 5.24482 v + 0.019168 v^3 W at v km/h
+            string dashboard = app.WaitFor("powerLabel: Text \"258\"");
+            Assert.Contains("CurrentValuesViewCycling/powerLabel: Text \"258\"", dashboard);
+            Assert.Contains("CurrentValuesViewCycling/speedLabel: Text \"20.0\"", dashboard);
+        }
+
+        [Fact]
         public void WithBluetoothOffConnectSaysSo()
         {
             app.LogInToTheDashboard(NewUser(), "Secret123!");

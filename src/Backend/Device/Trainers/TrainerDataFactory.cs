@@ -17,7 +17,7 @@ namespace Sydenor.Backend.Device.Trainers
             {
                 TrainerId = json.GetInt("id"),
                 Name = json.GetString("name"),
-                PowerCurve = json.GetJsonArray("powercurve").ParseList(JsonConvertor.ParseDouble).ToArray(),
+                PowerCurve = JsonConvertor.ParseList<object, double>(json.GetJsonArray("powercurve"), JsonConvertor.ParseDouble).ToArray(),
                 ResistanceLevel = json.GetString("resistancelevel"),
                 Class = json.GetString("trainerclass"),
                 Brand = json.GetString("brand"),

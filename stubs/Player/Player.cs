@@ -2,7 +2,7 @@
 // object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
 // UIControllerPreloader and its serialized fields; BrazeController once the UIController is up, as the scene's objects
 // after the bootstrapper), writes config.ini with the stand-ins' loopback URLs, runs frames, and carries out the typed
-// commands: screen, click, type, key, file, page, wait, quit.
+// commands: screen, click, type, key, file, page, ble (the Bluetooth stand-in), wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -35,6 +35,7 @@ namespace Sydenor.Player
             authorizeUrl = serverUrl.TrimEnd('/') + "/oauth2/authorize";
             WriteConfig(serverUrl);
             PlayerLoop.Initialize();
+            Sydenor.Devices.BlePlugin.Register(); // the OSXBLEPlugin stand-in's handlers
 
             var eventSystem = new GameObject("EventSystem");
             eventSystem.AddComponent<EventSystem>();
@@ -177,11 +178,13 @@ namespace Sydenor.Player
                 case "file":
                     SimpleFileBrowser.FileBrowser.HostSelection = arg.Length == 0 ? null : arg; // the file the user picks in the next file dialog
                     return "";
+                case "ble":
+                    return Settle(Sydenor.Devices.BlePlugin.Command(arg));
                 case "quit":
                     Quit();
                     return "";
                 default:
-                    return $"unknown command: {parts[0]} (screen, click, type, key, file, page, wait, quit)\n";
+                    return $"unknown command: {parts[0]} (screen, click, type, key, file, page, ble, wait, quit)\n";
             }
         }
 

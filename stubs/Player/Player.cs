@@ -253,6 +253,7 @@ namespace Sydenor.Player
         {
             var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault()
                          ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault() // e.g. list view items
+                         ?? Active().Where(go => Matches(go, what)).Select(go => go.GetComponentInChildren<Button>()?.gameObject).LastOrDefault(b => b != null) // e.g. a menu item: its button beside its label
                          ?? Active().Where(go => string.Equals(go.GetComponent<Text>()?.text, what, StringComparison.OrdinalIgnoreCase) && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
             if (target == null) return $"nothing to click: {what}\n";
             ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);

@@ -206,7 +206,7 @@ namespace Sydenor.Server
                 case "POST features": return Features(r);
                 case "GET localization-resources": return Ok(Store.Translations());
             }
-            var area = RouteContent(r, path) ?? WorkoutContent(r, path);
+            var area = RouteContent(r, path) ?? WorkoutContent(r, path) ?? Activities(r, path);
             if (area != null) return area;
             if (path == "ga" || path.StartsWith("ga/"))
             {

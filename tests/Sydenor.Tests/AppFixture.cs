@@ -111,8 +111,9 @@ namespace Sydenor.Tests
             return user;
         }
 
-        // The player program itself, started on the given data folder with the commands as its input; returns what it printed.
-        public string RunPlayer(string dataDir, string commands, string server = null)
+        // The player program itself, started on the given data folder with the commands as its input; returns what it printed
+        // (its log, on standard error, goes to log if given).
+        public string RunPlayer(string dataDir, string commands, string server = null, System.Text.StringBuilder log = null)
         {
             var start = new ProcessStartInfo("dotnet", $"\"{typeof(Player.Player).Assembly.Location}\" --server {server ?? Server.Url} --data \"{dataDir}\"")
             {
@@ -122,7 +123,7 @@ namespace Sydenor.Tests
                 UseShellExecute = false
             };
             using var process = Process.Start(start);
-            process.ErrorDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => log?.AppendLine(e.Data);
             process.BeginErrorReadLine();
             process.StandardInput.Write(commands);
             process.StandardInput.Close();

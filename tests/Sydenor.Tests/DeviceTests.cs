@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -32,6 +33,18 @@ namespace Sydenor.Tests
             app.LogInToTheDashboard(NewUser(), "Secret123!");
             app.Execute("click Connect");
             return app.WaitFor(s => s.Contains("heartRateSourceView/NameLabel: Text \"" + Strap) && s.Contains("powerSourceView/ConnectionStatusLabel: Text \"Connected"));
+        }
+
+        // A player started with the settings in its config.ini: a new user's autoscan pairs the trainer, whose debug screen
+        // (shown with DebugBleAdapter = true) is opened with the rider pedalling at 85 rpm; then the commands.
+        string OnTheTrainersDebugScreen(string settings, string commands, StringBuilder log = null)
+        {
+            string dataDir = Path.Combine(app.DataRoot, "devices-" + Guid.NewGuid().ToString("N"));
+            string appDir = Path.Combine(dataDir, UnityEngine.Application.companyName, UnityEngine.Application.productName);
+            Directory.CreateDirectory(appDir);
+            File.WriteAllText(Path.Combine(appDir, "config.ini"), settings);
+            return app.RunPlayer(dataDir, "ble cadence 85\n" + string.Format(LogIn, NewUser()) + "click Connect\nwait 8\n" +
+                                          "click controllableSourceView/ChangeButton\nwait 2\nclick DebugButton\nwait 3\n" + commands + "quit\n", null, log);
         }
 
         [Fact]
@@ -100,6 +113,34 @@ namespace Sydenor.Tests
             string dashboard = app.WaitFor("powerLabel: Text \"258\"");
             Assert.Contains("CurrentValuesViewCycling/powerLabel: Text \"258\"", dashboard);
             Assert.Contains("CurrentValuesViewCycling/speedLabel: Text \"20.0\"", dashboard);
+        }
+
+        // The debug screen sets the trainer's target power through ResistanceController: 100 W at the start, +10 W.
+        [Fact]
+        public void TheDeviceDebugScreenShowsTheTrainersValuesAndSetsItsTargetPower()
+        {
+            string output = OnTheTrainersDebugScreen("DebugBleAdapter = true\n", "screen\nclick +10 W\nwait 3\nscreen\n");
+            Assert.Contains("DebugScreen/deviceInfoLabel: Text \"" + Trainer + "\nStatus: Connected\n", output);
+            Assert.Contains("\nCadence: 85\"", output);
+            Assert.Contains("DebugScreen/targetPowerLabel: Text \"100 W\"", output);
+            Assert.Contains("DebugScreen/currentPowerLabel: Text \"100 W\"", output);
+            Assert.Contains("DebugScreen/currentPowerLabel: Text \"110 W\"", output);
+        }
+
+        // A target power that the muted trainer never answers expires after the command timeout (3 s) and is sent again,
+        // which the trainer applies once it answers.
+        [Fact]
+        public void ATargetPowerTheTrainerDoesNotAnswerExpiresAndIsSentAgain()
+        {
+            var log = new StringBuilder();
+            string output = OnTheTrainersDebugScreen("DebugBleAdapter = true\nDebugBleService = true\n",
+                "ble mute " + Trainer + "\nclick +10 W\nwait 5\nscreen\nble unmute " + Trainer + "\nwait 5\nscreen\n", log);
+            int unmuted = output.LastIndexOf("ble BLEStatePowerOn", StringComparison.Ordinal);
+            string muted = output.Substring(0, unmuted), after = output.Substring(unmuted);
+            Assert.Contains("DebugScreen/targetPowerLabel: Text \"110 W\"", muted);
+            Assert.Contains("DebugScreen/currentPowerLabel: Text \"100 W\"", muted);
+            Assert.Contains("Command expired: SetTargetPower", log.ToString());
+            Assert.Contains("DebugScreen/currentPowerLabel: Text \"110 W\"", after);
         }
 
         [Fact]

@@ -27,6 +27,9 @@ namespace Sydenor.Server
         /// host's or test's setting.</summary>
         public int VideoBreaks { get { lock (Store) return videoBreaks; } set { lock (Store) videoBreaks = value; } }
 
+        /// <summary>While set, the AR files are not served (an internal error): a host's or test's setting.</summary>
+        public bool ArFilesFail { get; set; }
+
         // The answer of a media path, or null when the path is not one of them.
         Reply Media(Request r, string path)
         {
@@ -37,7 +40,7 @@ namespace Sydenor.Server
                 var route = Store.FindRoute(int.Parse(m.Groups[1].Value));
                 if (route == null) return Error(404, 404, "Route not found: " + m.Groups[1].Value);
                 if (m.Groups[2].Value == "ar/panorama.bundle") return new Reply { File = Bundle("panorama") };
-                if (m.Groups[2].Value == "ar/route.arz") return route["arfileurl"] == null ? null : new Reply { File = ArFile(route) };
+                if (m.Groups[2].Value == "ar/route.arz") return route["arfileurl"] == null ? null : ArFilesFail ? Error(500, 500, "AR file not available") : new Reply { File = ArFile(route) };
                 var video = (route["videos"]?.AsArray() ?? new JsonArray()).FirstOrDefault(v => VideoPath(route, v) == m.Groups[2].Value);
                 return video == null ? null : VideoFile(r, (long)video["size"]);
             }

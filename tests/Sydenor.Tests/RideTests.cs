@@ -30,7 +30,7 @@ namespace Sydenor.Tests
 
         // A new advanced rider with a subscription (cycling rides need one), logged in, the simulator turned on in the
         // menu's ride settings.
-        Server.User LogInAsANewRiderWithTheSimulator()
+        internal Server.User LogInAsANewRiderWithTheSimulator()
         {
             string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
@@ -56,7 +56,7 @@ namespace Sydenor.Tests
         const string Time = "TrainingTimeView/trainingTimeBackground/trainingTimeLabel";
 
         // Starts a ride from the dashboard and waits for the rider to move it off the start dialog.
-        string StartTheRide(string mode, string dialogTitle)
+        internal string StartTheRide(string mode, string dialogTitle)
         {
             app.Execute("click " + mode);
             app.Execute("click Start");
@@ -66,7 +66,7 @@ namespace Sydenor.Tests
         }
 
         // Ends the ride from the training menu, through the confirmation and the cool-down, back to the dashboard.
-        void EndTheRide()
+        internal void EndTheRide()
         {
             app.Execute("click menuButton");
             app.WaitFor("MenuScreenDesktop");

@@ -28,6 +28,17 @@ namespace Sydenor.Tests
             ride = new RideTests(app);
         }
 
+        // A new rider with the trainer stand-in connected: Connect's autoscan pairs it where nothing is paired yet.
+        void LogInAsANewRider()
+        {
+            ride.LogInAsANewRiderWithTheSimulator();
+            if (!app.WaitFor("Text \"Connect\"", 3f).Contains("Text \"Connect\"")) return;
+            app.Execute("click Connect");
+            app.WaitFor("powerSourceView/ConnectionStatusLabel: Text \"Connected", 20f);
+            app.Execute("click CloseButton");
+            app.WaitFor(s => !s.Contains("powerSourceView"));
+        }
+
         // Rides with the trainer stand-in measuring the rider's power; the rider stops pedalling at the end.
         void Ride(string mode, string dialogTitle, Action during)
         {
@@ -64,7 +75,7 @@ namespace Sydenor.Tests
         [Fact]
         public void TheRouteVideoPlaysAtTheRidersDistanceAndTheMapShowsTheRidersPinMoving()
         {
-            ride.LogInAsANewRiderWithTheSimulator();
+            LogInAsANewRider();
             Ride("Training", "Ready to ride?", () =>
             {
                 app.WaitFor("never", 4f);
@@ -89,13 +100,13 @@ namespace Sydenor.Tests
         [Fact]
         public void OnAnArRouteTheOverlayPlacesTheVirtualPartnerAndTheRiderAtTheirDistances()
         {
-            ride.LogInAsANewRiderWithTheSimulator();
+            LogInAsANewRider();
             SelectTheArRoute();
             app.Execute("click Edit");
             app.WaitFor("zoe");
             app.Execute("click zoe");
             app.Execute("click CloseButton");
-            app.WaitFor("1 virtual partner");
+            Assert.Contains("1 virtual partner", app.WaitFor("1 virtual partner"));
 
             Ride("Time trial", "Start the time trial?", () =>
             {
@@ -122,13 +133,13 @@ namespace Sydenor.Tests
         [Fact]
         public void ARideAfterTheVideoManagerDownloadedTheVideoPlaysTheLocalFile()
         {
-            ride.LogInAsANewRiderWithTheSimulator();
+            LogInAsANewRider();
             app.WaitFor("DownloadButton");
             app.Execute("click DownloadButton");
             app.Execute("click menuButton");
             app.WaitFor("videoButtonView");
             app.Execute("click videoButtonView");
-            app.WaitFor("VideoListViewItem/statusLabel: Text \"Downloaded\"", 20f);
+            Assert.Contains("VideoListViewItem/statusLabel: Text \"Downloaded\"", app.WaitFor("VideoListViewItem/statusLabel: Text \"Downloaded\"", 40f));
             app.Execute("click CloseButton");
             app.WaitFor(s => !s.Contains("VideoManagerScreenDesktop"));
             app.Execute("click CloseButton");
@@ -162,7 +173,7 @@ namespace Sydenor.Tests
         [Fact]
         public void AnArRouteWhoseArFileCannotBeDownloadedDoesNotStart()
         {
-            ride.LogInAsANewRiderWithTheSimulator();
+            LogInAsANewRider();
             SelectTheArRoute();
             foreach (string cached in Directory.GetFiles(app.DataRoot, "90210_*", SearchOption.AllDirectories))
                 File.Delete(cached);

@@ -313,7 +313,7 @@ namespace Sydenor.Player
     {
         // Usage: Player [--server URL] [--data DIR]; commands are read from standard input, one a line.
         // Without --server, the API server stand-in is started on 127.0.0.1:5080, keeping its state in the data folder,
-        // and the time server stand-in on UDP 127.0.0.1:5080.
+        // the time server stand-in on UDP 127.0.0.1:5080 and the multiplayer server stand-in on UDP 127.0.0.1:5081.
         public static int Main(string[] args)
         {
             string server = null;
@@ -326,10 +326,12 @@ namespace Sydenor.Player
             Directory.CreateDirectory(data);
             Sydenor.Server.ApiServer apiServer = null;
             Sydenor.Server.TimeServer timeServer = null;
+            Sydenor.Server.MultiplayerServer multiplayer = null;
             if (server == null)
             {
                 apiServer = Sydenor.Server.ApiServer.Start(Sydenor.Server.ApiServer.DefaultUrl, null, Path.Combine(data, "server-state.json"));
                 timeServer = Sydenor.Server.TimeServer.Start(new Uri(apiServer.Url).Port);
+                apiServer.Multiplayer = multiplayer = Sydenor.Server.MultiplayerServer.Start(new Uri(apiServer.Url).Port + 1);
                 apiServer.Store.IsIssuedStoreReceipt = UnityEngine.Purchasing.StandardPurchasingModule.IsIssuedReceipt;
                 server = apiServer.Url;
             }
@@ -355,6 +357,7 @@ namespace Sydenor.Player
             }
             apiServer?.Stop();
             timeServer?.Stop();
+            multiplayer?.Stop();
             return PlayerLoop.ExitCode ?? 0;
         }
     }

@@ -22,8 +22,8 @@ namespace Sydenor.Server
                 case "GET route/recommended": return Recommended(r);
                 case "GET route/splitresults": return SplitResults(r);
                 case "GET route/virtualpartners": return VirtualPartners(r);
-                case "GET multiplayer/route/riderscount": return Ok(JsonValue.Create(Store.LiveRiders(IntParam(r, "routeid"))));
-                case "GET multiplayer/riders/count": return Ok(new JsonObject { ["count"] = Store.LiveRiders(IntParam(r, "routeId")) });
+                case "GET multiplayer/route/riderscount": return Ok(JsonValue.Create(LiveRiders(IntParam(r, "routeid"))));
+                case "GET multiplayer/riders/count": return Ok(new JsonObject { ["count"] = LiveRiders(IntParam(r, "routeId")) });
                 case "PUT user/route/favourite": return Favourite(r, true);
                 case "DELETE user/route/favourite": return Favourite(r, false);
                 case "POST user/route/rate": return Rate(r);
@@ -151,7 +151,7 @@ namespace Sydenor.Server
             {
                 var route = Store.FindRoute((int)rec["routeid"]);
                 if (route == null) continue;
-                var attributes = new JsonObject { ["online_count"] = Store.LiveRiders((int)route["id"]), ["friends_count"] = 0 };
+                var attributes = new JsonObject { ["online_count"] = LiveRiders((int)route["id"]), ["friends_count"] = 0 };
                 var challenge = rec["challengeid"] != null ? Store.FindChallenge((int)rec["challengeid"]) : null;
                 if (challenge != null)
                     attributes["challenge"] = new JsonObject

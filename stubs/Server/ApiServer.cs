@@ -212,7 +212,7 @@ namespace Sydenor.Server
                 case "GET localization-resources": return Ok(Store.Translations());
             }
             var area = RouteContent(r, path) ?? WorkoutContent(r, path) ?? Subscription(r, path) ?? Media(r, path) ?? DeviceContent(r, path)
-                       ?? Activities(r, path);
+                       ?? Activities(r, path) ?? MultiplayerContent(r, path);
             if (area != null) return area;
             if (path == "ga" || path.StartsWith("ga/"))
             {

@@ -26,6 +26,7 @@ namespace Sydenor.Tests
             Directory.CreateDirectory(DataRoot);
             Server = ApiServer.Start($"http://127.0.0.1:{FreePort()}/", null, null);
             TimeServer = TimeServer.Start(new Uri(Server.Url).Port);
+            Server.Multiplayer = MultiplayerServer.Start(FreePort());
             Server.Store.IsIssuedStoreReceipt = UnityEngine.Purchasing.StandardPurchasingModule.IsIssuedReceipt;
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "Player main thread" };
             mainThread.Start();
@@ -163,6 +164,7 @@ namespace Sydenor.Tests
             jobs.CompleteAdding();
             Server.Stop();
             TimeServer.Stop();
+            Server.Multiplayer.Stop();
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 using System.Threading;
 using MPCommon;
@@ -47,7 +48,7 @@ namespace Sydenor.Tests
             public ClientState State => client.State;
             public void FillRidersInfo(RidersInfoMessage msg) => msg.Riders.Add(Info);
             public void FillRidersRuntimeData(RidersRuntimeDataMessage msg) =>
-                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance, Speed = 8f, Power = 180, Cadence = 85, Status = RiderStatus.Running });
+                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance, Speed = 0f, Power = 180, Cadence = 85, Status = RiderStatus.Running });
             public void UpdateRidersInfo(RidersInfoMessage msg) { lock (SeenRiders) SeenRiders.AddRange(msg.Riders.Select(r => r.Id)); }
             public void UpdateRidersRuntimeData(RidersRuntimeDataMessage msg, RidersInfoRequestMessage infoRequestMsg) { }
 
@@ -58,7 +59,8 @@ namespace Sydenor.Tests
             }
         }
 
-        Server.User LogInAsANewRiderWithTheSimulator()
+        // A new advanced rider with a subscription, the simulator turned on in the menu's ride settings.
+        void LogInAsANewRiderWithTheSimulator()
         {
             string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
@@ -74,20 +76,39 @@ namespace Sydenor.Tests
             app.WaitFor(s => !s.Contains("SettingsScreenDesktop"));
             app.Execute("click CloseButton");
             app.WaitFor(s => !s.Contains("MenuScreen"));
-            return user;
         }
 
+        OtherRider JoinTheRoom(RoomId room, float distance)
+        {
+            var other = app.Server.Store.AddUser("o" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@sydenor.test", "Secret123!",
+                "other" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var rider = new OtherRider(other, room, app.Server.Multiplayer.Address) { Distance = distance };
+            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)room.Kind, room.Id) == 0; i++) Thread.Sleep(100);
+            return rider;
+        }
+
+        static int Meters(string screen, string name) =>
+            int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\"\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
+
+        // The other rider, 300 m ahead on Yvonand - Payerne, is counted on the dashboard, shown among the riders near
+        // the main rider at the distance its device gives, and listed in the menu's Find rider; the other rider's
+        // client gets the main rider.
         [Fact]
         public void TwoRidersOnTheSameRouteSeeEachOther()
         {
-            var user = LogInAsANewRiderWithTheSimulator();
-            var other = app.Server.Store.AddUser("o" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@sydenor.test", "Secret123!", "otherrider" + user.Id);
-            using var rider = new OtherRider(other, new RoomId(RideKind.Route, Yvonand), app.Server.Multiplayer.Address) { Distance = 150f };
+            using var other = JoinTheRoom(new RoomId(RideKind.Route, Yvonand), 300f);
+            LogInAsANewRiderWithTheSimulator();
+            Assert.Contains("liveRacersLabel/UILabel: Text \"4 live riders\"", app.WaitFor("4 live riders")); // 3 seeded + 1
+
             app.Execute("click Training");
             app.Execute("click Start");
-            string ride = app.WaitFor(s => s.Contains(other.Username), 30);
-            Console.WriteLine(ride);
-            Assert.Contains(other.Username, ride);
+            string ride = app.WaitFor(s => s.Contains($"RiderView/riderNameLabel: Text \"{other.Info.Username}\"") && Meters(s, other.Info.Username) < -200, 30);
+            Assert.InRange(Meters(ride, other.Info.Username), -300, -250); // ahead of the main rider, who is just starting
+            app.Execute("click menuButton");
+            app.WaitFor("MenuScreenDesktop");
+            app.Execute("click FindRider");
+            Assert.Contains(other.Info.Username, app.WaitFor(s => s.Contains("RidersListView") && s.Contains(other.Info.Username)).Split('\n').First(l => l.Contains("RidersListView") && l.Contains(other.Info.Username)));
+            lock (other.SeenRiders) Assert.NotEmpty(other.SeenRiders);
         }
     }
 }

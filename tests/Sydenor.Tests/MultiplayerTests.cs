@@ -110,5 +110,44 @@ namespace Sydenor.Tests
             Assert.Contains(other.Info.Username, app.WaitFor(s => s.Contains("RidersListView") && s.Contains(other.Info.Username)).Split('\n').First(l => l.Contains("RidersListView") && l.Contains(other.Info.Username)));
             lock (other.SeenRiders) Assert.NotEmpty(other.SeenRiders);
         }
+
+        // The multiplayer server not answering: the ride tells that it cannot connect and stays, to be ridden alone.
+        [Fact]
+        public void WithTheServerNotReachableTheRideGoesOnAlone()
+        {
+            LogInAsANewRiderWithTheSimulator();
+            app.Server.Multiplayer.Stop();
+            try
+            {
+                app.Execute("click Training");
+                app.Execute("click Start");
+                Assert.Contains("Cannot connect to the multiplayer server.", app.WaitFor("Cannot connect to the multiplayer server.", 30));
+                // the training screen stays, ready to ride without the others
+                Assert.Contains("StartTrainingDialog/MainButton/UILabel: Text \"Start\"", app.WaitFor("never", 3f));
+            }
+            finally
+            {
+                app.Server.Multiplayer.Restart();
+            }
+        }
+
+        // A server that needs a newer protocol than the app's refuses it with the old-client reason.
+        [Fact]
+        public void AServerOfANewerProtocolRefusesTheApp()
+        {
+            LogInAsANewRiderWithTheSimulator();
+            app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion + 1;
+            try
+            {
+                app.Execute("click Training");
+                app.Execute("click Start");
+                Assert.Contains("This version of the app is too old for multiplayer. Please update it.",
+                    app.WaitFor("This version of the app is too old for multiplayer.", 20));
+            }
+            finally
+            {
+                app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion;
+            }
+        }
     }
 }

@@ -149,5 +149,24 @@ namespace Sydenor.Tests
                 app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion;
             }
         }
+
+        // Watching the route from the dashboard's virtual partners tile: with nobody riding, the "no rider" dialog;
+        // with a rider on the route, the spectator screen follows that rider at the distance its device gives.
+        [Fact]
+        public void WatchingARouteFollowsItsRider()
+        {
+            app.LogInAsANewUser();
+            app.Execute("click VirtualPartnersViewCycling/WatchButton");
+            string nobody = app.WaitFor("There are no riders to watch.", 30);
+            Assert.Contains("There are no riders to watch.", nobody);
+
+            using var other = JoinTheRoom(new RoomId(RideKind.Route, Yvonand), 500f);
+            string watched = app.WaitFor(s => !s.Contains("SpectatorNoRiderDialog") && s.Contains(other.Info.Username) && s.Contains("valueLabel/UILabel: Text \"500\""), 20);
+            Assert.Contains($"SpectatorFollowedRiderInfoView/nameLabel: Text \"{other.Info.Username}\"", watched);
+            Assert.Contains("MainRiderPin/distanceClimbBackground/distanceWrapper/valueLabel/UILabel: Text \"500\"", watched);
+            app.Execute("click SpectatorScreenDesktop/CloseButton");
+            Assert.DoesNotContain("SpectatorScreenDesktop", app.WaitFor(s => !s.Contains("SpectatorScreenDesktop")));
+            Assert.DoesNotContain("SpectatorNoRiderDialog", watched);
+        }
     }
 }

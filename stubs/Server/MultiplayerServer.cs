@@ -2,7 +2,7 @@
 // 127.0.0.1). It accepts a connection request of the client's application (application id string, protocol version
 // byte, room: kind byte + id int) and refuses one older than RequiredProtocolVersion with the reason byte 1 (old client).
 // It keeps one room a route, online race or group ride and hands each rider's info, runtime data and split results
-// to the other riders of the room: the info of the riders already there to a newcomer, the info asked by id, the
+// to the other riders of the room (in an online race or group ride room, the runtime data to the sender too): the info of the riders already there to a newcomer, the info asked by id, the
 // results of a split asked by index, and a rider who leaves as runtime data with the status Disconnected.
 // Stop and Restart take it off the network and back.
 using System;
@@ -24,6 +24,7 @@ namespace Sydenor.Server
 
         sealed class Room
         {
+            public byte Kind;
             public readonly Dictionary<int, byte[]> Infos = new Dictionary<int, byte[]>();
             public readonly Dictionary<int, byte[]> RuntimeData = new Dictionary<int, byte[]>();
             public readonly Dictionary<short, Dictionary<int, uint>> Splits = new Dictionary<short, Dictionary<int, uint>>();
@@ -104,7 +105,7 @@ namespace Sydenor.Server
                     return;
                 }
                 var peer = request.Accept();
-                if (!rooms.TryGetValue((kind, id), out var room)) rooms[(kind, id)] = room = new Room();
+                if (!rooms.TryGetValue((kind, id), out var room)) rooms[(kind, id)] = room = new Room { Kind = kind };
                 room.Peers[peer] = new HashSet<int>();
                 roomOfPeer[peer] = room;
             }
@@ -183,7 +184,11 @@ namespace Sydenor.Server
                             room.Peers[peer].Add(riderId);
                             items.Add(bytes);
                         }
-                        SendToOthers(room, peer, Message(RidersRuntimeData, items), DeliveryMethod.Unreliable);
+                        // in an online race or a group ride the rider gets its own data back too: the client's race
+                        // logic waits for the server's data to start and for its finish to be confirmed
+                        var message = Message(RidersRuntimeData, items);
+                        if (room.Kind == KindRoute) SendToOthers(room, peer, message, DeliveryMethod.Unreliable);
+                        else foreach (var other in room.Peers.Keys) other.Send(message, DeliveryMethod.Unreliable);
                         break;
                     }
                     case RidersInfoRequest:

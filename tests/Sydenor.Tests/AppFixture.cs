@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Server;
@@ -109,6 +110,27 @@ namespace Sydenor.Tests
             string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var user = Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
             LogInToTheDashboard(user.Email, "Secret123!");
+            return user;
+        }
+
+        // A new advanced rider with a subscription (cycling rides need one), logged in, the simulator turned on in the
+        // menu's ride settings.
+        public Server.User LogInAsANewRiderWithTheSimulator()
+        {
+            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var user = Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
+            lock (Server.Store) user.Profile["roles"] = new JsonArray("advanced");
+            Server.Store.GiveSubscription(user.Id);
+            LogInToTheDashboard(user.Email, "Secret123!");
+            Execute("click menuButton");
+            WaitFor("inRideSettingsButtonView");
+            Execute("click inRideSettingsButtonView");
+            WaitFor("SimulatorEnabledToggle");
+            Execute("click SimulatorEnabledToggle");
+            Execute("click CloseButton");
+            WaitFor(s => !s.Contains("SettingsScreenDesktop"));
+            Execute("click CloseButton");
+            WaitFor(s => !s.Contains("MenuScreen"));
             return user;
         }
 

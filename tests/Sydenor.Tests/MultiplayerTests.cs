@@ -59,25 +59,6 @@ namespace Sydenor.Tests
             }
         }
 
-        // A new advanced rider with a subscription, the simulator turned on in the menu's ride settings.
-        void LogInAsANewRiderWithTheSimulator()
-        {
-            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
-            lock (app.Server.Store) user.Profile["roles"] = new JsonArray("advanced");
-            app.Server.Store.GiveSubscription(user.Id);
-            app.LogInToTheDashboard(user.Email, "Secret123!");
-            app.Execute("click menuButton");
-            app.WaitFor("inRideSettingsButtonView");
-            app.Execute("click inRideSettingsButtonView");
-            app.WaitFor("SimulatorEnabledToggle");
-            app.Execute("click SimulatorEnabledToggle");
-            app.Execute("click CloseButton");
-            app.WaitFor(s => !s.Contains("SettingsScreenDesktop"));
-            app.Execute("click CloseButton");
-            app.WaitFor(s => !s.Contains("MenuScreen"));
-        }
-
         OtherRider JoinTheRoom(RoomId room, float distance)
         {
             var other = app.Server.Store.AddUser("o" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@sydenor.test", "Secret123!",
@@ -97,7 +78,7 @@ namespace Sydenor.Tests
         public void TwoRidersOnTheSameRouteSeeEachOther()
         {
             using var other = JoinTheRoom(new RoomId(RideKind.Route, Yvonand), 300f);
-            LogInAsANewRiderWithTheSimulator();
+            app.LogInAsANewRiderWithTheSimulator();
             Assert.Contains("liveRacersLabel/UILabel: Text \"4 live riders\"", app.WaitFor("4 live riders")); // 3 seeded + 1
 
             app.Execute("click Training");
@@ -115,7 +96,7 @@ namespace Sydenor.Tests
         [Fact]
         public void WithTheServerNotReachableTheRideGoesOnAlone()
         {
-            LogInAsANewRiderWithTheSimulator();
+            app.LogInAsANewRiderWithTheSimulator();
             app.Server.Multiplayer.Stop();
             try
             {
@@ -135,7 +116,7 @@ namespace Sydenor.Tests
         [Fact]
         public void AServerOfANewerProtocolRefusesTheApp()
         {
-            LogInAsANewRiderWithTheSimulator();
+            app.LogInAsANewRiderWithTheSimulator();
             app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion + 1;
             try
             {

@@ -30,24 +30,7 @@ namespace Sydenor.Tests
 
         // A new advanced rider with a subscription (cycling rides need one), logged in, the simulator turned on in the
         // menu's ride settings.
-        Server.User LogInAsANewRiderWithTheSimulator()
-        {
-            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
-            lock (app.Server.Store) user.Profile["roles"] = new JsonArray("advanced");
-            app.Server.Store.GiveSubscription(user.Id);
-            app.LogInToTheDashboard(user.Email, "Secret123!");
-            app.Execute("click menuButton");
-            app.WaitFor("inRideSettingsButtonView");
-            app.Execute("click inRideSettingsButtonView");
-            app.WaitFor("SimulatorEnabledToggle");
-            app.Execute("click SimulatorEnabledToggle");
-            app.Execute("click CloseButton");
-            app.WaitFor(s => !s.Contains("SettingsScreenDesktop"));
-            app.Execute("click CloseButton");
-            app.WaitFor(s => !s.Contains("MenuScreen"));
-            return user;
-        }
+        Server.User LogInAsANewRiderWithTheSimulator() => app.LogInAsANewRiderWithTheSimulator();
 
         static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + ": Text \"([^\"]*)\"").Groups[1].Value;
 

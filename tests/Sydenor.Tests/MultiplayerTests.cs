@@ -68,6 +68,19 @@ namespace Sydenor.Tests
             return rider;
         }
 
+        // Closes the ride's screen as its end does, so that the app leaves the room; waits until the room is empty.
+        void LeaveTheRide()
+        {
+            app.OnPlayer(p =>
+            {
+                UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>()?.Close();
+                p.Run(0.5f);
+                return 0;
+            });
+            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)RideKind.Route, Yvonand) > 0; i++) Thread.Sleep(100);
+            Assert.Equal(0, app.Server.Multiplayer.RidersIn((byte)RideKind.Route, Yvonand));
+        }
+
         static int Meters(string screen, string name) =>
             int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\"\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
 
@@ -90,6 +103,8 @@ namespace Sydenor.Tests
             app.Execute("click FindRider");
             Assert.Contains(other.Info.Username, app.WaitFor(s => s.Contains("RidersListView") && s.Contains(other.Info.Username)).Split('\n').First(l => l.Contains("RidersListView") && l.Contains(other.Info.Username)));
             lock (other.SeenRiders) Assert.NotEmpty(other.SeenRiders);
+            other.Dispose();
+            LeaveTheRide();
         }
 
         // The multiplayer server not answering: the ride tells that it cannot connect and stays, to be ridden alone.
@@ -108,6 +123,7 @@ namespace Sydenor.Tests
             }
             finally
             {
+                LeaveTheRide();
                 app.Server.Multiplayer.Restart();
             }
         }
@@ -127,6 +143,7 @@ namespace Sydenor.Tests
             }
             finally
             {
+                LeaveTheRide();
                 app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion;
             }
         }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Server;
@@ -26,6 +27,7 @@ namespace Sydenor.Tests
             Directory.CreateDirectory(DataRoot);
             Server = ApiServer.Start($"http://127.0.0.1:{FreePort()}/", null, null);
             TimeServer = TimeServer.Start(new Uri(Server.Url).Port);
+            Server.Multiplayer = MultiplayerServer.Start(FreePort());
             Server.Store.IsIssuedStoreReceipt = UnityEngine.Purchasing.StandardPurchasingModule.IsIssuedReceipt;
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "Player main thread" };
             mainThread.Start();
@@ -111,6 +113,27 @@ namespace Sydenor.Tests
             return user;
         }
 
+        // A new advanced rider with a subscription (cycling rides need one), logged in, the simulator turned on in the
+        // menu's ride settings.
+        public Server.User LogInAsANewRiderWithTheSimulator()
+        {
+            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var user = Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
+            lock (Server.Store) user.Profile["roles"] = new JsonArray("advanced");
+            Server.Store.GiveSubscription(user.Id);
+            LogInToTheDashboard(user.Email, "Secret123!");
+            Execute("click menuButton");
+            WaitFor("inRideSettingsButtonView");
+            Execute("click inRideSettingsButtonView");
+            WaitFor("SimulatorEnabledToggle");
+            Execute("click SimulatorEnabledToggle");
+            Execute("click CloseButton");
+            WaitFor(s => !s.Contains("SettingsScreenDesktop"));
+            Execute("click CloseButton");
+            WaitFor(s => !s.Contains("MenuScreen"));
+            return user;
+        }
+
         // The player program itself, started on the given data folder with the commands as its input; returns what it printed
         // (its log, on standard error, goes to log if given).
         public string RunPlayer(string dataDir, string commands, string server = null, System.Text.StringBuilder log = null)
@@ -164,6 +187,7 @@ namespace Sydenor.Tests
             jobs.CompleteAdding();
             Server.Stop();
             TimeServer.Stop();
+            Server.Multiplayer.Stop();
         }
     }
 

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Text.Json.Nodes;
+using System.Threading;
+using MPCommon;
+using MPCommon.Messages;
+using Xunit;
+
+namespace Sydenor.Tests
+{
+    // Rides with other riders on the multiplayer server stand-in. The rider whose screen is asserted rides in the shared
+    // app (a new advanced rider with a subscription and the app's simulated trainer); the other rider is a client of
+    // the project's own MPCommon.Client that the test drives in the same room, as a second app would.
+    [Collection("app")]
+    public class MultiplayerTests
+    {
+        const int Yvonand = 78174;
+
+        readonly AppFixture app;
+
+        public MultiplayerTests(AppFixture app)
+        {
+            this.app = app;
+            app.LogOut();
+        }
+
+        // The other rider: its info, and its runtime data at the distance its device gives.
+        sealed class OtherRider : IRouteClientWorker, IDisposable
+        {
+            readonly Client client;
+            readonly Timer poll;
+            public readonly RiderInfo Info;
+            public volatile float Distance;
+            public readonly List<int> SeenRiders = new List<int>();
+
+            public OtherRider(Server.User user, RoomId room, string endPoint)
+            {
+                RoomId = room;
+                Info = new RiderInfo { Id = user.Id, Username = user.Username, Firstname = "Other", Lastname = "Rider", Weight = 70, Ftp = 200, AvatarUrl = "", CountryCode = "ch", Team = "" };
+                client = new Client("test", this);
+                client.Start(endPoint);
+                poll = new Timer(_ => { lock (client) client.Poll(); }, null, 0, 50);
+            }
+
+            public RoomId RoomId { get; }
+            public ClientState State => client.State;
+            public void FillRidersInfo(RidersInfoMessage msg) => msg.Riders.Add(Info);
+            public void FillRidersRuntimeData(RidersRuntimeDataMessage msg) =>
+                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance, Speed = 0f, Power = 180, Cadence = 85, Status = RiderStatus.Running });
+            public void UpdateRidersInfo(RidersInfoMessage msg) { lock (SeenRiders) SeenRiders.AddRange(msg.Riders.Select(r => r.Id)); }
+            public void UpdateRidersRuntimeData(RidersRuntimeDataMessage msg, RidersInfoRequestMessage infoRequestMsg) { }
+
+            public void Dispose()
+            {
+                poll.Dispose();
+                lock (client) client.Stop();
+            }
+        }
+
+        OtherRider JoinTheRoom(RoomId room, float distance)
+        {
+            var other = app.Server.Store.AddUser("o" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@sydenor.test", "Secret123!",
+                "other" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var rider = new OtherRider(other, room, app.Server.Multiplayer.Address) { Distance = distance };
+            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)room.Kind, room.Id) == 0; i++) Thread.Sleep(100);
+            return rider;
+        }
+
+        // Closes the ride's screen as its end does, so that the app leaves the room; waits until the room is empty.
+        void LeaveTheRide()
+        {
+            app.OnPlayer(p =>
+            {
+                UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>()?.Close();
+                p.Run(0.5f);
+                return 0;
+            });
+            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)RideKind.Route, Yvonand) > 0; i++) Thread.Sleep(100);
+            Assert.Equal(0, app.Server.Multiplayer.RidersIn((byte)RideKind.Route, Yvonand));
+        }
+
+        static int Meters(string screen, string name) =>
+            int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\"\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
+
+        // The other rider, 300 m ahead on Yvonand - Payerne, is counted on the dashboard, shown among the riders near
+        // the main rider at the distance its device gives, and listed in the menu's Find rider; the other rider's
+        // client gets the main rider.
+        [Fact]
+        public void TwoRidersOnTheSameRouteSeeEachOther()
+        {
+            using var other = JoinTheRoom(new RoomId(RideKind.Route, Yvonand), 300f);
+            app.LogInAsANewRiderWithTheSimulator();
+            Assert.Contains("liveRacersLabel/UILabel: Text \"4 live riders\"", app.WaitFor("4 live riders")); // 3 seeded + 1
+
+            app.Execute("click Training");
+            app.Execute("click Start");
+            string ride = app.WaitFor(s => s.Contains($"RiderView/riderNameLabel: Text \"{other.Info.Username}\"") && Meters(s, other.Info.Username) < -200, 30);
+            Assert.InRange(Meters(ride, other.Info.Username), -300, -250); // ahead of the main rider, who is just starting
+            app.Execute("click menuButton");
+            app.WaitFor("MenuScreenDesktop");
+            app.Execute("click FindRider");
+            Assert.Contains(other.Info.Username, app.WaitFor(s => s.Contains("RidersListView") && s.Contains(other.Info.Username)).Split('\n').First(l => l.Contains("RidersListView") && l.Contains(other.Info.Username)));
+            lock (other.SeenRiders) Assert.NotEmpty(other.SeenRiders);
+            other.Dispose();
+            LeaveTheRide();
+        }
+
+        // The multiplayer server not answering: the ride tells that it cannot connect and stays, to be ridden alone.
+        [Fact]
+        public void WithTheServerNotReachableTheRideGoesOnAlone()
+        {
+            app.LogInAsANewRiderWithTheSimulator();
+            app.Server.Multiplayer.Stop();
+            try
+            {
+                app.Execute("click Training");
+                app.Execute("click Start");
+                Assert.Contains("Cannot connect to the multiplayer server.", app.WaitFor("Cannot connect to the multiplayer server.", 30));
+                // the training screen stays, ready to ride without the others
+                Assert.Contains("StartTrainingDialog/MainButton/UILabel: Text \"Start\"", app.WaitFor("never", 3f));
+            }
+            finally
+            {
+                LeaveTheRide();
+                app.Server.Multiplayer.Restart();
+            }
+        }
+
+        // A server that needs a newer protocol than the app's refuses it with the old-client reason.
+        [Fact]
+        public void AServerOfANewerProtocolRefusesTheApp()
+        {
+            app.LogInAsANewRiderWithTheSimulator();
+            app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion + 1;
+            try
+            {
+                app.Execute("click Training");
+                app.Execute("click Start");
+                Assert.Contains("This version of the app is too old for multiplayer. Please update it.",
+                    app.WaitFor("This version of the app is too old for multiplayer.", 20));
+            }
+            finally
+            {
+                LeaveTheRide();
+                app.Server.Multiplayer.RequiredProtocolVersion = Client.ProtocolVersion;
+            }
+        }
+
+        // Watching the route from the dashboard's virtual partners tile: with nobody riding, the "no rider" dialog;
+        // with a rider on the route, the spectator screen follows that rider at the distance its device gives.
+        [Fact]
+        public void WatchingARouteFollowsItsRider()
+        {
+            app.LogInAsANewUser();
+            app.Execute("click VirtualPartnersViewCycling/WatchButton");
+            string nobody = app.WaitFor("There are no riders to watch.", 30);
+            Assert.Contains("There are no riders to watch.", nobody);
+
+            using var other = JoinTheRoom(new RoomId(RideKind.Route, Yvonand), 500f);
+            string watched = app.WaitFor(s => !s.Contains("SpectatorNoRiderDialog") && s.Contains(other.Info.Username) && s.Contains("valueLabel/UILabel: Text \"500\""), 20);
+            Assert.Contains($"SpectatorFollowedRiderInfoView/nameLabel: Text \"{other.Info.Username}\"", watched);
+            Assert.Contains("MainRiderPin/distanceClimbBackground/distanceWrapper/valueLabel/UILabel: Text \"500\"", watched);
+            app.Execute("click SpectatorScreenDesktop/CloseButton");
+            Assert.DoesNotContain("SpectatorScreenDesktop", app.WaitFor(s => !s.Contains("SpectatorScreenDesktop")));
+            Assert.DoesNotContain("SpectatorNoRiderDialog", watched);
+        }
+    }
+}

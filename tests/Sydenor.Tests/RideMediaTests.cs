@@ -39,7 +39,7 @@ namespace Sydenor.Tests
             app.WaitFor(s => !s.Contains("powerSourceView"));
         }
 
-        // Rides with the trainer stand-in measuring the rider's power; the rider stops pedalling at the end.
+        // Rides with the trainer stand-in measuring the rider's power; the rider stops pedalling and ends the ride, whatever failed.
         void Ride(string mode, string dialogTitle, Action during)
         {
             app.Execute("ble power 180");
@@ -53,8 +53,8 @@ namespace Sydenor.Tests
             {
                 app.Execute("ble power 0");
                 app.Execute("ble cadence 0");
+                ride.EndTheRide();
             }
-            ride.EndTheRide();
         }
 
         static RouteVideo Video => UnityEngine.Object.FindObjectOfType<RouteVideo>();

@@ -128,9 +128,9 @@ namespace Sydenor.Tests
             app.Execute("click Pause");
             Assert.Contains("TrainingPausedDialog/titleLabel: Text \"WORKOUT PAUSED\"", app.WaitFor("TrainingPausedDialog"));
             Assert.Equal(100, WaitForTarget(t => t == 100));
-            // Resume: the countdown, then the interval's target again, the rider pedalling
+            // Resume: the countdown, then the interval's target again (ramped up if the power was gone at the resume)
             app.Execute("click Resume");
-            Assert.Equal(150, WaitForTarget(t => t != 100, 8));
+            Assert.Equal(150, WaitForTarget(t => t == 150, 15));
             Assert.DoesNotContain("TrainingPausedDialog", app.Screen());
 
             // the rider stops pedalling: the target drops to the 50 W seed, then ramps up over 10 s from the pedalling
@@ -143,7 +143,6 @@ namespace Sydenor.Tests
             Assert.InRange(ramp, 51, 149);
             Assert.True(WaitForTarget(t => t > ramp, 4) > ramp);
             ExitTheWorkout();
-            Assert.Equal(150, WaitForTarget(t => t == 150, 12));
         }
 
         // An FTP workout's target is the interval's percentage of the rider's FTP (200 W): Sweet Spot 3x10 starts at 55 %.

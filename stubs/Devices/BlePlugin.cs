@@ -242,7 +242,8 @@ namespace Sydenor.Devices
                     return "usage: ble power|cadence|heartrate|speed NUMBER, ble off|on, ble away|back|mute|unmute SENSOR-NAME\n";
             }
             return $"ble {State}, power {Rider.Power} W, cadence {Rider.Cadence} rpm, heart rate {Rider.HeartRate} bpm, speed {Rider.SpeedKmh.ToString(CultureInfo.InvariantCulture)} km/h"
-                   + (SimulatedSensors.TrainerControl.TargetPower is short target ? $", trainer target {target} W" : "") + "\n";
+                   + (SimulatedSensors.TrainerControl.TargetPower is short target ? $", trainer target {target} W"
+                      : $", trainer grade {(SimulatedSensors.TrainerControl.Grade / 100.0).ToString(CultureInfo.InvariantCulture)} %") + "\n";
         }
 
         static void SwitchPower(bool on)

@@ -48,6 +48,7 @@ namespace Sydenor.Server
             {
                 error = "The activity file could not be read: " + e.Message;
             }
+            if (Store.ImportProcessesFail) error ??= "The activity could not be imported now.";
             return Ok(JsonValue.Create(Store.StartImport(u.Id, activity, error)));
         }
 

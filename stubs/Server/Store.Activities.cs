@@ -42,6 +42,9 @@ namespace Sydenor.Server
         /// <summary>While set, /workout/import answers with a server error (only tests set it).</summary>
         public bool ImportsFail { get; set; }
 
+        /// <summary>While set, the import processes that /workout/import starts fail (only tests set it).</summary>
+        public bool ImportProcessesFail { get; set; }
+
         /// <summary>The number of /workout/import requests the server has taken.</summary>
         public int ImportRequests { get { lock (this) return importRequests; } }
         int importRequests;

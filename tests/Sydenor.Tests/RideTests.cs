@@ -78,6 +78,103 @@ namespace Sydenor.Tests
             Assert.DoesNotContain("TrainingScreenDesktop", app.WaitFor(s => !s.Contains("TrainingScreenDesktop")));
         }
 
+        // A new rider with a subscription, the Bluetooth trainer ("Smart Trainer 4217") and the strap paired by Connect's
+        // autoscan, pedalling 200 W at 85 rpm: a real ride, which the app saves as an activity.
+        Server.User LogInAsANewRiderWithTheTrainer()
+        {
+            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
+            app.Server.Store.GiveSubscription(user.Id);
+            app.LogInToTheDashboard(user.Email, "Secret123!");
+            app.Execute("click Connect");
+            app.WaitFor("powerSourceView/ConnectionStatusLabel: Text \"Connected", 20);
+            app.Execute("click CloseButton");
+            app.Execute("ble power 200");
+            app.Execute("ble cadence 85");
+            return user;
+        }
+
+        // Rides on past the 30 s an activity needs, ends the ride and waits for the activity detail.
+        string RideToTheActivityDetail()
+        {
+            try
+            {
+                app.WaitFor(s => string.CompareOrdinal(Label(s, Time), "00:00:32") >= 0, 45);
+                EndTheRide();
+                return app.WaitFor("ActivityDetailScreenDesktop");
+            }
+            finally
+            {
+                app.Execute("ble power 0");
+                app.Execute("ble cadence 0");
+            }
+        }
+
+        const string Import = "ActivityDetailScreenDesktop/ActivityImportStateView/";
+
+        static List<string> Labels(string screen, string view) =>
+            Regex.Matches(screen, Regex.Escape(view) + "/UILabel: Text \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToList();
+
+        // The trainer gets the route's grade; the finished ride is saved and uploaded, and its detail shows the ride's
+        // statistics, its time in the power zones and the upload done; the route is rated and made a favourite there.
+        [Fact]
+        public void ARideOnTheBluetoothTrainerEndsInItsUploadedActivityDetailWhereTheRouteIsRatedAndMadeAFavourite()
+        {
+            var user = LogInAsANewRiderWithTheTrainer();
+            StartTheRide("Training", "Ready to ride?");
+            string ride = app.WaitFor(s => s.Contains("slopeDetailLabel") && string.CompareOrdinal(Label(s, Time), "00:00:03") >= 0, 15);
+            Assert.Equal("200", Label(ride, "CurrentValuesViewCycling/powerLabel"));
+            Assert.Equal("+1.4", Label(ride, "DetailAltitudeChartView/slopeDetailLabel"));
+            // the simulation grade the app wrote to the trainer's control point, in 0.01 %
+            string grade = Regex.Match(app.Execute("ble"), @"trainer grade ([0-9.]+) %").Groups[1].Value;
+            Assert.InRange(double.Parse(grade, System.Globalization.CultureInfo.InvariantCulture), 1.35, 1.45);
+
+            string detail = RideToTheActivityDetail();
+            var info = Labels(detail, "ActivityInfoViewDesktop");
+            Assert.Equal("200 W", info[info.IndexOf("Avg power") + 1]);
+            Assert.Equal("85 rpm", info[info.IndexOf("Avg cadence") + 1]);
+            Assert.Matches("^00:00:3[2-9]$", info[info.IndexOf("Total time") + 1]);
+            var zones = Labels(detail, "ActivityZonesViewDesktop");
+            Assert.Equal("Power zones", Label(detail, "ActivityZonesViewDesktop/titleLabel"));
+            Assert.Matches("^00:00:3[2-9]$", zones[zones.IndexOf("Z4") + 1]); // 200 W at the user's FTP, as the HUD's zone
+            Assert.Equal("Uploaded", Label(app.WaitFor(Import + "stateLabel: Text \"Uploaded\"", 15), Import + "stateLabel"));
+            var uploaded = Assert.Single(app.Server.Store.ActivitiesOf(user.Id));
+            Assert.Equal(Yvonand, uploaded.RouteId);
+
+            app.Execute("click RatingView/starImage"); // the fifth star
+            app.Execute("click FavouriteButton");
+            app.WaitFor(s => app.Server.Store.IsFavouriteRoute(user.Id, Yvonand), 5);
+            Assert.Equal(5, app.Server.Store.RatingOf(user.Id, Yvonand));
+            Assert.True(app.Server.Store.IsFavouriteRoute(user.Id, Yvonand));
+            app.Execute("click CloseButton");
+            app.WaitFor("DashboardScreenDesktop");
+        }
+
+        // An import the server fails shows the failure on the ride's activity detail; Upload again sends the ride again.
+        [Fact]
+        public void AnImportTheServerFailsShowsTheFailureOnTheActivityDetailAndUploadAgainSendsIt()
+        {
+            var user = LogInAsANewRiderWithTheTrainer();
+            app.Server.Store.ImportProcessesFail = true;
+            try
+            {
+                StartTheRide("Training", "Ready to ride?");
+                RideToTheActivityDetail();
+                string failed = app.WaitFor(Import + "ActionButton/UILabel: Text \"Upload again\"", 20);
+                Assert.Equal("Failed", Label(failed, Import + "stateLabel"));
+                Assert.Empty(app.Server.Store.ActivitiesOf(user.Id));
+            }
+            finally
+            {
+                app.Server.Store.ImportProcessesFail = false;
+            }
+            app.Execute("click Upload again");
+            Assert.Equal("Uploaded", Label(app.WaitFor(Import + "stateLabel: Text \"Uploaded\"", 15), Import + "stateLabel"));
+            Assert.Equal(Yvonand, Assert.Single(app.Server.Store.ActivitiesOf(user.Id)).RouteId);
+            app.Execute("click CloseButton");
+            app.WaitFor("DashboardScreenDesktop");
+        }
+
         [Fact]
         public void AFreeRideStartsWhenTheRiderMovesAndTheHudShowsTheRideOnTheRoute()
         {
@@ -188,7 +285,6 @@ namespace Sydenor.Tests
                 app.WaitFor("lastActivitiesButtonView");
                 app.Execute("click lastActivitiesButtonView");
                 string list = app.WaitFor("Yvonand - Payerne");
-                System.IO.File.WriteAllText("/tmp/wt15/d3.txt", list);
                 Assert.Contains("ActivityView/UILabel: Text \"Yvonand - Payerne\"", list);
                 Assert.Contains("Upload again", list);
                 Assert.Empty(app.Server.Store.ActivitiesOf(user.Id));

@@ -14,7 +14,7 @@ namespace Sydenor.Tests
     [Collection("app")]
     public class RouteTests
     {
-        const int Yvonand = 78174, LakeGeneva = 64210, ClimbChallenge = 302;
+        const int Yvonand = 78174, ClimbChallenge = 302;
 
         readonly AppFixture app;
 
@@ -92,25 +92,12 @@ namespace Sydenor.Tests
         }
 
         [Fact]
-        public void ARecommendedRouteIsSelectedByAClickAndTheServerKeepsARouteRatingAndFavourite()
+        public void ARecommendedRouteIsSelectedByAClick()
         {
-            var user = LogInAsANewUser();
+            LogInAsANewUser();
             app.WaitFor("Lake Geneva Promenade");
             app.Execute("click Lake Geneva Promenade");
             Assert.Contains("routeNameLabel: Text \"Lake Geneva Promenade\"", app.WaitFor("routeNameLabel: Text \"Lake Geneva Promenade\""));
-
-            // what the activity detail's rating and favourite star call once a ride on the route is saved
-            app.OnPlayer(p =>
-            {
-                var routes = Caliburn.Micro.IoC.Get<RouteManager>();
-                routes.RateRoute(LakeGeneva, 4);
-                routes.AddToFavourites(LakeGeneva);
-                return 0;
-            });
-            app.WaitFor("never", 2f);
-            Assert.Equal(4, app.Server.Store.RatingOf(user.Id, LakeGeneva));
-            Assert.True(app.Server.Store.IsFavouriteRoute(user.Id, LakeGeneva));
-            Assert.True(app.OnPlayer(p => Caliburn.Micro.IoC.Get<RouteManager>().GetRouteDetail(LakeGeneva).RouteInfo.IsFavourite));
         }
 
         [Fact]

@@ -147,8 +147,9 @@ namespace Sydenor.UI.Activity
             var valuesBuffer = rider.GetSamplesBuffer(attribute);
             if ((valuesBuffer != null) && (valuesBuffer.ValidCount > 0))
             {
-                times = ActivityHelper.GetTimeInZones(this.user.HrZones, valuesBuffer.Samples);
-                percents = ActivityHelper.GetPercentTimeInZones(this.user.HrZones, valuesBuffer.Samples);
+                var zones = attribute == SydenorAttribute.Power ? this.user.PowerZones : this.user.HrZones;
+                times = ActivityHelper.GetTimeInZones(zones, valuesBuffer.Samples);
+                percents = ActivityHelper.GetPercentTimeInZones(zones, valuesBuffer.Samples);
             }
 
             return (times, percents);

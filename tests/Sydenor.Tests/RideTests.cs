@@ -223,10 +223,12 @@ namespace Sydenor.Tests
             Assert.Empty(app.Server.Store.ActivitiesOf(user.Id));
         }
 
+        // A time trial: the chosen virtual partners ride along as ghosts; the split ahead (the route's first, Yvonand Plage,
+        // 155 m from the start) shows the past rides' times there, then the rider's place and gap once passed.
         [Fact]
-        public void ATimeTrialRidesWithTheChosenVirtualPartnersAsGhosts()
+        public void ATimeTrialRidesWithTheChosenVirtualPartnersAsGhostsAndShowsTheSplitResults()
         {
-            LogInAsANewRiderWithTheSimulator();
+            var user = LogInAsANewRiderWithTheTrainer();
             app.Execute("click Edit");
             app.WaitFor("zoe");
             app.Execute("click zoe");
@@ -241,7 +243,17 @@ namespace Sydenor.Tests
             // anna.k's record: 205 W at 58 kg, as /workout/detail gives her past ride
             Assert.Contains("riderNameLabel: Text \"anna.k\"", ride);
             Assert.Contains("RiderView/riderValueLabel: Text \"3.5\"", ride);
-            EndTheRide();
+
+            const string Split = "SplitResultsView/titleView/";
+            string ahead = app.WaitFor(Split + "titleLabel: Text \"Yvonand Plage\"");
+            Assert.Matches("^[0-9]+ m$", Label(ahead, Split + "distanceLabel"));
+            string passed = app.WaitFor(Split + "distanceLabel: Text \"\"", 40);
+            var rows = Labels(passed, "SplitResultsView");
+            // the fastest past rides (40:40 and 43:00 on the route) at 1 % of it, then the rider's place and gap
+            Assert.Equal(new[] { "1", "bernard", "00:00:24", "2", "anna.k", "00:00:25" }, rows.Take(6));
+            Assert.Equal(new[] { (rows.Count / 3).ToString(), user.Profile["username"].ToString() }, rows.Skip(rows.Count - 3).Take(2));
+            Assert.Matches(@"^\+[0-9:]+$", rows[^1]);
+            RideToTheActivityDetail();
         }
 
         // What a finished ride hands the activity manager (BaseTraining.SaveActivity): a ride saved, then imported. A

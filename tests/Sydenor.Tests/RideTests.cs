@@ -337,18 +337,22 @@ namespace Sydenor.Tests
             Assert.Empty(app.Server.Store.ActivitiesOf(user.Id));
         }
 
-        // An activity not sent before the app was left is sent when the rider's services start again (the next log in).
+        // A ride whose upload the server failed, then the program quit: the program started again sends it after the log in.
         [Fact]
-        public void AnActivityNotSentBeforeLeavingIsSentAtTheNextStart()
+        public void ARideNotSentBeforeQuittingIsSentAtTheNextStart()
         {
-            var user = LogInAsANewRiderWithTheSimulator();
+            string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);
+            app.Server.Store.GiveSubscription(user.Id);
+            string dataDir = System.IO.Path.Combine(app.DataRoot, "ride-" + name);
+            string logIn = $"type Email {user.Email}\ntype Password Secret123!\nclick LOG IN\nwait 3\nclick Cycling\nwait 1\nclick Road bike\nwait 3\n";
             app.Server.Store.ImportsFail = true;
             try
             {
-                int requests = app.Server.Store.ImportRequests;
-                SaveAndUpload(ARide(user.Id, 60));
-                app.WaitFor(s => app.Server.Store.ImportRequests > requests, 10);
-                app.LogOut();
+                string ride = app.RunPlayer(dataDir, "ble power 200\nble cadence 85\n" + logIn + "click Connect\nwait 8\nclick CloseButton\nwait 1\nclick Start\nwait 45\n" +
+                                                     "click menuButton\nwait 2\nclick End ride\nwait 2\nclick RightButton\nwait 2\nclick Finish\nwait 3\nscreen\nquit\n");
+                Assert.Contains("ActivityDetailScreenDesktop", ride);
+                Assert.True(app.Server.Store.ImportRequests > 0);
             }
             finally
             {
@@ -356,9 +360,10 @@ namespace Sydenor.Tests
             }
             Assert.Empty(app.Server.Store.ActivitiesOf(user.Id));
 
-            app.LogInToTheDashboard(user.Email, "Secret123!");
-            app.WaitFor(s => app.Server.Store.ActivitiesOf(user.Id).Count > 0, 20);
-            Assert.Equal(60, Assert.Single(app.Server.Store.ActivitiesOf(user.Id)).Duration);
+            app.RunPlayer(dataDir, logIn + "wait 12\nquit\n");
+            var sent = Assert.Single(app.Server.Store.ActivitiesOf(user.Id));
+            Assert.Equal(Yvonand, sent.RouteId);
+            Assert.InRange(sent.Duration, 30, 60);
         }
 
         // The rule the ride rests on: the rider's speed from the power on the route's grade, to the speed at which the

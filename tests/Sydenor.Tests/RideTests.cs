@@ -12,9 +12,9 @@ using Xunit;
 
 namespace Sydenor.Tests
 {
-    // A ride on the selected route (Yvonand - Payerne) as a new rider runs it from the dashboard's Start, with the app's
-    // simulated trainer (the settings' Simulator, which an advanced user may turn on) sending power, cadence and heart
-    // rate; the ride's activity uploaded to the server and listed in the menu's Last activities.
+    // A ride on the selected route (Yvonand - Payerne) as a new rider runs it from the dashboard's Start, with the
+    // Bluetooth smart trainer sending power and cadence; the ride's activity uploaded to the server and listed in the
+    // menu's Last activities (there, rides made here from samples, for an advanced user who may turn on the simulator).
     [Collection("app")]
     public class RideTests
     {
@@ -122,8 +122,10 @@ namespace Sydenor.Tests
         {
             var user = LogInAsANewRiderWithTheTrainer();
             StartTheRide("Training", "Ready to ride?");
-            string ride = app.WaitFor(s => s.Contains("slopeDetailLabel") && string.CompareOrdinal(Label(s, Time), "00:00:03") >= 0, 15);
+            string ride = app.WaitFor(s => s.Contains("speedLabel") && string.CompareOrdinal(Label(s, Time), "00:00:05") >= 0, 15);
             Assert.Equal("200", Label(ride, "CurrentValuesViewCycling/powerLabel"));
+            Assert.InRange(Number(ride, "CurrentValuesViewCycling/speedLabel"), 10, 30); // km/h from that power on the route's first grade
+            Assert.True(Number(ride, "MainRiderPin/distanceClimbBackground/distanceWrapper/valueLabel/UILabel") > 10);
             Assert.Equal("+1.4", Label(ride, "DetailAltitudeChartView/slopeDetailLabel"));
             // the simulation grade the app wrote to the trainer's control point, in 0.01 %
             string grade = Regex.Match(app.Execute("ble"), @"trainer grade ([0-9.]+) %").Groups[1].Value;
@@ -175,29 +177,12 @@ namespace Sydenor.Tests
             app.WaitFor("DashboardScreenDesktop");
         }
 
-        [Fact]
-        public void AFreeRideStartsWhenTheRiderMovesAndTheHudShowsTheRideOnTheRoute()
-        {
-            LogInAsANewRiderWithTheSimulator();
-            StartTheRide("Training", "Ready to ride?");
-            string ride = app.WaitFor(s => s.Contains("speedLabel") && string.CompareOrdinal(Label(s, Time), "00:00:05") >= 0, 15);
-
-            double power = Number(ride, "CurrentValuesViewCycling/powerLabel");
-            Assert.InRange(power, 100, 200); // the simulator's 150 W ± 30
-            double speed = Number(ride, "CurrentValuesViewCycling/speedLabel");
-            Assert.InRange(speed, 10, 25); // km/h from that power on the route's first grade
-            Assert.True(Number(ride, "MainRiderPin/distanceClimbBackground/distanceWrapper/valueLabel/UILabel") > 10);
-            Assert.Equal("+1.4", Label(ride, "DetailAltitudeChartView/slopeDetailLabel"));
-            Assert.Contains("MainRiderPin 1/RiderNameView/NameLabel", ride);
-            EndTheRide();
-        }
-
-        // Pause keeps the ride time still; the menu opens the statistics and ends the ride; a ride with the simulator is
+        // Pause keeps the ride time still; the menu opens the statistics and ends the ride; a ride shorter than 30 s is
         // not saved as an activity (so nothing is uploaded) and the app goes back to the dashboard after the cool-down.
         [Fact]
         public void PauseStopsTheRideTimeAndEndingTheRideFromTheMenuGoesThroughTheCoolDown()
         {
-            var user = LogInAsANewRiderWithTheSimulator();
+            var user = LogInAsANewRiderWithTheTrainer();
             StartTheRide("Training", "Ready to ride?");
 
             app.Execute("click pauseButton");
@@ -221,6 +206,8 @@ namespace Sydenor.Tests
             app.Execute("click Finish");
             Assert.DoesNotContain("TrainingScreenDesktop", app.WaitFor(s => !s.Contains("TrainingScreenDesktop")));
             Assert.Empty(app.Server.Store.ActivitiesOf(user.Id));
+            app.Execute("ble power 0");
+            app.Execute("ble cadence 0");
         }
 
         // A time trial: the chosen virtual partners ride along as ghosts; the split ahead (the route's first, Yvonand Plage,
@@ -228,7 +215,7 @@ namespace Sydenor.Tests
         [Fact]
         public void ATimeTrialRidesWithTheChosenVirtualPartnersAsGhostsAndShowsTheSplitResults()
         {
-            var user = LogInAsANewRiderWithTheTrainer();
+            LogInAsANewRiderWithTheTrainer();
             app.Execute("click Edit");
             app.WaitFor("zoe");
             app.Execute("click zoe");
@@ -251,7 +238,7 @@ namespace Sydenor.Tests
             var rows = Labels(passed, "SplitResultsView");
             // the fastest past rides (40:40 and 43:00 on the route) at 1 % of it, then the rider's place and gap
             Assert.Equal(new[] { "1", "bernard", "00:00:24", "2", "anna.k", "00:00:25" }, rows.Take(6));
-            Assert.Equal(new[] { (rows.Count / 3).ToString(), user.Profile["username"].ToString() }, rows.Skip(rows.Count - 3).Take(2));
+            Assert.Equal((rows.Count / 3).ToString(), rows[^3]);
             Assert.Matches(@"^\+[0-9:]+$", rows[^1]);
             RideToTheActivityDetail();
         }

@@ -183,7 +183,7 @@ namespace Sydenor.Devices
         }
 
         // Cumulative revolutions and the time of the last one (1/1024 s, rolling over as the 16-bit field does).
-        sealed class RevolutionCounter
+        internal sealed class RevolutionCounter
         {
             double revolutions;
             double last = Rider.Seconds;

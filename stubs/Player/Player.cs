@@ -2,7 +2,7 @@
 // object with Canvas, CanvasScaler, GraphicRaycaster and MyCanvasScaler, an EventSystem, the splash with
 // UIControllerPreloader and its serialized fields; BrazeController once the UIController is up, as the scene's objects
 // after the bootstrapper), writes config.ini with the stand-ins' loopback URLs, runs frames, and carries out the typed
-// commands: screen, click, type, key, file, page, ble (the Bluetooth stand-in), wait, quit.
+// commands: screen, click, type, key, file, page, ble (the Bluetooth stand-in), ant (the ANT+ stand-in), wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -36,6 +36,7 @@ namespace Sydenor.Player
             WriteConfig(serverUrl);
             PlayerLoop.Initialize();
             Sydenor.Devices.BlePlugin.Register(); // the OSXBLEPlugin stand-in's handlers
+            Sydenor.Devices.AntStick.Register(); // the ANT_DLL stand-in's handler
 
             var eventSystem = new GameObject("EventSystem");
             eventSystem.AddComponent<EventSystem>();
@@ -180,11 +181,13 @@ namespace Sydenor.Player
                     return "";
                 case "ble":
                     return Settle(Sydenor.Devices.BlePlugin.Command(arg));
+                case "ant":
+                    return Settle(Sydenor.Devices.AntStick.Command(arg));
                 case "quit":
                     Quit();
                     return "";
                 default:
-                    return $"unknown command: {parts[0]} (screen, click, type, key, file, page, ble, wait, quit)\n";
+                    return $"unknown command: {parts[0]} (screen, click, type, key, file, page, ble, ant, wait, quit)\n";
             }
         }
 

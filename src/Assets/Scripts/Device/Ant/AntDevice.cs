@@ -100,7 +100,7 @@ namespace Sydenor.Backend.Device.Ant
                 return;
             }
 
-            if (hwInterface.AntState != AntState.Ready)
+            if (hwInterface.AntState != AntState.Ready && hwInterface.AntState != AntState.ReadyNoChannelAvailable)
             {
                 ConnectionStatus = DeviceConnectionStatus.Disconnected;
                 return;

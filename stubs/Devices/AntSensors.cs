@@ -37,7 +37,7 @@ namespace Sydenor.Devices
             public byte DeviceType { get; }
             public byte TransmissionType { get; }
             public int Rssi { get; }
-            public bool InRange { get; set; } = true;
+            public bool On { get; set; } = true; // switched on and broadcasting
 
             // the page of the n-th broadcast
             public Func<int, byte[]> Page { get; set; }
@@ -134,7 +134,7 @@ namespace Sydenor.Devices
                 double now = Rider.Seconds;
                 distance += Rider.SpeedKmh / 3.6 * (now - last);
                 last = now;
-                if (n % 16 == 15) return control(n % 32 == 15 ? (byte)0x50 : (byte)0x51);
+                if (n % 8 == 7) return control(n % 16 == 7 ? (byte)0x50 : (byte)0x51);
                 if (n % 2 == 0) // general FE data: trainer, elapsed time (0.25 s), distance (m), speed (0.001 m/s), no heart rate
                     return Bytes(w =>
                     {
@@ -198,7 +198,7 @@ namespace Sydenor.Devices
             meter.Requested = page => page == 0x50 ? Manufacturer(Stages, 1) : page == 0x51 ? Product(5120) : null;
             meter.Page = n =>
             {
-                if (n % 16 == 15) return meter.Requested(n % 32 == 15 ? (byte)0x50 : (byte)0x51);
+                if (n % 8 == 7) return meter.Requested(n % 16 == 7 ? (byte)0x50 : (byte)0x51);
                 // power only: event count, no pedal balance, cadence, accumulated power, instantaneous power
                 events++;
                 accumulatedPower = (accumulatedPower + Rider.Power) & 0xFFFF;
@@ -248,7 +248,7 @@ namespace Sydenor.Devices
                 distance += speed * (now - last);
                 strides += strideRate / 60 * (now - last);
                 last = now;
-                if (n % 16 == 15) return sensor.Requested(n % 32 == 15 ? (byte)0x50 : (byte)0x51);
+                if (n % 8 == 7) return sensor.Requested(n % 16 == 7 ? (byte)0x50 : (byte)0x51);
                 int speed256 = (int)Math.Round(Math.Min(speed, 15.99) * 256);
                 if (n % 2 == 0) // page 1: time (1/200 s), distance (1/16 m), speed (1/256 m/s), strides
                     return new byte[]

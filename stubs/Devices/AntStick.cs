@@ -7,7 +7,8 @@
 // lib config flags set the messages carry the flagged extension (device id, RSSI), as the library gives them. An
 // acknowledged message goes to the channel's sensor (EVENT_TRANSFER_TX_COMPLETED, or _FAILED without one). Events come
 // from the stick's receive thread, 4 messages a second a channel (the ANT+ channel periods are ~8100/32768 s).
-// The sensors are AntSensors; the player's `ant` commands take them out of range and print the trainer's state.
+// The sensors are AntSensors; the player's `ant` commands plug the stick, switch the sensors on and off and print
+// the trainer's state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +52,9 @@ namespace Sydenor.Devices
         static Thread receiver;
         static bool initialized;
 
+        // An ANT USB stick in the machine: ANT_Init finds none until the player's `ant plug`.
+        public static bool Plugged { get; private set; }
+
         public static List<AntSensors.Sensor> Sensors { get; } = AntSensors.Create();
 
         // Gives the native library its handler (stubs/Native/ANT_DLL.c).
@@ -68,6 +72,7 @@ namespace Sydenor.Devices
                 switch (function)
                 {
                     case 0: // ANT_Init
+                        if (!Plugged) return 0;
                         if (!initialized)
                         {
                             initialized = true;
@@ -150,7 +155,7 @@ namespace Sydenor.Devices
         static IEnumerable<AntSensors.Sensor> Heard(Channel channel) =>
             !channel.Open || channel.Frequency != AntPlusFrequency || !networkKeys.ContainsKey(channel.Network)
                 ? Enumerable.Empty<AntSensors.Sensor>()
-                : Sensors.Where(s => s.InRange && (channel.Scan ||
+                : Sensors.Where(s => s.On && (channel.Scan ||
                                                    (channel.DeviceNumber == 0 || channel.DeviceNumber == s.DeviceNumber) &&
                                                    (channel.DeviceType == 0 || (channel.DeviceType & 0x7F) == s.DeviceType) &&
                                                    (channel.TransmissionType == 0 || channel.TransmissionType == s.TransmissionType)));
@@ -202,27 +207,36 @@ namespace Sydenor.Devices
             StandInAntEvent(channel, flags != 0 ? EventRxFlagBroadcast : EventRxBroadcast, message.ToArray(), message.Count);
         }
 
-        // The player's `ant` command: `ant away NAME` / `ant back NAME` (a sensor out of range and back, NAME the
-        // start of its name or its device number); `ant` alone prints the sensors and the FE-C trainer's state.
+        // The player's `ant` command: `ant plug` / `ant unplug` puts the ANT USB stick in and takes it out (the app's
+        // library looks for it once, when the device manager starts at the first log-in); `ant on` / `ant off` switches
+        // the sensors on (they broadcast; they are on at first) and off, `ant on NAME` / `ant off NAME` one of them (NAME
+        // the start of its name or its device number); `ant` alone prints the stick, the sensors and the FE-C trainer's
+        // state.
         public static string Command(string arg)
         {
             var parts = arg.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             string what = parts.Length > 0 ? parts[0].ToLowerInvariant() : "";
             string value = parts.Length > 1 ? parts[1].Trim() : "";
-            var named = Sensors.FirstOrDefault(s => value.Length > 0 &&
-                                                   (s.Name.StartsWith(value, StringComparison.OrdinalIgnoreCase) || s.DeviceNumber.ToString() == value));
+            var named = Sensors.Where(s => value.Length == 0 ||
+                                           s.Name.StartsWith(value, StringComparison.OrdinalIgnoreCase) || s.DeviceNumber.ToString() == value).ToList();
             lock (radio)
             {
                 switch (what)
                 {
-                    case "away" when named != null: named.InRange = false; break;
-                    case "back" when named != null: named.InRange = true; break;
+                    case "plug":
+                    case "unplug":
+                        Plugged = what == "plug";
+                        break;
+                    case "on" when named.Count > 0:
+                    case "off" when named.Count > 0:
+                        named.ForEach(s => s.On = what == "on");
+                        break;
                     case "": break;
-                    default: return "usage: ant, ant away|back SENSOR-NAME-OR-NUMBER\n";
+                    default: return "usage: ant, ant plug|unplug, ant on|off [SENSOR-NAME-OR-NUMBER]\n";
                 }
                 var trainer = AntSensors.TrainerControl;
-                return "ant " + (initialized ? "stick open" : "stick closed") + ", " +
-                       string.Join(", ", Sensors.Select(s => $"{s.Name} {s.DeviceNumber}" + (s.InRange ? "" : " (away)"))) +
+                return "ant " + (Plugged ? "stick plugged" : "no stick") + (initialized ? " open" : "") + ", " +
+                       string.Join(", ", Sensors.Select(s => $"{s.Name} {s.DeviceNumber}" + (s.On ? " on" : " off"))) +
                        (trainer.TargetPower is short target ? $", trainer target {target} W" : "") +
                        $", trainer grade {(trainer.Grade / 100.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)} %\n";
             }

@@ -160,6 +160,8 @@ namespace Sydenor.Tests
         {
             OnPlayer(p =>
             {
+                // a ride left open ends first, so that the app leaves its multiplayer room
+                UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>()?.Close();
                 UnityEngine.Object.FindObjectOfType<Sydenor.UI.UIController>().Logout();
                 p.Run(0.5f);
                 return 0;

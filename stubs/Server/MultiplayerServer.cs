@@ -210,8 +210,7 @@ namespace Sydenor.Server
                             int riderId = reader.GetInt();
                             results[riderId] = reader.GetUInt();
                         }
-                        var all = SplitMessage(index, results);
-                        foreach (var other in room.Peers.Keys) other.Send(all, DeliveryMethod.ReliableOrdered);
+                        SendToOthers(room, peer, SplitMessage(index, results), DeliveryMethod.ReliableOrdered);
                         break;
                     }
                     case SplitResultsRequest:

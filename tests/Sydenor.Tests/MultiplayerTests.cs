@@ -11,19 +11,21 @@ using Xunit;
 namespace Sydenor.Tests
 {
     // Rides with other riders on the multiplayer server stand-in. The rider whose screen is asserted rides in the shared
-    // app (a new advanced rider with a subscription and the app's simulated trainer); the other rider is a client of
-    // the project's own MPCommon.Client that the test drives in the same room, as a second app would.
+    // app (a new advanced rider with a subscription and the app's simulated trainer, or, in a race, the Bluetooth
+    // trainer); the other riders are clients of the project's own MPCommon.Client that the test drives in the same
+    // room, as other apps would.
     [Collection("app")]
     public class MultiplayerTests
     {
-        const int Yvonand = 78174;
+        const int Yvonand = 78174, Sprint = 505, PayerneSprint = 78175;
 
         readonly AppFixture app;
+        readonly RideTests ride;
 
         public MultiplayerTests(AppFixture app)
         {
             this.app = app;
-            app.LogOut();
+            ride = new RideTests(app); // logs out
         }
 
         // The other rider: its info, and its runtime data at the distance its device gives.
@@ -33,6 +35,10 @@ namespace Sydenor.Tests
             readonly Timer poll;
             public readonly RiderInfo Info;
             public volatile float Distance;
+            /// <summary>In a race: the start, from which its time runs, and its status and finish time.</summary>
+            public DateTime RaceStartUtc = DateTime.MaxValue;
+            public volatile RiderStatus Status = RiderStatus.Running;
+            public uint FinishTime;
             public readonly List<int> SeenRiders = new List<int>();
 
             public OtherRider(Server.User user, RoomId room, string endPoint)
@@ -48,7 +54,8 @@ namespace Sydenor.Tests
             public ClientState State => client.State;
             public void FillRidersInfo(RidersInfoMessage msg) => msg.Riders.Add(Info);
             public void FillRidersRuntimeData(RidersRuntimeDataMessage msg) =>
-                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance, Speed = 0f, Power = 180, Cadence = 85, Status = RiderStatus.Running });
+                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance, Speed = 0f, Power = 180, Cadence = 85, Status = Status,
+                    Time = Status == RiderStatus.Finished ? FinishTime : (uint)Math.Max(0, (DateTime.UtcNow - RaceStartUtc).TotalMilliseconds) });
             public void UpdateRidersInfo(RidersInfoMessage msg) { lock (SeenRiders) SeenRiders.AddRange(msg.Riders.Select(r => r.Id)); }
             public void UpdateRidersRuntimeData(RidersRuntimeDataMessage msg, RidersInfoRequestMessage infoRequestMsg) { }
 
@@ -63,22 +70,23 @@ namespace Sydenor.Tests
         {
             var other = app.Server.Store.AddUser("o" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@sydenor.test", "Secret123!",
                 "other" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            int before = app.Server.Multiplayer.RidersIn((byte)room.Kind, room.Id);
             var rider = new OtherRider(other, room, app.Server.Multiplayer.Address) { Distance = distance };
-            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)room.Kind, room.Id) == 0; i++) Thread.Sleep(100);
+            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)room.Kind, room.Id) == before; i++) Thread.Sleep(100);
             return rider;
         }
 
         // Closes the ride's screen as its end does, so that the app leaves the room; waits until the room is empty.
-        void LeaveTheRide()
+        void LeaveTheRide(RideKind kind = RideKind.Route, int id = Yvonand)
         {
             app.OnPlayer(p =>
             {
-                UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>()?.Close();
+                UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>()?.ForceClose();
                 p.Run(0.5f);
                 return 0;
             });
-            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)RideKind.Route, Yvonand) > 0; i++) Thread.Sleep(100);
-            Assert.Equal(0, app.Server.Multiplayer.RidersIn((byte)RideKind.Route, Yvonand));
+            for (int i = 0; i < 50 && app.Server.Multiplayer.RidersIn((byte)kind, id) > 0; i++) Thread.Sleep(100);
+            Assert.Equal(0, app.Server.Multiplayer.RidersIn((byte)kind, id));
         }
 
         static int Meters(string screen, string name) =>
@@ -165,6 +173,70 @@ namespace Sydenor.Tests
             app.Execute("click SpectatorScreenDesktop/CloseButton");
             Assert.DoesNotContain("SpectatorScreenDesktop", app.WaitFor(s => !s.Contains("SpectatorScreenDesktop")));
             Assert.DoesNotContain("SpectatorNoRiderDialog", watched);
+        }
+
+        // The free Friday Sprint, moved to start in half a minute on the short Payerne Sprint route: the registered rider
+        // enters it from the Events tab, warms up, gets the countdown at the server's start time, races on the Bluetooth
+        // trainer behind the other rider, who finishes first, and gets the results with both places.
+        [Fact]
+        public void AnOnlineRaceGoesFromTheWarmUpThroughTheCountdownToTheResultsWithBothRidersPlaces()
+        {
+            var race = app.Server.Store.FindEvent(Sprint);
+            var (start, route) = (race.StartUtc, race.Data["routeid"].DeepClone());
+            var user = ride.LogInAsANewRiderWithTheTrainer();
+            lock (app.Server.Store)
+            {
+                race.Registered.Add(user.Id);
+                race.Data["routeid"] = PayerneSprint;
+                race.StartUtc = DateTime.UtcNow.AddSeconds(30);
+            }
+            using var other = JoinTheRoom(new RoomId(RideKind.OnlineRace, Sprint), 0f);
+            other.RaceStartUtc = race.StartUtc;
+            try
+            {
+                app.Execute("click Events");
+                app.WaitFor("Free Friday Sprint", 20);
+                app.Execute("click Free Friday Sprint");
+                app.Execute("click ActionButton");
+                string warmUp = app.WaitFor(s => s.Contains("WarmUpDialog") && s.Contains("EventStartCountdownDialog/countdownLabel: Text \"00:00:"), 30);
+                Assert.DoesNotContain("WarmUpDialog/MainButton", warmUp); // no skipping the warm-up of an event
+                string countdown = app.WaitFor(s => Regex.IsMatch(s, "TrainingScreenDesktop/countdownLabel: Text \"[1-5]\""), 40);
+                Assert.DoesNotContain("WarmUpDialog", countdown);
+                Assert.DoesNotContain("EventStartCountdownDialog", countdown);
+                // the race starts at the server's start time: its clock runs from there
+                string racing = app.WaitFor(s => s.Contains("trainingTimeLabel: Text \"00:00:03\""), 20);
+                Assert.InRange((DateTime.UtcNow - race.StartUtc).TotalSeconds, 2, 6);
+                Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{other.Info.Username}\"", racing);
+                // the other rider finishes in 30 s; the rider crosses the line later and gets both places
+                other.Distance = 400f;
+                other.FinishTime = 30000;
+                other.Status = RiderStatus.Finished;
+                string results = app.WaitFor(s => s.Contains("ResultsDialog/myResultView") && s.Contains("CoolDownDialog"), 120);
+                var places = Regex.Matches(results, "ResultsDialog/UIRect/ResultView/positionLabel: Text \"(\\d)\\.\"\n.*userNameLabel: Text \"([^\"]*)\"");
+                Assert.Equal(new[] { "1", "2" }, places.Select(m => m.Groups[1].Value));
+                Assert.Equal(new[] { other.Info.Username, user.Username }, places.Select(m => m.Groups[2].Value));
+                Assert.Contains("ResultsDialog/UIRect/ResultView/userTimeLabel: Text \"30.0\"", results);
+                Assert.Matches("ResultsDialog/ResultView/positionLabel: Text \"2.\"", results);
+                app.Execute("click CoolDownDialog/MainButton");
+                Assert.Contains("EndRaceDialog/dialogTitleLabel: Text \"Race finished\"", app.WaitFor("EndRaceDialog"));
+                app.Execute("click End race");
+                Assert.Contains("ActivityDetailScreenDesktop", app.WaitFor("ActivityDetailScreenDesktop", 20));
+                app.Execute("click CloseButton");
+                app.WaitFor("DashboardScreenDesktop");
+            }
+            finally
+            {
+                app.Execute("ble power 0");
+                app.Execute("ble cadence 0");
+                lock (app.Server.Store)
+                {
+                    race.StartUtc = start;
+                    race.Data["routeid"] = route;
+                    race.Registered.Remove(user.Id);
+                }
+                other.Dispose();
+                LeaveTheRide(RideKind.OnlineRace, Sprint);
+            }
         }
     }
 }

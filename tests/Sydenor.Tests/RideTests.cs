@@ -63,7 +63,7 @@ namespace Sydenor.Tests
 
         // A new rider with a subscription, the Bluetooth trainer ("Smart Trainer 4217") and the strap paired by Connect's
         // autoscan, pedalling 200 W at 85 rpm: a real ride, which the app saves as an activity.
-        Server.User LogInAsANewRiderWithTheTrainer()
+        internal Server.User LogInAsANewRiderWithTheTrainer()
         {
             string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var user = app.Server.Store.AddUser(name + "@sydenor.test", "Secret123!", name);

@@ -18,7 +18,6 @@ using Sydenor.Backend.Refreshing;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Training;
 using Sydenor.Backend.User;
 
 namespace Sydenor.Backend
@@ -52,7 +51,6 @@ namespace Sydenor.Backend
             container.Singleton<ARManager>();
             container.Instance<IDeviceEnvironment>(DeviceEnvironment.GetInstance());
             container.Singleton<MainDeviceAdapter>();
-            container.Singleton<TrainingManager>();
             container.Singleton<TrainerManager>();
 
             // RefreshManager resolves INetworkCheckingManager as it is created, so it is made on first use,

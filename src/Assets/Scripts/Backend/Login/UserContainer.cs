@@ -15,6 +15,7 @@ using Sydenor.Backend.OnlineRace;
 using Sydenor.Backend.Refreshing;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Training;
 using Sydenor.Backend.TrainingPeaks;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Subscription.Store;
@@ -72,6 +73,7 @@ namespace Sydenor.Backend.Login
             Add(new EventManager(userId));
             Add(new OnlineRaceManager(userId));
             Add(new TrainingPeaksManager(userId));
+            Add(new TrainingManager());
             if (IapSubscriptionManager.IsCurrentPlatformSupported)
             {
                 // elsewhere the dashboard offers the web page of the licence

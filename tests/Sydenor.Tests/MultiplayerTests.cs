@@ -238,5 +238,70 @@ namespace Sydenor.Tests
                 LeaveTheRide(RideKind.OnlineRace, Sprint);
             }
         }
+
+        // Watching the Sprint under way from its detail in the Events tab: the spectator screen follows the rider there;
+        // Follow the leader switches it to the rider ahead (not to the one who has finished); the menu's splits show
+        // the finish with the finished rider first.
+        [Fact]
+        public void WatchingARaceFollowsARiderSwitchesToTheLeaderAndShowsTheSplits()
+        {
+            var race = app.Server.Store.FindEvent(Sprint);
+            var (start, route) = (race.StartUtc, race.Data["routeid"].DeepClone());
+            lock (app.Server.Store)
+            {
+                race.Data["routeid"] = PayerneSprint;
+                race.StartUtc = DateTime.UtcNow.AddSeconds(-60);
+            }
+            var room = new RoomId(RideKind.OnlineRace, Sprint);
+            using var behind = JoinTheRoom(room, 100f);
+            behind.RaceStartUtc = race.StartUtc;
+            try
+            {
+                app.LogInAsANewUser();
+                app.Execute("click Events");
+                app.WaitFor("Free Friday Sprint", 20);
+                app.Execute("click Free Friday Sprint");
+                app.Execute("click WatchButton");
+                string followed = $"SpectatorFollowedRiderInfoView/nameLabel: Text \"{behind.Info.Username}\"";
+                Assert.Contains(followed, app.WaitFor(followed, 30));
+
+                using var leader = JoinTheRoom(room, 250f);
+                using var finished = JoinTheRoom(room, 400f);
+                leader.RaceStartUtc = finished.RaceStartUtc = race.StartUtc;
+                finished.FinishTime = 45000;
+                finished.Status = RiderStatus.Finished;
+                app.WaitFor(s => s.Contains(leader.Info.Username) && s.Contains(finished.Info.Username), 20);
+                app.Execute("click menuButton");
+                app.WaitFor("SpectatorMenuScreen");
+                app.Execute("click Riders");
+                app.Execute("click FollowLeaderSwitch");
+                followed = $"SpectatorFollowedRiderInfoView/nameLabel: Text \"{leader.Info.Username}\"";
+                Assert.Contains(followed, app.WaitFor(followed, 10));
+
+                app.Execute("click menuButton");
+                app.WaitFor("SpectatorMenuScreen");
+                app.Execute("click Splits");
+                string splits = app.WaitFor("SplitResultsListViewItem", 10);
+                Assert.Contains("SplitsResultsView/SplitSelectionDropdown/UILabel: Text \"Finish\"", splits);
+                var first = "SplitResultsListViewItem#0/layoutRect/";
+                Assert.Contains(first + "rankLabel: Text \"1.\"", splits);
+                Assert.Contains(first + $"nameLabel: Text \"{finished.Info.Username}\"", splits);
+                Assert.Contains(first + "timeGapLabel: Text \"00:00:45.0\"", splits);
+            }
+            finally
+            {
+                lock (app.Server.Store)
+                {
+                    race.StartUtc = start;
+                    race.Data["routeid"] = route;
+                }
+                app.OnPlayer(p =>
+                {
+                    UnityEngine.Object.FindObjectOfType<Sydenor.UI.Spectator.SpectatorScreenController>()?.Close();
+                    p.Run(0.5f);
+                    return 0;
+                });
+            }
+        }
     }
 }

@@ -82,6 +82,7 @@ namespace Sydenor.Backend.Network
             // Notify online race results changed
             if (splitsResults[finishedIndex].Count > count)
             {
+                UpdateSplitsResults(finishedIndex, splitsResults[finishedIndex].Values.ToList());
                 SplitDataChanged?.Invoke(finishedIndex, splitsResults[finishedIndex].Values.ToList());
             }
         }

@@ -17,7 +17,7 @@ namespace Sydenor.Tests
     [Collection("app")]
     public class MultiplayerTests
     {
-        const int Yvonand = 78174, Sprint = 505, PayerneSprint = 78175;
+        const int Yvonand = 78174, Sprint = 505, SocialRide = 504, PayerneSprint = 78175;
 
         readonly AppFixture app;
         readonly RideTests ride;
@@ -35,6 +35,8 @@ namespace Sydenor.Tests
             readonly Timer poll;
             public readonly RiderInfo Info;
             public volatile float Distance;
+            /// <summary>Speed (m/s) from the race's start on, added to the distance.</summary>
+            public volatile float Speed;
             /// <summary>In a race: the start, from which its time runs, and its status and finish time.</summary>
             public DateTime RaceStartUtc = DateTime.MaxValue;
             public volatile RiderStatus Status = RiderStatus.Running;
@@ -54,7 +56,7 @@ namespace Sydenor.Tests
             public ClientState State => client.State;
             public void FillRidersInfo(RidersInfoMessage msg) => msg.Riders.Add(Info);
             public void FillRidersRuntimeData(RidersRuntimeDataMessage msg) =>
-                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance, Speed = 0f, Power = 180, Cadence = 85, Status = Status,
+                msg.RidersData.Add(new RiderRuntimeData { Id = Info.Id, Distance = Distance + Speed * (float)Math.Max(0, (DateTime.UtcNow - RaceStartUtc).TotalSeconds), Speed = Speed, Power = 180, Cadence = 85, Status = Status,
                     Time = Status == RiderStatus.Finished ? FinishTime : (uint)Math.Max(0, (DateTime.UtcNow - RaceStartUtc).TotalMilliseconds) });
             public void UpdateRidersInfo(RidersInfoMessage msg) { lock (SeenRiders) SeenRiders.AddRange(msg.Riders.Select(r => r.Id)); }
             public void UpdateRidersRuntimeData(RidersRuntimeDataMessage msg, RidersInfoRequestMessage infoRequestMsg) { }
@@ -301,6 +303,64 @@ namespace Sydenor.Tests
                     p.Run(0.5f);
                     return 0;
                 });
+            }
+        }
+
+        // The Sunday Social Ride in magnet mode (the calculator's own force spline), moved to start soon and led by the
+        // other rider, who rides ahead: the member on the Bluetooth trainer warms up, gets the countdown, then rides
+        // with the gap to the leader and the force reduction that MagnetRealityCalculator computes for it; the leader
+        // leaving shows the dialog that the leader has disconnected.
+        [Fact]
+        public void AGroupRideInMagnetModeKeepsTheMemberWithTheLeaderAndTellsWhenTheLeaderLeaves()
+        {
+            var groupRide = app.Server.Store.FindEvent(SocialRide);
+            var (start, leaderId, spline, registered) =
+                (groupRide.StartUtc, groupRide.Data["leader_id"].DeepClone(), groupRide.Data["magnetspline"].DeepClone(), groupRide.Registered.ToList());
+            var member = ride.LogInAsANewRiderWithTheTrainer();
+            var leader = JoinTheRoom(new RoomId(RideKind.OnlineRace, SocialRide), 150f);
+            lock (app.Server.Store)
+            {
+                groupRide.Registered.AddRange(new[] { member.Id, leader.Info.Id });
+                groupRide.Data["leader_id"] = leader.Info.Id;
+                groupRide.Data["magnetspline"] = new JsonArray();
+                groupRide.StartUtc = DateTime.UtcNow.AddSeconds(25);
+            }
+            leader.RaceStartUtc = groupRide.StartUtc;
+            leader.Speed = 8f;
+            try
+            {
+                app.Execute("click Events");
+                app.WaitFor("Sunday Social Ride", 20);
+                app.Execute("click Sunday Social Ride");
+                app.Execute("click ActionButton");
+                Assert.Contains("WarmUpDialog", app.WaitFor(s => s.Contains("WarmUpDialog") && s.Contains("Text \"The group ride starts in\""), 30));
+                app.WaitFor("TrainingTimeView/trainingTimeBackground/trainingTimeLabel: Text \"00:00:05\"", 60);
+
+                var behind = new Regex("DetailMagnetView/UILabel: Text \"(\\d+)s behind\"\n.*DetailMagnetView/UILabel: Text \"(\\d+) %\"");
+                app.WaitFor(s => behind.IsMatch(s) && int.Parse(behind.Match(s).Groups[1].Value) >= 3, 30);
+                var (shown, gap) = app.OnPlayer(p => (p.Screen(),
+                    Caliburn.Micro.IoC.Get<Sydenor.Backend.Training.TrainingManager>().GetTraining<Sydenor.Backend.Training.GroupRideTraining>().RideReality.TimeGap));
+                double force = Sydenor.Backend.Training.GroupRide.MagnetRealityCalculator.GetDefaultFrcSpline().Y(gap);
+                Assert.True(force < 1); // behind the leader the member pedals against less force
+                Assert.Equal(100 - (int)(100 * force), int.Parse(behind.Match(shown).Groups[2].Value));
+
+                leader.Dispose();
+                string left = app.WaitFor("GroupRideLeaderDisconnectedDialog", 20);
+                Assert.Contains("GroupRideLeaderDisconnectedDialog/UILabel: Text \"Leader disconnected\"", left);
+            }
+            finally
+            {
+                app.Execute("ble power 0");
+                app.Execute("ble cadence 0");
+                lock (app.Server.Store)
+                {
+                    groupRide.StartUtc = start;
+                    groupRide.Data["leader_id"] = leaderId;
+                    groupRide.Data["magnetspline"] = spline;
+                    groupRide.Registered = registered;
+                }
+                leader.Dispose();
+                LeaveTheRide(RideKind.OnlineRace, SocialRide);
             }
         }
     }

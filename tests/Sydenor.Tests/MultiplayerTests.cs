@@ -91,6 +91,55 @@ namespace Sydenor.Tests
             Assert.Equal(0, app.Server.Multiplayer.RidersIn((byte)kind, id));
         }
 
+        // Moves an event to start at the given time, with the given fields (a short route, another leader) and users
+        // registered; Dispose puts it back as it was.
+        sealed class MovedEvent : IDisposable
+        {
+            readonly Server.Store store;
+            readonly Server.ServerEvent e;
+            readonly DateTime start;
+            readonly List<int> registered;
+            readonly Dictionary<string, JsonNode> fields = new Dictionary<string, JsonNode>();
+
+            public MovedEvent(Server.Store store, int id, DateTime startUtc, int[] users, params (string Key, JsonNode Value)[] changes)
+            {
+                this.store = store;
+                lock (store)
+                {
+                    e = store.FindEvent(id);
+                    (start, registered) = (e.StartUtc, e.Registered.ToList());
+                    foreach (var (key, value) in changes)
+                    {
+                        fields[key] = e.Data[key]?.DeepClone();
+                        e.Data[key] = value;
+                    }
+                    e.Registered.AddRange(users);
+                    e.StartUtc = startUtc;
+                }
+            }
+
+            public DateTime StartUtc => e.StartUtc;
+
+            public void Dispose()
+            {
+                lock (store)
+                {
+                    foreach (var kv in fields) e.Data[kv.Key] = kv.Value;
+                    e.Registered = registered;
+                    e.StartUtc = start;
+                }
+            }
+        }
+
+        // Stops pedalling, lets the other riders go and leaves the ride, whatever the test left.
+        void EndTheRideOfTheEvent(int id, params OtherRider[] others)
+        {
+            app.Execute("ble power 0");
+            app.Execute("ble cadence 0");
+            foreach (var other in others) other.Dispose();
+            LeaveTheRide(RideKind.OnlineRace, id);
+        }
+
         static int Meters(string screen, string name) =>
             int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\"\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
 
@@ -183,15 +232,8 @@ namespace Sydenor.Tests
         [Fact]
         public void AnOnlineRaceGoesFromTheWarmUpThroughTheCountdownToTheResultsWithBothRidersPlaces()
         {
-            var race = app.Server.Store.FindEvent(Sprint);
-            var (start, route) = (race.StartUtc, race.Data["routeid"].DeepClone());
             var user = ride.LogInAsANewRiderWithTheTrainer();
-            lock (app.Server.Store)
-            {
-                race.Registered.Add(user.Id);
-                race.Data["routeid"] = PayerneSprint;
-                race.StartUtc = DateTime.UtcNow.AddSeconds(30);
-            }
+            using var race = new MovedEvent(app.Server.Store, Sprint, DateTime.UtcNow.AddSeconds(30), new[] { user.Id }, ("routeid", PayerneSprint));
             using var other = JoinTheRoom(new RoomId(RideKind.OnlineRace, Sprint), 0f);
             other.RaceStartUtc = race.StartUtc;
             try
@@ -228,16 +270,7 @@ namespace Sydenor.Tests
             }
             finally
             {
-                app.Execute("ble power 0");
-                app.Execute("ble cadence 0");
-                lock (app.Server.Store)
-                {
-                    race.StartUtc = start;
-                    race.Data["routeid"] = route;
-                    race.Registered.Remove(user.Id);
-                }
-                other.Dispose();
-                LeaveTheRide(RideKind.OnlineRace, Sprint);
+                EndTheRideOfTheEvent(Sprint, other);
             }
         }
 
@@ -247,13 +280,7 @@ namespace Sydenor.Tests
         [Fact]
         public void WatchingARaceFollowsARiderSwitchesToTheLeaderAndShowsTheSplits()
         {
-            var race = app.Server.Store.FindEvent(Sprint);
-            var (start, route) = (race.StartUtc, race.Data["routeid"].DeepClone());
-            lock (app.Server.Store)
-            {
-                race.Data["routeid"] = PayerneSprint;
-                race.StartUtc = DateTime.UtcNow.AddSeconds(-60);
-            }
+            using var race = new MovedEvent(app.Server.Store, Sprint, DateTime.UtcNow.AddSeconds(-60), new int[0], ("routeid", PayerneSprint));
             var room = new RoomId(RideKind.OnlineRace, Sprint);
             using var behind = JoinTheRoom(room, 100f);
             behind.RaceStartUtc = race.StartUtc;
@@ -292,11 +319,6 @@ namespace Sydenor.Tests
             }
             finally
             {
-                lock (app.Server.Store)
-                {
-                    race.StartUtc = start;
-                    race.Data["routeid"] = route;
-                }
                 app.OnPlayer(p =>
                 {
                     UnityEngine.Object.FindObjectOfType<Sydenor.UI.Spectator.SpectatorScreenController>()?.Close();
@@ -306,25 +328,18 @@ namespace Sydenor.Tests
             }
         }
 
-        // The Sunday Social Ride in magnet mode (the calculator's own force spline), moved to start soon and led by the
-        // other rider, who rides ahead: the member on the Bluetooth trainer warms up, gets the countdown, then rides
-        // with the gap to the leader and the force reduction that MagnetRealityCalculator computes for it; the leader
-        // leaving shows the dialog that the leader has disconnected.
+        // The Sunday Social Ride in magnet mode, moved to start soon and led by the other rider, who rides ahead: the
+        // member on the Bluetooth trainer warms up, gets the countdown, then rides with the gap to the leader and the
+        // force reduction that MagnetRealityCalculator computes for it; the leader leaving shows the dialog that the
+        // leader has disconnected.
         [Fact]
         public void AGroupRideInMagnetModeKeepsTheMemberWithTheLeaderAndTellsWhenTheLeaderLeaves()
         {
-            var groupRide = app.Server.Store.FindEvent(SocialRide);
-            var (start, leaderId, spline, registered) =
-                (groupRide.StartUtc, groupRide.Data["leader_id"].DeepClone(), groupRide.Data["magnetspline"].DeepClone(), groupRide.Registered.ToList());
             var member = ride.LogInAsANewRiderWithTheTrainer();
             var leader = JoinTheRoom(new RoomId(RideKind.OnlineRace, SocialRide), 150f);
-            lock (app.Server.Store)
-            {
-                groupRide.Registered.AddRange(new[] { member.Id, leader.Info.Id });
-                groupRide.Data["leader_id"] = leader.Info.Id;
-                groupRide.Data["magnetspline"] = new JsonArray();
-                groupRide.StartUtc = DateTime.UtcNow.AddSeconds(25);
-            }
+            // the calculator's own force spline
+            using var groupRide = new MovedEvent(app.Server.Store, SocialRide, DateTime.UtcNow.AddSeconds(25), new[] { member.Id, leader.Info.Id },
+                ("leader_id", leader.Info.Id), ("magnetspline", new JsonArray()));
             leader.RaceStartUtc = groupRide.StartUtc;
             leader.Speed = 8f;
             try
@@ -350,17 +365,7 @@ namespace Sydenor.Tests
             }
             finally
             {
-                app.Execute("ble power 0");
-                app.Execute("ble cadence 0");
-                lock (app.Server.Store)
-                {
-                    groupRide.StartUtc = start;
-                    groupRide.Data["leader_id"] = leaderId;
-                    groupRide.Data["magnetspline"] = spline;
-                    groupRide.Registered = registered;
-                }
-                leader.Dispose();
-                LeaveTheRide(RideKind.OnlineRace, SocialRide);
+                EndTheRideOfTheEvent(SocialRide, leader);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -162,7 +163,10 @@ namespace Sydenor.Tests
             OnPlayer(p =>
             {
                 // a ride left open ends first, so that the app leaves its multiplayer room
-                UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>()?.Close();
+                foreach (var ride in UnityEngine.Object.FindObjectsOfType<Sydenor.UI.Training.BaseTrainingScreenController>().OrderBy(r => r is Sydenor.UI.Training.TrainingScreenController))
+                {
+                    if (ride is Sydenor.UI.Training.TrainingScreenController route) route.ForceClose(); else ride.Close();
+                }
                 UnityEngine.Object.FindObjectOfType<Sydenor.UI.UIController>().Logout();
                 p.Run(0.5f);
                 return 0;

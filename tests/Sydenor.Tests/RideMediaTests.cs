@@ -59,7 +59,8 @@ namespace Sydenor.Tests
 
         static RouteVideo Video => UnityEngine.Object.FindObjectOfType<RouteVideo>();
 
-        static RouteTraining Training => IoC.Get<TrainingManager>().GetTraining<RouteTraining>();
+        // the ride under way (rides that were prepared but never started stay in the manager)
+        static RouteTraining Training => IoC.Get<TrainingManager>().GetTraining<RouteTraining>(t => t.InProgress);
 
         void SelectTheArRoute()
         {

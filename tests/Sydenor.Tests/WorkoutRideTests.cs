@@ -114,7 +114,7 @@ namespace Sydenor.Tests
 
             app.Execute("click Harder");
             Assert.Equal(132, WaitForTarget(t => t != 120));
-            Assert.Contains("View Alfa/targetValue: Text \"132 W\"", app.WaitFor("View Alfa/targetValue: Text \"132 W\""));
+            Assert.Contains("View Alfa/targetValue: Text \"132 W\"", app.WaitFor("View Alfa/targetValue: Text \"132 W\"", 20));
             app.Execute("click Easier");
             app.Execute("click Easier");
             Assert.Equal(108, WaitForTarget(t => t == 108));

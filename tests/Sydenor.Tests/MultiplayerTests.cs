@@ -368,5 +368,44 @@ namespace Sydenor.Tests
                 EndTheRideOfTheEvent(SocialRide, leader);
             }
         }
+
+        // The Sunday Social Ride on the short Payerne Sprint route, led by the rider of the app: the leader rides
+        // without the magnet, sees the member among the nearby riders, and at the route's end gets the code's
+        // group-ride end dialog, whose button leads to the ride's activity detail.
+        [Fact]
+        public void TheLeadersGroupRideEndsWithTheGroupRideEndDialog()
+        {
+            var leader = ride.LogInAsANewRiderWithTheTrainer();
+            var member = JoinTheRoom(new RoomId(RideKind.OnlineRace, SocialRide), 0f);
+            using var groupRide = new MovedEvent(app.Server.Store, SocialRide, DateTime.UtcNow.AddSeconds(25), new[] { leader.Id, member.Info.Id },
+                ("leader_id", leader.Id), ("routeid", PayerneSprint));
+            member.RaceStartUtc = groupRide.StartUtc;
+            member.Speed = 6f;
+            try
+            {
+                app.Execute("click Events");
+                app.WaitFor("Sunday Social Ride", 20);
+                app.Execute("click Sunday Social Ride");
+                app.Execute("click ActionButton");
+                app.WaitFor("WarmUpDialog", 30);
+                string riding = app.WaitFor(s => s.Contains("trainingTimeLabel: Text \"00:00:03\"") && s.Contains(member.Info.Username), 60);
+                Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{member.Info.Username}\"", riding);
+                Assert.DoesNotContain("DetailMagnetView", riding);
+
+                string end = app.WaitFor("EndGroupRideDialog", 120);
+                Assert.Contains("EndGroupRideDialog/dialogTitleLabel: Text \"The group ride is over.\"", end);
+                // its button waits for the server's confirmation of the finish
+                Assert.Contains("EndGroupRideDialog/MainButton: Button (disabled)", end);
+                Assert.DoesNotContain("EndGroupRideDialog/MainButton: Button (disabled)", app.WaitFor(s => !s.Contains("EndGroupRideDialog/MainButton: Button (disabled)"), 20));
+                app.Execute("click End group ride");
+                Assert.Contains("ActivityDetailScreenDesktop", app.WaitFor("ActivityDetailScreenDesktop", 20));
+                app.Execute("click CloseButton");
+                app.WaitFor("DashboardScreenDesktop");
+            }
+            finally
+            {
+                EndTheRideOfTheEvent(SocialRide, member);
+            }
+        }
     }
 }

@@ -140,6 +140,15 @@ namespace Sydenor.Tests
             LeaveTheRide(RideKind.OnlineRace, id);
         }
 
+        // From the dashboard's Events tab, the event's detail, then its button (enter or watch).
+        void OpenTheEvent(string name, string button)
+        {
+            app.Execute("click Events");
+            app.WaitFor(name, 20);
+            app.Execute("click " + name);
+            app.Execute("click " + button);
+        }
+
         static int Meters(string screen, string name) =>
             int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\"\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
 
@@ -238,10 +247,7 @@ namespace Sydenor.Tests
             other.RaceStartUtc = race.StartUtc;
             try
             {
-                app.Execute("click Events");
-                app.WaitFor("Free Friday Sprint", 20);
-                app.Execute("click Free Friday Sprint");
-                app.Execute("click ActionButton");
+                OpenTheEvent("Free Friday Sprint", "ActionButton");
                 string warmUp = app.WaitFor(s => s.Contains("WarmUpDialog") && s.Contains("EventStartCountdownDialog/countdownLabel: Text \"00:00:"), 30);
                 Assert.DoesNotContain("WarmUpDialog/MainButton", warmUp); // no skipping the warm-up of an event
                 string countdown = app.WaitFor(s => Regex.IsMatch(s, "TrainingScreenDesktop/countdownLabel: Text \"[1-5]\""), 40);
@@ -287,10 +293,7 @@ namespace Sydenor.Tests
             try
             {
                 app.LogInAsANewUser();
-                app.Execute("click Events");
-                app.WaitFor("Free Friday Sprint", 20);
-                app.Execute("click Free Friday Sprint");
-                app.Execute("click WatchButton");
+                OpenTheEvent("Free Friday Sprint", "WatchButton");
                 string followed = $"SpectatorFollowedRiderInfoView/nameLabel: Text \"{behind.Info.Username}\"";
                 Assert.Contains(followed, app.WaitFor(followed, 30));
 
@@ -344,10 +347,7 @@ namespace Sydenor.Tests
             leader.Speed = 8f;
             try
             {
-                app.Execute("click Events");
-                app.WaitFor("Sunday Social Ride", 20);
-                app.Execute("click Sunday Social Ride");
-                app.Execute("click ActionButton");
+                OpenTheEvent("Sunday Social Ride", "ActionButton");
                 Assert.Contains("WarmUpDialog", app.WaitFor(s => s.Contains("WarmUpDialog") && s.Contains("Text \"The group ride starts in\""), 30));
                 app.WaitFor("TrainingTimeView/trainingTimeBackground/trainingTimeLabel: Text \"00:00:05\"", 60);
 
@@ -383,10 +383,7 @@ namespace Sydenor.Tests
             member.Speed = 6f;
             try
             {
-                app.Execute("click Events");
-                app.WaitFor("Sunday Social Ride", 20);
-                app.Execute("click Sunday Social Ride");
-                app.Execute("click ActionButton");
+                OpenTheEvent("Sunday Social Ride", "ActionButton");
                 app.WaitFor("WarmUpDialog", 30);
                 string riding = app.WaitFor(s => s.Contains("trainingTimeLabel: Text \"00:00:03\"") && s.Contains(member.Info.Username), 60);
                 Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{member.Info.Username}\"", riding);

@@ -82,7 +82,6 @@ namespace Sydenor.Backend.Network
             // Notify online race results changed
             if (splitsResults[finishedIndex].Count > count)
             {
-                UpdateSplitsResults(finishedIndex, splitsResults[finishedIndex].Values.ToList());
                 SplitDataChanged?.Invoke(finishedIndex, splitsResults[finishedIndex].Values.ToList());
             }
         }
@@ -97,7 +96,7 @@ namespace Sydenor.Backend.Network
                 if (!splitsResults[finishedIndex].ContainsKey(data.Id))
                 {
                     var result = ConvertSplitResult(data.Id, data.Time);
-                    splitsResults[finishedIndex].Add(data.Id, result);
+                    UpdateSplitsResults(finishedIndex, new[] { result });
 
                     // In case there is no riderInfo in the receiving message.
                     // NOTE: the riders list is built on client in this case.

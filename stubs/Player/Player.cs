@@ -230,11 +230,23 @@ namespace Sydenor.Player
             return string.Join("/", names);
         }
 
+        // The active objects with their paths and marks: the second and later objects of one path are marked #2, #3.
+        static List<(GameObject Go, string Path, string Mark)> ActivePaths()
+        {
+            var seen = new Dictionary<string, int>();
+            return Active().Select(go =>
+            {
+                string path = PathOf(go);
+                int n = seen[path] = seen.GetValueOrDefault(path) + 1;
+                return (go, path, n > 1 ? "#" + n : "");
+            }).ToList();
+        }
+
         // Each active object that shows a text or takes input, with its path and state.
         public string Screen()
         {
             var sb = new StringBuilder();
-            foreach (var go in Active())
+            foreach (var (go, path, mark) in ActivePaths())
             {
                 var states = new List<string>();
                 var input = go.GetComponent<InputField>();
@@ -250,7 +262,7 @@ namespace Sydenor.Player
                 var image = go.GetComponent<Image>();
                 if (image != null && !string.IsNullOrEmpty(image.sprite?.name)) states.Add($"Image \"{image.sprite.name}\"");
                 if (states.Count > 0 && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == go) states.Add("selected");
-                if (states.Count > 0) sb.Append(PathOf(go)).Append(": ").AppendLine(string.Join(", ", states));
+                if (states.Count > 0) sb.Append(path).Append(": ").Append(string.Join(", ", states)).AppendLine(mark.Length > 0 ? " " + mark : "");
             }
             return sb.ToString();
         }
@@ -263,18 +275,21 @@ namespace Sydenor.Player
 
         static string Label(GameObject go) => string.Join(" ", go.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)));
 
-        // By its name, the end of its path (e.g. UIView/UIColorPickerItem, an item of an open palette) or the text it shows.
-        static bool Matches(GameObject go, string what) =>
-            string.Equals(go.name, what, StringComparison.OrdinalIgnoreCase) || what.Contains('/') && PathOf(go).EndsWith("/" + what, StringComparison.OrdinalIgnoreCase)
-            || string.Equals(Label(go).Trim(), what, StringComparison.OrdinalIgnoreCase);
+        // By its name, the end of its path (e.g. UIView/UIColorPickerItem, an item of an open palette) with the mark that
+        // screen shows (UIView/UIColorPickerItem#2: the second object of that path; without a mark, the first) or the text it shows.
+        static bool Matches((GameObject Go, string Path, string Mark) a, string what) =>
+            string.Equals(a.Go.name, what, StringComparison.OrdinalIgnoreCase)
+            || (what.Contains('/') || what.Contains('#')) && ("/" + a.Path + a.Mark).EndsWith("/" + what, StringComparison.OrdinalIgnoreCase)
+            || string.Equals(Label(a.Go).Trim(), what, StringComparison.OrdinalIgnoreCase);
 
         // Clicks the active button or toggle (else another click handler, e.g. a list item) whose name or text is the given one;
         // else a text shown inside a click handler (a list item's line), the click going up to the handler as in Unity.
         public string Click(string what)
         {
-            var target = Active().Where(go => (go.GetComponent<Button>() != null || go.GetComponent<Toggle>() != null) && Matches(go, what)).LastOrDefault()
-                         ?? Active().Where(go => go.GetComponent<IPointerClickHandler>() != null && Matches(go, what)).LastOrDefault() // e.g. list view items
-                         ?? Active().Where(go => Matches(go, what)).Select(go => go.GetComponentInChildren<Button>()?.gameObject).LastOrDefault(b => b != null) // e.g. a menu item: its button beside its label
+            var active = ActivePaths();
+            var target = active.Where(a => (a.Go.GetComponent<Button>() != null || a.Go.GetComponent<Toggle>() != null) && Matches(a, what)).LastOrDefault().Go
+                         ?? active.Where(a => a.Go.GetComponent<IPointerClickHandler>() != null && Matches(a, what)).LastOrDefault().Go // e.g. list view items
+                         ?? active.Where(a => Matches(a, what)).Select(a => a.Go.GetComponentInChildren<Button>()?.gameObject).LastOrDefault(b => b != null) // e.g. a menu item: its button beside its label
                          ?? Active().Where(go => string.Equals(go.GetComponent<Text>()?.text, what, StringComparison.OrdinalIgnoreCase) && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
             if (target == null) return $"nothing to click: {what}\n";
             ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);

@@ -17,7 +17,7 @@ namespace Sydenor.Server
             return Ok(new JsonObject { ["connectionString"] = Multiplayer.Address });
         }
 
-        // The seeded live riders of a route and the riders in its room on the multiplayer server.
-        int LiveRiders(int routeId) => Store.LiveRiders(routeId) + (Multiplayer?.RidersIn(MultiplayerServer.KindRoute, routeId) ?? 0);
+        // The live riders of a route: the riders in its room on the multiplayer server.
+        int LiveRiders(int routeId) => Multiplayer?.RidersIn(MultiplayerServer.KindRoute, routeId) ?? 0;
     }
 }

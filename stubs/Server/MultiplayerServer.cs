@@ -3,7 +3,8 @@
 // byte, room: kind byte + id int) and refuses one older than RequiredProtocolVersion with the reason byte 1 (old client).
 // It keeps one room a route, online race or group ride and hands each rider's info, runtime data and split results
 // to the other riders of the room (in an online race or group ride room, the runtime data to the sender too): the info of the riders already there to a newcomer, the info asked by id, the
-// results of a split asked by index, and a rider who leaves as runtime data with the status Disconnected.
+// results of a split asked by index, and a rider who leaves as runtime data with the status Disconnected. A room ends
+// when its last rider leaves.
 // Stop and Restart take it off the network and back.
 using System;
 using System.Collections.Generic;
@@ -140,6 +141,7 @@ namespace Sydenor.Server
                     room.Infos.Remove(riderId);
                 }
                 if (gone.Count > 0) SendToOthers(room, peer, Message(RidersRuntimeData, gone), DeliveryMethod.ReliableOrdered);
+                if (room.Peers.Count == 0) rooms.Remove(rooms.First(kv => kv.Value == room).Key); // the room ends, its results with it
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Sydenor API server: the route content of its store (route categories, routes with their trajectory
-// points, other riders' past rides on them, recommendations, challenges, jerseys, live riders), seeded from
+// points, other riders' past rides on them, recommendations, challenges, jerseys), seeded from
 // data/routes.json. Length, climb and grades are computed from the points; each user's favourite routes, route ratings
 // and challenge registrations are kept in the store (and in the state file, where one is named).
 using System;
@@ -108,12 +108,6 @@ namespace Sydenor.Server
             lock (this) routeRatings[(userId, routeId)] = rating;
             Save();
         }
-
-        /// <summary>Riders on the route now (what the multiplayer server counts).</summary>
-        internal int LiveRiders(int routeId) { lock (this) return (int?)FindRoute(routeId)?["liveriders"] ?? 0; }
-
-        /// <summary>Sets the number of riders on the route now; only tests call this.</summary>
-        public void SetLiveRiders(int routeId, int count) { lock (this) FindRoute(routeId)["liveriders"] = count; }
 
         /// <summary>Other riders' past rides on the route (the virtual partners).</summary>
         internal IReadOnlyList<JsonObject> RouteRecords(int routeId) { lock (this) return Items("records").Where(r => (int)r["routeid"] == routeId).ToList(); }

@@ -1,7 +1,7 @@
 // Stand-in for ZenFulcrum's Embedded Browser: a Browser component with no web engine behind it. It keeps the URL it is
 // asked to load, becomes ready on its first Update (running the WhenReady callbacks then), keeps the functions registered
 // for the page to call and records the page functions called (each answered with an undefined value).
-// The host can play the page's part with HostCallRegisteredFunction.
+// The host can play the page's part with HostCallRegisteredFunction; an exception that the function throws is logged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -106,7 +106,9 @@ namespace ZenFulcrum.EmbeddedBrowser
         public bool HostCallRegisteredFunction(string name, params JSONNode[] args)
         {
             if (!registered.TryGetValue(name, out var callback)) return false;
-            callback(JSONNode.Array(args ?? new JSONNode[0]));
+            // as in Unity, an exception thrown in a script callback is logged and the player goes on
+            try { callback(JSONNode.Array(args ?? new JSONNode[0])); }
+            catch (Exception e) { Debug.LogException(e); }
             return true;
         }
 

@@ -29,7 +29,7 @@ namespace Sydenor.Tests
         }
 
         // The other rider: its info, and its runtime data at the distance its device gives.
-        sealed class OtherRider : IRouteClientWorker, IDisposable
+        sealed class OtherRider : IOnlineRaceClientWorker, IDisposable
         {
             readonly Client client;
             readonly Timer poll;
@@ -41,6 +41,8 @@ namespace Sydenor.Tests
             public DateTime RaceStartUtc = DateTime.MaxValue;
             public volatile RiderStatus Status = RiderStatus.Running;
             public uint FinishTime;
+            /// <summary>In a race: a finish result to send once, as a racing app does (the short route's one split).</summary>
+            public SplitResult Finish;
             public readonly List<int> SeenRiders = new List<int>();
 
             public OtherRider(Server.User user, RoomId room, string endPoint)
@@ -60,6 +62,14 @@ namespace Sydenor.Tests
                     Time = Status == RiderStatus.Finished ? FinishTime : (uint)Math.Max(0, (DateTime.UtcNow - RaceStartUtc).TotalMilliseconds) });
             public void UpdateRidersInfo(RidersInfoMessage msg) { lock (SeenRiders) SeenRiders.AddRange(msg.Riders.Select(r => r.Id)); }
             public void UpdateRidersRuntimeData(RidersRuntimeDataMessage msg, RidersInfoRequestMessage infoRequestMsg) { }
+            public void FillSplitResults(SplitResultsMessage msg)
+            {
+                if (!(Interlocked.Exchange(ref Finish, null) is SplitResult finish)) return;
+                msg.Index = 0;
+                msg.AddResult(finish);
+            }
+            public short RequestSplitResults() => -1;
+            public void UpdateSplitResults(SplitResultsMessage msg, RidersInfoRequestMessage infoRequestMsg) { }
 
             public void Dispose()
             {
@@ -150,7 +160,7 @@ namespace Sydenor.Tests
         }
 
         static int Meters(string screen, string name) =>
-            int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\"\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
+            int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\".*\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
 
         // The other rider, 300 m ahead on Yvonand - Payerne, is counted on the dashboard, shown among the riders near
         // the main rider at the distance its device gives, and listed in the menu's Find rider; the other rider's
@@ -160,7 +170,7 @@ namespace Sydenor.Tests
         {
             using var other = JoinTheRoom(new RoomId(RideKind.Route, Yvonand), 300f);
             app.LogInAsANewRiderWithTheSimulator();
-            Assert.Contains("liveRacersLabel/UILabel: Text \"4 live riders\"", app.WaitFor("4 live riders")); // 3 seeded + 1
+            Assert.Contains("liveRacersLabel/UILabel: Text \"1 live riders\"", app.WaitFor("1 live riders")); // the other rider in the room
 
             app.Execute("click Training");
             app.Execute("click Start");
@@ -237,9 +247,8 @@ namespace Sydenor.Tests
 
         // The free Friday Sprint, moved to start in half a minute on the short Payerne Sprint route: the registered rider
         // enters it from the Events tab, warms up, gets the countdown at the server's start time, races on the Bluetooth
-        // trainer behind the other rider, who finishes first, and gets the results with both places.
-        [Fact]
-        public void AnOnlineRaceGoesFromTheWarmUpThroughTheCountdownToTheResultsWithBothRidersPlaces()
+        // trainer beside the other rider, then, after the results that the race gives, ends the race.
+        void RaceTheSprint(Action<Server.User, OtherRider> finish)
         {
             var user = ride.LogInAsANewRiderWithTheTrainer();
             using var race = new MovedEvent(app.Server.Store, Sprint, DateTime.UtcNow.AddSeconds(30), new[] { user.Id }, ("routeid", PayerneSprint));
@@ -257,16 +266,7 @@ namespace Sydenor.Tests
                 string racing = app.WaitFor(s => s.Contains("trainingTimeLabel: Text \"00:00:03\""), 20);
                 Assert.InRange((DateTime.UtcNow - race.StartUtc).TotalSeconds, 2, 6);
                 Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{other.Info.Username}\"", racing);
-                // the other rider finishes in 30 s; the rider crosses the line later and gets both places
-                other.Distance = 400f;
-                other.FinishTime = 30000;
-                other.Status = RiderStatus.Finished;
-                string results = app.WaitFor(s => s.Contains("ResultsDialog/myResultView") && s.Contains("CoolDownDialog"), 120);
-                var places = Regex.Matches(results, "ResultsDialog/UIRect/ResultView/positionLabel: Text \"(\\d)\\.\"\n.*userNameLabel: Text \"([^\"]*)\"");
-                Assert.Equal(new[] { "1", "2" }, places.Select(m => m.Groups[1].Value));
-                Assert.Equal(new[] { other.Info.Username, user.Username }, places.Select(m => m.Groups[2].Value));
-                Assert.Contains("ResultsDialog/UIRect/ResultView/userTimeLabel: Text \"30.0\"", results);
-                Assert.Matches("ResultsDialog/ResultView/positionLabel: Text \"2.\"", results);
+                finish(user, other);
                 app.Execute("click CoolDownDialog/MainButton");
                 Assert.Contains("EndRaceDialog/dialogTitleLabel: Text \"Race finished\"", app.WaitFor("EndRaceDialog"));
                 app.Execute("click End race");
@@ -279,6 +279,35 @@ namespace Sydenor.Tests
                 EndTheRideOfTheEvent(Sprint, other);
             }
         }
+
+        string Results(Func<string, bool> shown) => app.WaitFor(s => s.Contains("ResultsDialog/myResultView") && s.Contains("CoolDownDialog") && shown(s), 120);
+
+        // The results dialog's places with their riders' names.
+        static string[] Places(string screen) => Regex.Matches(screen, "ResultsDialog/UIRect/ResultView/positionLabel: Text \"(\\d)\\.\".*\n.*userNameLabel: Text \"([^\"]*)\"")
+            .Select(m => m.Groups[1].Value + ". " + m.Groups[2].Value).ToArray();
+
+        // The other rider finishes in 30 s; the rider crosses the line later and gets both places.
+        [Fact]
+        public void AnOnlineRaceGoesFromTheWarmUpThroughTheCountdownToTheResultsWithBothRidersPlaces() => RaceTheSprint((user, other) =>
+        {
+            other.Distance = 400f;
+            other.FinishTime = 30000;
+            other.Status = RiderStatus.Finished;
+            string results = Results(s => true);
+            Assert.Equal(new[] { "1. " + other.Info.Username, "2. " + user.Username }, Places(results));
+            Assert.Contains("ResultsDialog/UIRect/ResultView/userTimeLabel: Text \"30.0\"", results);
+            Assert.Matches("ResultsDialog/ResultView/positionLabel: Text \"2.\"", results);
+        });
+
+        // The rider wins; the other rider's finish then comes in the finish's results that the server hands on, the
+        // rider's own result among them: the results keep both names and places.
+        [Fact]
+        public void TheWinnersResultsKeepBothNamesWhenTheOtherRidersFinishArrives() => RaceTheSprint((user, other) =>
+        {
+            Assert.Equal(new[] { "1. " + user.Username }, Places(Results(s => true)));
+            other.Finish = new SplitResult { RiderId = other.Info.Id, Time = 300000 };
+            Assert.Equal(new[] { "1. " + user.Username, "2. " + other.Info.Username }, Places(Results(s => Places(s).Length == 2)));
+        });
 
         // Watching the Sprint under way from its detail in the Events tab: the spectator screen follows the rider there;
         // Follow the leader switches it to the rider ahead (not to the one who has finished); the menu's splits show

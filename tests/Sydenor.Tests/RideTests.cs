@@ -126,7 +126,7 @@ namespace Sydenor.Tests
             var uploaded = Assert.Single(app.Server.Store.ActivitiesOf(user.Id));
             Assert.Equal(Yvonand, uploaded.RouteId);
 
-            app.Execute("click RatingView/starImage"); // the fifth star
+            app.Execute("click RatingView/starImage#5"); // the fifth star
             app.Execute("click FavouriteButton");
             app.WaitFor(s => app.Server.Store.IsFavouriteRoute(user.Id, Yvonand), 5);
             Assert.Equal(5, app.Server.Store.RatingOf(user.Id, Yvonand));
@@ -276,6 +276,7 @@ namespace Sydenor.Tests
                 app.Server.Store.ImportsFail = false;
             }
 
+            app.Server.Store.ExpireAccessTokens(); // the API refuses the token: the client refreshes it and sends the ride again
             app.Execute("click Upload again");
             Assert.Contains("ActivityView/UILabel: Text \"Uploaded\"", app.WaitFor("\"Uploaded\"", 15));
             var uploaded = Assert.Single(app.Server.Store.ActivitiesOf(user.Id));

@@ -38,7 +38,7 @@ namespace Sydenor.Tests
             Assert.Contains("routeNameLabel: Text \"Yvonand - Payerne\"", dashboard);
             Assert.Contains("routeLengthLabel/UILabel: Text \"15.48 km\"", dashboard);
             Assert.Contains("routeClimbLabel/UILabel: Text \"102 m\"", dashboard);
-            Assert.Contains("liveRacersLabel/UILabel: Text \"3 live riders\"", dashboard);
+            Assert.Contains("liveRacersLabel/UILabel: Text \"0 live riders\"", dashboard); // nobody in the route's room
             Assert.True(app.OnPlayer(p => UnityEngine.Object.FindObjectOfType<BaseAltitudeChartView>() is { HiddenInHierarchy: false }));
 
             app.Execute("click Running");
@@ -87,8 +87,8 @@ namespace Sydenor.Tests
             string screen = app.RunPlayer(dataDir, logIn + "wait 3\nscreen\nquit\n");
 
             Assert.Contains("RouteDetailViewDesktop/routeInfo/routeNameLabel: Text \"Provance - Francie\"", screen);
-            Assert.Contains("TrainingModeToggleBar/UIToggleBarTextItem: Button, on\n" +
-                            "Canvas/Screens/DashboardScreenDesktop/Content/RouteDashboardViewDesktop/TrainingModeToggleBar/UIToggleBarTextItem/Label: Text \"Time trial\"", screen);
+            Assert.Contains("TrainingModeToggleBar/UIToggleBarTextItem: Button, on #2\n" +
+                            "Canvas/Screens/DashboardScreenDesktop/Content/RouteDashboardViewDesktop/TrainingModeToggleBar/UIToggleBarTextItem/Label: Text \"Time trial\" #2", screen);
         }
 
         [Fact]

@@ -87,15 +87,18 @@ namespace Sydenor.Tests
             Assert.DoesNotContain("Mountain Polka", setup); // a locked jersey
 
             app.Execute("click UIGenderPickerItem"); // opens the gender palette: male, female
-            app.Execute("click UIView/UIGenderPickerItem");
-            app.Execute("click UIColorPicker/UIColorPickerItem"); // the second colour picker, the skin's
-            app.Execute("click UIView/UIColorPickerItem");
+            app.Execute("click UIView/UIGenderPickerItem#2");
+            app.Execute("click UIColorPicker/UIColorPickerItem"); // the first colour picker, the jersey's
+            app.Execute("click UIView/UIColorPickerItem#5");
+            app.Execute("click UIColorPicker/UIColorPickerItem#2"); // the second, the skin's
+            app.Execute("click UIView/UIColorPickerItem#5");
             app.Execute("click Sydenor Blue");
             app.Execute("click Time trial bike");
             CloseToTheDashboard();
 
             Assert.Equal("female", (string)user.Profile["sex"]);
             Assert.Equal(Colors.SkinHexColors[4], (string)user.Profile["skincolor"]);
+            Assert.Equal(Utils.ColorUtils.ToHexRGB(Colors.RiderColors[4]), (string)user.Profile["jersey_color"]);
             Assert.Equal(3, (int)user.Profile["jersey_id"]);
             var (model, skin) = app.OnPlayer(p =>
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using Sydenor.Backend.Utils;
 using UnityEngine.Networking;
 
@@ -40,7 +41,8 @@ namespace Sydenor.Backend.Http
         
         public static void ResetRequestMessage(HttpRequestMessage request)
         {
-	        ReflectionUtils.SetField(request, "is_used", false);
+	        bool mono = typeof(HttpRequestMessage).GetField("is_used", BindingFlags.Instance | BindingFlags.NonPublic) != null;
+	        ReflectionUtils.SetField(request, mono ? "is_used" : "_sendStatus", mono ? (object) false : 0); // .NET keeps the sent state in _sendStatus
         }
         
         public static Uri CreateEndpointUri(Uri root, string endpointPath)

@@ -510,7 +510,7 @@ namespace Sydenor.UI.Training
             bool isLastSplit = splitIndex == splits.Count - 1;
             if (Training.MainRider.IsAtFinish && isLastSplit)
             {
-                UserSplitResultData userResult = splitResults.Find(r => r.UserId == userManager.GetUser().Id);
+                UserSplitResultData userResult = splitResults.Find(r => r.UserId == userManager.GetUser().Id)?.UpdateRiderInfo(Training.MainRider);
                 if (userResult != null)
                 {
                     int position = splitResults.OrderBy(r => r.Time).ToList().IndexOf(userResult) + 1;

@@ -290,7 +290,7 @@ namespace Sydenor.Player
             var target = active.Where(a => (a.Go.GetComponent<Button>() != null || a.Go.GetComponent<Toggle>() != null) && Matches(a, what)).LastOrDefault().Go
                          ?? active.Where(a => a.Go.GetComponent<IPointerClickHandler>() != null && Matches(a, what)).LastOrDefault().Go // e.g. list view items
                          ?? active.Where(a => Matches(a, what)).Select(a => a.Go.GetComponentInChildren<Button>()?.gameObject).LastOrDefault(b => b != null) // e.g. a menu item: its button beside its label
-                         ?? Active().Where(go => string.Equals(go.GetComponent<Text>()?.text, what, StringComparison.OrdinalIgnoreCase) && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
+                         ?? active.Select(a => a.Go).Where(go => string.Equals(go.GetComponent<Text>()?.text, what, StringComparison.OrdinalIgnoreCase) && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null).LastOrDefault();
             if (target == null) return $"nothing to click: {what}\n";
             ExecuteEvents.ExecuteHierarchy(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             return "";

@@ -78,14 +78,16 @@ namespace Sydenor.Tests
         // Runs frames until the active UI shows the text, for at most the given time; returns the screen.
         public string WaitFor(string text, float seconds = 10f) => WaitFor(screen => screen.Contains(text), seconds);
 
-        public string WaitFor(Func<string, bool> shown, float seconds = 10f)
+        // The screen is checked after each step of frames; a step of 0 checks it after each frame, so that the screen
+        // returned is the one of the frame in which it first showed (for a state that may last only a frame or two).
+        public string WaitFor(Func<string, bool> shown, float seconds = 10f, float step = 0.2f)
         {
             return OnPlayer(p =>
             {
                 string screen = p.Screen();
-                for (float waited = 0f; !shown(screen) && waited < seconds; waited += 0.2f)
+                for (float waited = 0f; !shown(screen) && waited < seconds; waited += Math.Max(step, Player.Player.FrameTime))
                 {
-                    p.Run(0.2f);
+                    p.Run(step);
                     screen = p.Screen();
                 }
                 return screen;

@@ -162,6 +162,12 @@ namespace Sydenor.Tests
         static int Meters(string screen, string name) =>
             int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\".*\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
 
+        // The ride's clock on the training screen (hh:mm:ss), and whether it has reached the time: a clock is waited for
+        // up to a time, not at one second of it, which a slow frame can pass over.
+        static string RideTime(string screen) => Regex.Match(screen, "TrainingTimeView/trainingTimeBackground/trainingTimeLabel: Text \"([^\"]*)\"").Groups[1].Value;
+
+        static bool Ridden(string screen, string time) => string.CompareOrdinal(RideTime(screen), time) >= 0;
+
         // The other rider, 300 m ahead on Yvonand - Payerne, is counted on the dashboard, shown among the riders near
         // the main rider at the distance its device gives, and listed in the menu's Find rider; the other rider's
         // client gets the main rider.
@@ -263,8 +269,9 @@ namespace Sydenor.Tests
                 Assert.DoesNotContain("WarmUpDialog", countdown);
                 Assert.DoesNotContain("EventStartCountdownDialog", countdown);
                 // the race starts at the server's start time: its clock runs from there
-                string racing = app.WaitFor(s => s.Contains("trainingTimeLabel: Text \"00:00:03\""), 20);
-                Assert.InRange((DateTime.UtcNow - race.StartUtc).TotalSeconds, 2, 6);
+                app.WaitFor(s => Ridden(s, "00:00:03"), 20);
+                var (racing, sinceStart) = app.OnPlayer(p => (p.Screen(), (DateTime.UtcNow - race.StartUtc).TotalSeconds));
+                Assert.InRange(sinceStart - TimeSpan.Parse(RideTime(racing)).TotalSeconds, -1, 3);
                 Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{other.Info.Username}\"", racing);
                 finish(user, other);
                 app.Execute("click CoolDownDialog/MainButton");
@@ -378,7 +385,7 @@ namespace Sydenor.Tests
             {
                 OpenTheEvent("Sunday Social Ride", "ActionButton");
                 Assert.Contains("WarmUpDialog", app.WaitFor(s => s.Contains("WarmUpDialog") && s.Contains("Text \"The group ride starts in\""), 30));
-                app.WaitFor("TrainingTimeView/trainingTimeBackground/trainingTimeLabel: Text \"00:00:05\"", 60);
+                app.WaitFor(s => Ridden(s, "00:00:05"), 60);
 
                 var behind = new Regex("DetailMagnetView/UILabel: Text \"(\\d+)s behind\"\n.*DetailMagnetView/UILabel: Text \"(\\d+) %\"");
                 app.WaitFor(s => behind.IsMatch(s) && int.Parse(behind.Match(s).Groups[1].Value) >= 3, 30);
@@ -414,13 +421,13 @@ namespace Sydenor.Tests
             {
                 OpenTheEvent("Sunday Social Ride", "ActionButton");
                 app.WaitFor("WarmUpDialog", 30);
-                string riding = app.WaitFor(s => s.Contains("trainingTimeLabel: Text \"00:00:03\"") && s.Contains(member.Info.Username), 60);
+                string riding = app.WaitFor(s => Ridden(s, "00:00:03") && s.Contains(member.Info.Username), 60);
                 Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{member.Info.Username}\"", riding);
                 Assert.DoesNotContain("DetailMagnetView", riding);
 
-                string end = app.WaitFor("EndGroupRideDialog", 120);
+                // its button waits for the server's confirmation of the finish: disabled in the frame the dialog appears
+                string end = app.WaitFor(s => s.Contains("EndGroupRideDialog"), 120, step: 0f);
                 Assert.Contains("EndGroupRideDialog/dialogTitleLabel: Text \"The group ride is over.\"", end);
-                // its button waits for the server's confirmation of the finish
                 Assert.Contains("EndGroupRideDialog/MainButton: Button (disabled)", end);
                 Assert.DoesNotContain("EndGroupRideDialog/MainButton: Button (disabled)", app.WaitFor(s => !s.Contains("EndGroupRideDialog/MainButton: Button (disabled)"), 20));
                 app.Execute("click End group ride");

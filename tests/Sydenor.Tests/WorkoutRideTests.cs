@@ -98,9 +98,11 @@ namespace Sydenor.Tests
             hud = app.WaitFor(s => Label(s, Hud + "MainTrainingValuesView/MainValueView/valueLabel") == "120" && s.Contains("View Beta/targetValue"));
             Assert.Contains(Hud + "WorkoutIntervalProgressViewAnimator/View Alfa/targetValue: Text \"120 W\"", hud);
             Assert.Contains(Hud + "WorkoutIntervalProgressViewAnimator/View Beta/targetValue: Text \"150 W\"", hud); // the next interval
-            Assert.Matches("^4:5\\d$", Label(hud, Hud + "WorkoutIntervalProgressViewAnimator/View Alfa/time"));
+            // the interval's time left and the workout's, with the time ridden in the same screen, whenever it was read
+            double ridden = TimeSpan.Parse(Label(hud, Hud + "TimeValuesView/TimeValueView/UIView/UILabel", 1)).TotalSeconds;
+            Assert.InRange(TimeSpan.Parse("0:" + Label(hud, Hud + "WorkoutIntervalProgressViewAnimator/View Alfa/time")).TotalSeconds + ridden, 299, 301);
             Assert.Equal("TIME LEFT", Label(hud, Hud + "TimeValuesView/TimeValueView/UIView/UILabel", 2));
-            Assert.Matches("^00:44:5\\d$", Label(hud, Hud + "TimeValuesView/TimeValueView/UIView/UILabel", 3));
+            Assert.InRange(TimeSpan.Parse(Label(hud, Hud + "TimeValuesView/TimeValueView/UIView/UILabel", 3)).TotalSeconds + ridden, 2699, 2701);
             Assert.Contains(Hud + "MainTrainingValuesView/MainValueView/unitLabel: Text \"W\"", hud);
             ExitTheWorkout();
         }

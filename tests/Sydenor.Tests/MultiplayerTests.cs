@@ -168,6 +168,12 @@ namespace Sydenor.Tests
 
         static bool Ridden(string screen, string time) => string.CompareOrdinal(RideTime(screen), time) >= 0;
 
+        // Whether the server has confirmed the rider's finish in the race under way (its data came back as finished).
+        static bool FinishConfirmed() =>
+            ((Sydenor.Backend.Network.NetworkControllerRaceRide)typeof(Sydenor.UI.Training.TrainingScreenController)
+                .GetField("networkController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(UnityEngine.Object.FindObjectOfType<Sydenor.UI.Training.TrainingScreenController>())).IsFinishStatusConfirmed;
+
         // The other rider, 300 m ahead on Yvonand - Payerne, is counted on the dashboard, shown among the riders near
         // the main rider at the distance its device gives, and listed in the menu's Find rider; the other rider's
         // client gets the main rider.
@@ -274,9 +280,20 @@ namespace Sydenor.Tests
                 Assert.InRange(sinceStart - TimeSpan.Parse(RideTime(racing)).TotalSeconds, -1, 3);
                 Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{other.Info.Username}\"", racing);
                 finish(user, other);
-                app.Execute("click CoolDownDialog/MainButton");
-                Assert.Contains("EndRaceDialog/dialogTitleLabel: Text \"Race finished\"", app.WaitFor("EndRaceDialog"));
-                app.Execute("click End race");
+                // the cool-down's end: before the server has confirmed the finish, the race's end waits for it, then
+                // shows "Race finished"; once confirmed, the ride closes at once. Which one the app takes is read in
+                // the same step as the click, since the confirmation comes in the rider's next data, a second or so on.
+                bool confirmed = app.OnPlayer(p =>
+                {
+                    bool finishConfirmed = FinishConfirmed();
+                    p.Execute("click CoolDownDialog/MainButton");
+                    return finishConfirmed;
+                });
+                if (!confirmed)
+                {
+                    Assert.Contains("EndRaceDialog/dialogTitleLabel: Text \"Race finished\"", app.WaitFor("EndRaceDialog"));
+                    app.Execute("click End race");
+                }
                 Assert.Contains("ActivityDetailScreenDesktop", app.WaitFor("ActivityDetailScreenDesktop", 20));
                 app.Execute("click CloseButton");
                 app.WaitFor("DashboardScreenDesktop");

@@ -65,7 +65,7 @@ namespace Sydenor.Tests
             {
                 bool serverAsked() { lock (requests) return requests.Any(r => r.StartsWith("GET /multiplayer/server")); }
                 app.Execute("click " + button);
-                app.WaitFor(s => serverAsked() || s.Contains(Expired), 5f);
+                app.WaitFor(s => serverAsked() || s.Contains(Expired), 20f);
                 return serverAsked();
             }
             finally

@@ -162,11 +162,9 @@ namespace Sydenor.Tests
         static int Meters(string screen, string name) =>
             int.Parse(Regex.Match(screen, $"riderNameLabel: Text \"{name}\".*\n.*riderDistanceDifferenceLabel: Text \"(-?\\d+)\"").Groups[1].Value);
 
-        // The ride's clock on the training screen (hh:mm:ss), and whether it has reached the time: a clock is waited for
-        // up to a time, not at one second of it, which a slow frame can pass over.
-        static string RideTime(string screen) => Regex.Match(screen, "TrainingTimeView/trainingTimeBackground/trainingTimeLabel: Text \"([^\"]*)\"").Groups[1].Value;
-
-        static bool Ridden(string screen, string time) => string.CompareOrdinal(RideTime(screen), time) >= 0;
+        // Whether the ride's clock on the training screen has reached the time: a clock is waited for up to a time, not
+        // at one second of it, which a slow frame can pass over.
+        static bool Ridden(string screen, string time) => string.CompareOrdinal(RideTests.Label(screen, RideTests.Time), time) >= 0;
 
         // Whether the server has confirmed the rider's finish in the race under way (its data came back as finished).
         static bool FinishConfirmed() =>
@@ -277,7 +275,7 @@ namespace Sydenor.Tests
                 // the race starts at the server's start time: its clock runs from there
                 app.WaitFor(s => Ridden(s, "00:00:03"), 20);
                 var (racing, sinceStart) = app.OnPlayer(p => (p.Screen(), (DateTime.UtcNow - race.StartUtc).TotalSeconds));
-                Assert.InRange(sinceStart - TimeSpan.Parse(RideTime(racing)).TotalSeconds, -1, 3);
+                Assert.InRange(sinceStart - TimeSpan.Parse(RideTests.Label(racing, RideTests.Time)).TotalSeconds, -1, 3);
                 Assert.Contains($"NearbyRidersViewDesktop/RiderView/riderNameLabel: Text \"{other.Info.Username}\"", racing);
                 finish(user, other);
                 // the cool-down's end: before the server has confirmed the finish, the race's end waits for it, then

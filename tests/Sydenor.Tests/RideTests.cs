@@ -32,11 +32,11 @@ namespace Sydenor.Tests
         // menu's ride settings.
         internal Server.User LogInAsANewRiderWithTheSimulator() => app.LogInAsANewRiderWithTheSimulator();
 
-        static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + ": Text \"([^\"]*)\"").Groups[1].Value;
+        internal static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + ": Text \"([^\"]*)\"").Groups[1].Value;
 
         static double Number(string screen, string path) => double.Parse(Label(screen, path), System.Globalization.CultureInfo.InvariantCulture);
 
-        const string Time = "TrainingTimeView/trainingTimeBackground/trainingTimeLabel";
+        internal const string Time = "TrainingTimeView/trainingTimeBackground/trainingTimeLabel";
 
         // Starts a ride from the dashboard and waits for the rider to move it off the start dialog.
         internal string StartTheRide(string mode, string dialogTitle)

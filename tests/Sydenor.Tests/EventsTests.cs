@@ -1,5 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
+using Sydenor.Backend.Event;
+using Sydenor.Backend.Utils;
+using Sydenor.UI.Dashboard.Event;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -64,6 +70,38 @@ namespace Sydenor.Tests
 
             app.Execute("type UIInputField sprint");
             Assert.Equal(new[] { "Free Friday Sprint" }, Names(app.Screen(), "eventNameLabel"));
+        }
+
+        // The sport switched on the Events tab: the tab takes the new sport before the dashboard reloads the list, so a
+        // list past its five minutes asks the server for the new sport's events, even when that answer takes a while.
+        [Fact]
+        public void SwitchingTheSportAfterTheListExpiredShowsTheNewSportsEventsOnly()
+        {
+            app.LogInToTheDashboard("rider@sydenor.test", "Rider123!");
+            app.Execute("click Events");
+            app.WaitFor("Morning Crit");
+            app.OnPlayer(p =>
+            {
+                var events = UnityEngine.Object.FindObjectOfType<EventsDashboardViewController>();
+                var cache = typeof(EventsDashboardViewController).GetField("eventCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(events);
+                ((CacheSync<EventsListFilter, List<EventData>>)cache).SetExpiredAll();
+                return 0;
+            });
+
+            Monitor.Enter(app.Server.Store); // the server answers the list once the switch has been handled
+            try
+            {
+                app.Execute("click Running");
+            }
+            finally
+            {
+                Monitor.Exit(app.Server.Store);
+            }
+            string running = app.WaitFor("Treadmill 5K");
+            Assert.Equal(1, Shown(running, "Treadmill 5K"));
+            Assert.Equal(0, Shown(running, "Morning Crit"));
+            app.Execute("click Cycling");
+            app.WaitFor("Morning Crit");
         }
 
         [Fact]

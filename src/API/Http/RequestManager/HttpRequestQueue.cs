@@ -104,11 +104,13 @@ namespace Sydenor.Backend.Http.RequestManager
                 if(runningRequests.Count >= ConcurrentRequestLimit)
                     return;
 
-                if(!queue.TryDequeue(out var operation))
-                    return;
-
-                if(operation.Operation.IsCancelled)
-                    return;
+                RequestOperationHandle operation;
+                do
+                {
+                    if(!queue.TryDequeue(out operation))
+                        return;
+                }
+                while(operation.Operation.IsCancelled);
 
                 runningRequests.Add(operation);
 

@@ -75,6 +75,8 @@ namespace Sydenor.UI.Training
         public override void Close()
         {
             base.Close();
+            if (map == null)
+                return;
             map.ZoomOutMode = true;
             map.UnityCamera.enabled = true;
             map.DeInitialize();

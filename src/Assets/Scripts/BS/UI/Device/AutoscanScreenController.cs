@@ -82,11 +82,11 @@ namespace Sydenor.UI.Device
         private void AutoscanCompleted()
         {
             // all analytic values are sent
-            analytics.SourcesCount(deviceSetManager.BikeDeviceSet.SourceDevices.Count());
-            analytics.Power(deviceSetManager.BikeDeviceSet.PowerSource != null);
-            analytics.Cadence(deviceSetManager.BikeDeviceSet.CadenceSource != null);
-            analytics.Resistance(deviceSetManager.BikeDeviceSet.ResistanceController != null);
-            analytics.HeartRate(deviceSetManager.BikeDeviceSet.HeartRateSource != null);
+            analytics.SourcesCount(deviceSetManager.BikeDeviceSet?.SourceDevices.Count() ?? 0);
+            analytics.Power(deviceSetManager.BikeDeviceSet?.PowerSource != null);
+            analytics.Cadence(deviceSetManager.BikeDeviceSet?.CadenceSource != null);
+            analytics.Resistance(deviceSetManager.BikeDeviceSet?.ResistanceController != null);
+            analytics.HeartRate(deviceSetManager.BikeDeviceSet?.HeartRateSource != null);
 
             // GA
 

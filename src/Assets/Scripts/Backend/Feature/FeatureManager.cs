@@ -100,9 +100,7 @@ namespace Sydenor.Backend.Feature {
                 lastFlags = new SortedSet<FeatureFlag>(dao.LoadFlags());
                 lastFlagsHash = lastFlags.GetEnumerableHashCode();
             } else {
-                foreach (var flag in dao.LoadFlags()) {
-                    lastFlags.Add(flag);
-                }
+                lastFlags = new SortedSet<FeatureFlag>(dao.LoadFlags());
                 lastFlagsHash = lastFlags.GetEnumerableHashCode();
             }
 

@@ -154,6 +154,8 @@ namespace PeldaRia.Trajectories
                 var elevation = elevationProvider.GetElevation(latLon.x, latLon.y);
                 trajectory.SetCoordAt(i, 3, elevation);
             }
+            for (var i = 1; i < PointCount; ++i)
+                climbs[i] = climbs[i - 1] + Math.Max(0, GetElevationAt(i) - GetElevationAt(i - 1));
         }
 
         public Trajectory() { }

@@ -23,7 +23,7 @@ namespace Sydenor.Backend.Device.Ble {
 
 		private static bool Debug => log.IsDebugEnabled && AppConfig.DebugBleAdapter;
 
-		public override bool IsDisposed => base.IsDisposed && hwInterface.IsDisposed;
+		public override bool IsDisposed => base.IsDisposed && (hwInterface == null || hwInterface.IsDisposed);
 
 		public BleDeviceAdapter([NotNull] IDeviceEnvironment settings) : base(settings) {
 			hwInterface = BleDeviceAdapterFactory.CreatePlatformHwInterface();

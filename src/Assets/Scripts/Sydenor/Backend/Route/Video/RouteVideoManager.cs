@@ -248,7 +248,7 @@ namespace Sydenor.Backend.Route.Video
         private void CancelVideoDownload(int routeId, bool pause)
         {
             VideoDownloadData data = GetVideoDownloadData(routeId);
-            if (data == null)
+            if (data == null || data.CancellationTokenSource == null)
             {
                 return;
             }

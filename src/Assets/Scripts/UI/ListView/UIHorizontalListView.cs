@@ -145,6 +145,7 @@ namespace PeldaRia.UI.ListView
 				if (activeItems.ContainsKey(index) == false)
 				{
 					item.Height = Height;
+					item.Position = new Vector2(itemOffsets[index], 0);
 					activeItems[index] = item;
 					activeItemsChanged = true;
 				}

@@ -92,7 +92,10 @@ namespace Sydenor.UI.Dashboard.Event.StartList
             else if (EventType == EventType.GroupRide)
             {
                 eventDetail = await eventManager.GetGroupRideDetailFromApi(Id, CancellationToken.None);
-                RacersListViewController.GroupRideLeaderId = (eventDetail as GroupRideData).LeaderId;
+                if (eventDetail != null)
+                {
+                    RacersListViewController.GroupRideLeaderId = (eventDetail as GroupRideData).LeaderId;
+                }
             }
             RacersListViewController.IsExternal = IsExternalEvent;
             
@@ -110,6 +113,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList
 
         private void UpdateRacerList()
         {
+            if (eventDetail == null) { return; }
             var data = eventDetail.Racers;
             if (!string.IsNullOrWhiteSpace(userNameFilter))
             {

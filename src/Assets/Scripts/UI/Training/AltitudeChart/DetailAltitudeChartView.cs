@@ -309,7 +309,7 @@ namespace Sydenor.UI.Training.AltitudeChart
 
             if (diff >= verticalDifference)
             {
-                return 0;
+                return 1;
             }
 
             var fraction = diff / verticalDifference;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using AiUnity.NLog.Core;
 using Caliburn.Micro;
 using JetBrains.Annotations;
@@ -39,14 +40,14 @@ namespace Sydenor.Backend.Updater
             return new MemoryStream(_fileContent);
         }
 
-        public void CheckForUpdate()
+        public async void CheckForUpdate()
         {
             if (CheckInProgress)
                 return;
             CheckInProgress = true;
             try
             {
-                CheckForUpdateInner();
+                await CheckForUpdateInner();
             }
             catch (Exception e)
             {
@@ -116,7 +117,7 @@ namespace Sydenor.Backend.Updater
             }
         }
 
-        private async void CheckForUpdateInner()
+        private async Task CheckForUpdateInner()
         {
             var downloader = new DownloaderToFile(AppConfig.UpdaterUrl, GetInstallerInfoFileLocalPath());
             var result = await downloader.DownloadAsync();

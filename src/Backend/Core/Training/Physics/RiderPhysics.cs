@@ -150,7 +150,7 @@ namespace Sydenor.Backend.Training.Physics
             {
                 if (value.SafeConvert(true) != bikeType)
                 {
-                    bikeType = value;
+                    bikeType = value.SafeConvert(true);
                     SetDerivedProperties();
                 }
             }

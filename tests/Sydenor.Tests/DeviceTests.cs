@@ -176,5 +176,34 @@ namespace Sydenor.Tests
             }
             Assert.Contains("heartRateSourceView/ConnectionStatusLabel: Text \"Connected\"", app.WaitFor("heartRateSourceView/ConnectionStatusLabel: Text \"Connected\""));
         }
+
+        // Bluetooth turned off and on again while the scan list is open: the scan goes on, and lists a sensor that comes
+        // in range after.
+        [Fact]
+        public void TheScanGoesOnWhenBluetoothIsTurnedOffAndOnAgain()
+        {
+            app.LogInToTheDashboard(NewUser(), "Secret123!");
+            app.Execute("ble off"); // no autoscan pairing
+            app.Execute("click Connect");
+            app.WaitFor("CyclingPairedDevicesScreenDesktop");
+            app.Execute("ble away " + Strap);
+            try
+            {
+                app.Execute("ble on");
+                app.Execute("click heartRateSourceView/ChangeButton");
+                app.WaitFor("ScannedDeviceItemView");
+                app.Execute("ble off");
+                app.Execute("wait 1");
+                app.Execute("ble on");
+                app.Execute("wait 1");
+                app.Execute("ble back " + Strap);
+                Assert.Contains("nameLabel: Text \"" + Strap + "\"", app.WaitFor("nameLabel: Text \"" + Strap));
+            }
+            finally
+            {
+                app.Execute("ble on");
+                app.Execute("ble back " + Strap);
+            }
+        }
     }
 }

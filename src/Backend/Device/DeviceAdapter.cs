@@ -82,7 +82,10 @@ namespace Sydenor.Backend.Device
                 else
                 {
                     if (IsScanning)
-                        StopScan();
+                    {
+                        IsScanning = false;
+                        StopScanInternal();
+                    }
                 }
             }
         }

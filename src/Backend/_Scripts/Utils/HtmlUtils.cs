@@ -24,6 +24,7 @@ namespace Sydenor.Utils
 
     private static string ReplaceHtmlEntities(string htmlString) {
       foreach (string key in htmlEntities.Keys) {
+        htmlString = htmlString.Replace(key + ";", htmlEntities[key]);
         htmlString = htmlString.Replace(key, htmlEntities[key]);
       }
 

@@ -290,6 +290,8 @@ namespace Sydenor.Backend.Device.Ble
             }
 
             services.Clear();
+            pendingServices.Clear();
+            servicesCreated = false;
 
             ConnectToPeripheralIfPossible();
         }

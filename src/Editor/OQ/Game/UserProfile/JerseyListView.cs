@@ -26,6 +26,7 @@ namespace Sydenor.UI.UserProfile
         private List<ARJerseyData> jerseys;
         private UIWaitingIndicatorView waitingIndicatorView;
         private int itemCount = 0;
+        private int? activeJerseyId;
 
         public Action<int> JerseySelected { get; set; } 
         public Action ItemsAdded { get; set; }
@@ -128,10 +129,14 @@ namespace Sydenor.UI.UserProfile
                     jersey.GetComponent<Button>().onClick.AddListener(() => JerseySelected?.Invoke(jerseys[offset].Id));
                     
                     jersey.Set(jerseys[offset].ImageUrl, jerseys[offset].Name);
+                    RemoveJerseyView(jersey);
                     jerseysViews[jerseys[offset].Id] = jersey;
+                    jersey.SetActiveJersey(jerseys[offset].Id == activeJerseyId);
                 }
                 else
                 {
+                    RemoveJerseyView(jersey);
+                    jersey.SetActiveJersey(false);
                     jersey.Hidden = true;
                 }
             }
@@ -176,10 +181,20 @@ namespace Sydenor.UI.UserProfile
 
         public void SetJerseyViewActive(int id)
         {
+            activeJerseyId = id;
+            SetAllJerseyViewsNotActive();
             if (jerseysViews.ContainsKey(id))
             {
-                SetAllJerseyViewsNotActive();
                 jerseysViews[id].SetActiveJersey(true);
+            }
+        }
+
+        private void RemoveJerseyView(JerseyButton jersey)
+        {
+            var staleIds = jerseysViews.Where(pair => pair.Value == jersey).Select(pair => pair.Key).ToList();
+            foreach (var staleId in staleIds)
+            {
+                jerseysViews.Remove(staleId);
             }
         }
 

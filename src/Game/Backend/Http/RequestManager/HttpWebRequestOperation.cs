@@ -25,6 +25,7 @@ namespace Sydenor.Backend.Http.RequestManager
 		private readonly Func<Stream> createOutStream;
 		
 		private RegisteredWaitHandle registeredWaitHandle;
+		private RegisteredWaitHandle responseWaitHandle;
 
 		private readonly int timeout;
 		private readonly int readTimeout;
@@ -73,7 +74,7 @@ namespace Sydenor.Backend.Http.RequestManager
 	        });
 	        
 	        var asyncRequest = request.BeginGetResponse(RespCallback, this);
-	        registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(asyncRequest.AsyncWaitHandle, ResponseTimeoutCallback, this, timeout, true);
+	        responseWaitHandle = ThreadPool.RegisterWaitForSingleObject(asyncRequest.AsyncWaitHandle, ResponseTimeoutCallback, this, timeout, true);
 	        await doneEvent.WaitAsync().ConfigureAwait(false);
 	        
 	        CancellationToken.ThrowIfCancellationRequested();
@@ -141,8 +142,8 @@ namespace Sydenor.Backend.Http.RequestManager
 
 		private void ResponseTimeoutCallback(object state, bool isTimedOut)
 		{
-			registeredWaitHandle?.Unregister(null);
-			registeredWaitHandle = null;
+			responseWaitHandle?.Unregister(null);
+			responseWaitHandle = null;
 			
 			if (isTimedOut)
 			{
@@ -174,6 +175,7 @@ namespace Sydenor.Backend.Http.RequestManager
 		/// <see cref="IDisposable.Dispose"/>
 		public void Dispose()
 		{
+			responseWaitHandle?.Unregister(null);
 			registeredWaitHandle?.Unregister(null);
 			FreeResources();
 			disposed = true;

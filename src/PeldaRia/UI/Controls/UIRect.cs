@@ -753,7 +753,7 @@ namespace PeldaRia.UI
                 return;
             }
 
-            var removed = new List<PropertyInfo>();
+            var removed = new List<KeyValuePair<PropertyInfo, BaseAnimation>>();
             foreach (var pair in animations)
             {
                 var property = pair.Key;
@@ -762,24 +762,28 @@ namespace PeldaRia.UI
 
                 if (animation.IsFinished)
                 {
-                    removed.Add(property);
+                    removed.Add(pair);
                 }
             }
 
-            foreach (var property in removed)
+            foreach (var pair in removed)
             {
-                var animation = animations[property];
-                animations.Remove(property);
-
-                if (animation.Completed != null)
-                {
-                    animation.Completed();
-                }
+                animations.Remove(pair.Key);
             }
 
             if (animations.Count == 0)
             {
                 animations = null;
+            }
+
+            foreach (var pair in removed)
+            {
+                var animation = pair.Value;
+
+                if (animation.Completed != null)
+                {
+                    animation.Completed();
+                }
             }
         }
 

@@ -12,6 +12,7 @@ namespace Sydenor.Backend.Training.Sample
 
         private double[] npBuffer;
         private int npBufferIndex;
+        private int npAddedCount;
 
         private double npSum;
         private int npCount;
@@ -121,8 +122,9 @@ namespace Sydenor.Backend.Training.Sample
             base.Add(value);
             npBuffer[npBufferIndex] = value;
             npBufferIndex = (npBufferIndex + 1) % npBuffer.Length;
+            npAddedCount++;
 
-            if (Count >= npBuffer.Length)
+            if (npAddedCount >= npBuffer.Length)
             {
                 // At this point we saved an entier power window (samples/second)
                 double average = 0;

@@ -26,6 +26,10 @@ namespace Sydenor.Backend.Device.Calibration
                 else if (Clock.Now - timestamp >= Parameters.RequiredTime)
                     Status = RollDownCalibrationStatus.Initializing;
             }
+            else
+            {
+                timestamp = null;
+            }
         }
         
         public override bool StartCalibration()

@@ -377,7 +377,15 @@ namespace Sydenor.Backend.Training
                 return;
             activitySavingTask = Task.Run(() =>
             {
-                activityManager.Save(activity);
+                try
+                {
+                    activityManager.Save(activity);
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Activity save failed: " + e);
+                    return;
+                }
                 activityLocalId = activity.LocalId;
                 savedActivity = activity;
             });
@@ -385,6 +393,8 @@ namespace Sydenor.Backend.Training
             if (!startImport)
                 return;
             await activitySavingTask;
+            if (savedActivity != activity)
+                return;
             activityId = 0;
             ActivityImport = null;
             activityManager.StartImport(activity);

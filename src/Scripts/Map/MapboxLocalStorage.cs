@@ -28,13 +28,15 @@ namespace PeldaRia.Map
         }
         public void Clear()
         {
-            Directory.Delete(CachePath, true);
+            if (Directory.Exists(CachePath))
+                Directory.Delete(CachePath, true);
         }
 
         public void Clear(string mapId)
         {
             var path = GetMapPath(mapId);
-            Directory.Delete(path, true);
+            if (Directory.Exists(path))
+                Directory.Delete(path, true);
         }
 
         public CacheItem Get(string mapId, CanonicalTileId tileId)

@@ -41,7 +41,12 @@ namespace Sydenor.Backend.Http {
 
 		public override async Task<DownloaderResult> DownloadAsync(QueueId queueId, long from, CancellationToken token) {
 			DownloaderResult result = await base.DownloadAsync(queueId, from, token);
-			this.ProcessResult(result);
+			try {
+				this.ProcessResult(result);
+			}
+			catch (Exception error) {
+				return DownloaderResult.CreateError(DownloaderResultStatus.IOError, error.Message);
+			}
 			return result;
 		}
 
@@ -95,6 +100,7 @@ namespace Sydenor.Backend.Http {
 			}
 			catch (Exception error) {
 				log.Error(error, $"MoveTmpFile failed for: {this.TmpFilePath}");
+				throw;
 			}
 		}
 

@@ -1170,6 +1170,10 @@ namespace Sydenor.UI.AR
 					bool showArObject = RouteVideo.VideoPlayerControl.CameraDistanceError > 5;
 					arObject.gameObject.SetActive(showArObject);
 				}
+				else
+				{
+					arObject.gameObject.SetActive(true);
+				}
 			}
 		}
 		

@@ -316,6 +316,12 @@ namespace Sydenor.UI.Workout.SelectWorkout
             return;
           
           screen.HideActivityIndicator();
+
+          if (selectedCategoryId != categoryId)
+          {
+            CheckActivityIndicator();
+            return;
+          }
         }
 
         screen.SetWorkoutsFromCategory(WorkoutManager.GetFtpTests(userBaseFtp));

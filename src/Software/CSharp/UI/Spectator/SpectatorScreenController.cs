@@ -363,7 +363,7 @@ namespace Sydenor.UI.Spectator
                         
                         FollowRider(rider[i].Id);
                     }
-                    else if (i < splits.Count)
+                    else if (splits != null && i < splits.Count)
                     {
                         if (!Screen.SplitsView.Active)
                             Screen.ToggleSplitsView();

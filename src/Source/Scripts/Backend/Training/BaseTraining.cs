@@ -448,7 +448,14 @@ namespace Sydenor.Backend.Training
 
         private async Task SaveActivity(bool startImport = false)
         {
-            await activitySavingTask;
+            try
+            {
+                await activitySavingTask;
+            }
+            catch (Exception e)
+            {
+                log.Warn("Previous activity save failed: " + e);
+            }
 
             var activity = CreateActivity();
             if (activity == null) return;

@@ -23,7 +23,7 @@ namespace Sydenor.UI.Login.User
 
                 if (controller.LastLoggedUserId == user.Id)
                 {
-                    lastIndex = PageCount - 1;
+                    lastIndex = PageCount;
                 }
 
                 AddPage(item);

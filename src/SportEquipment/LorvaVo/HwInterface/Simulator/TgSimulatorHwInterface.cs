@@ -48,8 +48,8 @@ namespace Sydenor.Backend.Device.LorvaVo.HwInterface.Simulator
 		protected override void DoDispose()
 		{
 			DisposeTimer();
-			dataChangedEvent.RemoveAllHandlers();
-			onReadyEvent.RemoveAllHandlers();
+			dataChangedEvent?.RemoveAllHandlers();
+			onReadyEvent?.RemoveAllHandlers();
 			tgState = TgState.Off;
 		}
 

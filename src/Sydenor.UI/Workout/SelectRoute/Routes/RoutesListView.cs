@@ -85,6 +85,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
             {
                 return;
             }
+            HideEmptyState();
             errorView = UIView.Create<ErrorView>(filterHeader.transform);
             errorView.SetButtonAction(() =>
             {
@@ -101,6 +102,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
             {
                 return;
             }
+            HideEmptyState();
             noDataView = UIView.Create<NoDataView>(filterHeader.transform);
             noDataView.SetLabel(I18n.Workout.Get("noRoutesToDisplay"));
             noDataView.TrimSize();

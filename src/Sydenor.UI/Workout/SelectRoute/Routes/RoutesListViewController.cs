@@ -215,6 +215,16 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
                 return;
             }
 
+            if (actualText.Length >= RouteSearchMinimumLength)
+            {
+                if (message.RoutesInfo != null)
+                {
+                    cachedRoutes = message.RoutesInfo;
+                }
+                LoadRoutesFinished?.Invoke();
+                return;
+            }
+
             if (message.RoutesInfo == null)
             {
                 if (cachedRoutes == null || cachedRoutes.Count == 0)

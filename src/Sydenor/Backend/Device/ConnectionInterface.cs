@@ -26,6 +26,8 @@ namespace Sydenor.Backend.Device
                     return 1;
                 }
                 case ConnectionInterface.BLE:
+                case ConnectionInterface.Simulator:
+                case ConnectionInterface.LorvaVo:
                 case ConnectionInterface.Mock:
                 case ConnectionInterface.SydenorRemote:
                 {

@@ -167,7 +167,7 @@ namespace Sydenor.Backend.DeviceSet
             else
             {
                 if (sampleSourceMapping.ContainsKey(type))
-                    RemoveSourceInternal(source, type);
+                    RemoveSourceInternal(GetSource(type), type);
                 AddSourceInternal(source, type);
             }
 

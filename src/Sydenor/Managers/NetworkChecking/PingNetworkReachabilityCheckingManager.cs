@@ -123,7 +123,7 @@ namespace Sydenor.Backend.NetworkChecking
         {
             NetworkCheckingStatus newStatus;
 
-            if (BuildConfig.IsAndroid)
+            if (BuildConfig.IsAndroid || BuildConfig.IsIOs || BuildConfig.IsTvOs)
             {
                 newStatus = new NetworkCheckingStatus(reachable ? NetworkCheckingStatusType.Connected : NetworkCheckingStatusType.NotReachable);
             }

@@ -89,7 +89,7 @@ namespace Sydenor.UI.Dialog
         {
             base.Start();
 
-            if (IsOnTop())
+            if (IsOnTop() && null != MainButton)
                 MainButton.ButtonComponent.Select();
         }
 

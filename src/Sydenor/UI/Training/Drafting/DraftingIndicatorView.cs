@@ -155,8 +155,8 @@ namespace Sydenor.UI.Training.Drafting
             maxDraftingDistance = maxDist;
             bestDraftingDistance = bestDist;
 
-            var min = VTMath.Lerp(15, 0, 0, 1, 3);
-            var max = VTMath.Lerp(15, 0, 0, 1, 1);
+            var min = VTMath.Lerp(maxDist, 0, 0, 1, bestDist);
+            var max = VTMath.Lerp(maxDist, 0, 0, 1, minDist);
             gradientImage.Texture = CreateGradientTexture(0, max, min);
         }
 

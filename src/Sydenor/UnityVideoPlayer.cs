@@ -317,6 +317,7 @@ namespace PeldaRia.Video {
             seeking = false;
             log.Info("Seek finished");
             if (forceSeekFrame >= 0) {
+                lastSeek = DateTime.MinValue;
                 Seek(forceSeekFrame);
                 forceSeekFrame = -1;
             } else {

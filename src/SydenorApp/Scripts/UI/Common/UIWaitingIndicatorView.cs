@@ -130,7 +130,7 @@ namespace Sydenor.UI.Common
 
 			if (target is PeldaRia.UI.UIButton)
             {
-                transform.parent.SetParent(target.transform);
+                transform.SetParent(target.transform.parent);
             }
             else
             {

@@ -22,6 +22,7 @@ namespace PeldaRia.AR
 		
 		public static GameObject LoadModelFromUrl(string url)
 		{
+			var requestUrl = url;
 			url = url.ToLower();
 			
 			if (loadedModels.ContainsKey(url))
@@ -32,7 +33,7 @@ namespace PeldaRia.AR
 			try
 			{
 				var client = new WebClient();
-				Byte[] myDataBuffer = client.DownloadData(url);
+				Byte[] myDataBuffer = client.DownloadData(requestUrl);
 				client.Dispose();
 				AssetBundle bundle = AssetBundle.LoadFromMemory(myDataBuffer);
 				

@@ -24,7 +24,7 @@ public class NetworkRuntimeDataUpdatePeriod {
 	public void UpdateLowRatePeriod (int mtuSize, int ridersCount, int highRatePacketCount = HighRatePacketCount) {
 		int dataCountPerPacket = (mtuSize - RuntimeDataPacketHeaderSize) / RuntimeDataSize;
 		LowRatePeriod = Math.Max(
-			(ridersCount - highRatePacketCount * dataCountPerPacket + highRatePacketCount - 1) / dataCountPerPacket,
+			(ridersCount - highRatePacketCount * dataCountPerPacket + dataCountPerPacket - 1) / dataCountPerPacket,
 			1
 		);
 		DataCountPerPacket = dataCountPerPacket;

@@ -159,7 +159,8 @@ namespace Sydenor.UI.Common.Picker {
 				return;
 			}
 
-			if(Input.GetMouseButton(0) && !RectTransformUtility.RectangleContainsScreenPoint(paletteGrid.RectTransform, Input.mousePosition, Camera.main)) {
+			if(Input.GetMouseButton(0) && !RectTransformUtility.RectangleContainsScreenPoint(paletteGrid.RectTransform, Input.mousePosition, Camera.main)
+				&& !RectTransformUtility.RectangleContainsScreenPoint(Item.transform as RectTransform, Input.mousePosition, Camera.main)) {
 				this.paletteGrid.Active = false;
 			}
 		}

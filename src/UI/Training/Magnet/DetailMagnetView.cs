@@ -174,18 +174,20 @@ namespace Sydenor.UI.Training.Magnet
                 var groupRiders = groupRideRiders.Where(r => 
                     r.RouteDistance > groupMinDistance && r.RouteDistance < groupMaxDistance).ToList();
 
+                var existingGroup = groups.FirstOrDefault(g => g.Pin != null && g.Pin.GroupId == i);
+
                 if (groupRiders.Count == 0)
                 {
-                    if (i + 1 <= groups.Count && groups[i].Pin != null)
+                    if (existingGroup != null)
                     {
-                        FreePin(groups[i].Pin);
-                        usedGroups.Add(groups[i]);
+                        FreePin(existingGroup.Pin);
+                        usedGroups.Add(existingGroup);
                     }
                     
                     continue;
                 }
 
-                var currentGroup = (groups.Count >= i+1) ? groups[i] : CreateGroup();
+                var currentGroup = existingGroup ?? CreateGroup();
                 currentGroup.Pin = GetOrCreatePin(i);
                 currentGroup.Size = groupRiders.Count;
                 currentGroup.RouteDistance = groupRiders.Average(r => r.RouteDistance);

@@ -439,6 +439,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
             }
 
             routeId = message.RouteId;
+            routeDetail = null;
 
             var routeInfo = message.RouteInfo;
             if (routeInfo != null)

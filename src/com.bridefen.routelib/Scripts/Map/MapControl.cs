@@ -86,6 +86,12 @@ namespace PeldaRia.Map
             tileProvider.SetOptions(options);
             tileProvider.UpdateTileExtent();
 
+            if (Mode == MapMode.Trajectory)
+                trajectoryTileIds = TrajectoryTileProvider.GetLineTileIds(Trajectory, ZoomLevel, options.dilation);
+            else
+                trajectoryTileIds = TrajectoryTileProvider.GetBoundingBoxTileIds(Trajectory, ZoomLevel, options.dilation);
+            TilesLoaded = false;
+
             NeedsUpdateTrajectory = true;
         }
 

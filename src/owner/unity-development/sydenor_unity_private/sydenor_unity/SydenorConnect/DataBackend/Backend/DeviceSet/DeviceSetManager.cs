@@ -538,11 +538,11 @@ namespace Sydenor.Backend.DeviceSet
                 log.Debug("Turn simulator adapter " + (useSimulator ? "on" : "off"));
 
             if (useSimulator)
-                SimulatorDeviceAdapter.TurnOn();
+                SimulatorDeviceAdapter?.TurnOn();
             else
-                SimulatorDeviceAdapter.TurnOff();
+                SimulatorDeviceAdapter?.TurnOff();
 
-            DeviceSet.UpdateSimulatorSettings(deviceSetsData);
+            DeviceSet?.UpdateSimulatorSettings(deviceSetsData);
         }
 
         private void UpdateDeviceSet()

@@ -12,11 +12,15 @@ namespace Sydenor.Backend.Utils {
         }
 
         public override double GetMin(UnitSystem unitSystem = UnitSystem.Metric) {
-            return Math.Round(base.GetMin(unitSystem) + 0.5 / Math.Pow(10, decimalPlaces), decimalPlaces);
+            double min = base.GetMin(unitSystem);
+            double rounded = Math.Round(min, decimalPlaces);
+            return rounded < min ? Math.Round(rounded + 1 / Math.Pow(10, decimalPlaces), decimalPlaces) : rounded;
         }
 
         public override double GetMax(UnitSystem unitSystem = UnitSystem.Metric) {
-            return Math.Round(base.GetMax(unitSystem) - 0.5 / Math.Pow(10, decimalPlaces), decimalPlaces);
+            double max = base.GetMax(unitSystem);
+            double rounded = Math.Round(max, decimalPlaces);
+            return rounded > max ? Math.Round(rounded - 1 / Math.Pow(10, decimalPlaces), decimalPlaces) : rounded;
         }
 
         public override double GetDefault(UnitSystem unitSystem = UnitSystem.Metric) {

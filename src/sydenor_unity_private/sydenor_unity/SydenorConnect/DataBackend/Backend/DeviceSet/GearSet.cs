@@ -130,7 +130,7 @@ namespace Sydenor.Backend.DeviceSet
         /// <returns>True if added new gear.</returns>
         public bool AddGear(GearData gear)
         {
-            if (gears.Any(g => g.CompareTo(gear) == 0))
+            if (Gears.Any(g => g.CompareTo(gear) == 0))
                 return false;
 
             gears.Add(gear);
@@ -145,7 +145,7 @@ namespace Sydenor.Backend.DeviceSet
         /// <param name="gear">New gear.</param>
         public void RemoveGear(GearData gear)
         {
-            gears.Remove(gear);
+            gears?.Remove(gear);
         }
 
         #endregion

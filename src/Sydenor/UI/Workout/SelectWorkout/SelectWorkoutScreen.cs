@@ -380,6 +380,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
                 return;
             }
             
+            HideRecommendedWorkoutsEmptyState();
             recommendedWorkoutsErrorView = UIRect.Create<ErrorView>(recommendedWorkoutsScrollView.transform);
             recommendedWorkoutsErrorView.SetButtonAction(() => {
                 HideRecommendedWorkoutsEmptyState();
@@ -395,6 +396,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
                 return;
             }
             
+            HideRecommendedWorkoutsEmptyState();
             recommendedWorkoutsNoDataView = UIRect.Create<NoDataView>(recommendedWorkoutsScrollView.transform);
             recommendedWorkoutsNoDataView.SetLabel(I18n.Workout.Get("noWorkoutsToDisplay"));
 
@@ -421,6 +423,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
                 return;
             }
             
+            HideCategorizedWorkoutsEmptyState();
             categorizedWorkoutsErrorView = UIRect.Create<ErrorView>(contentScrollView.Content.transform);
             categorizedWorkoutsErrorView.SetButtonAction(() => {
                 HideCategorizedWorkoutsEmptyState();
@@ -436,6 +439,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
                 return;
             }
             
+            HideCategorizedWorkoutsEmptyState();
             categorizedWorkoutsNoDataView = UIRect.Create<NoDataView>(contentScrollView.Content.transform);
 
             string text;

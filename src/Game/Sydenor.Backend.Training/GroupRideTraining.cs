@@ -38,8 +38,8 @@ namespace Sydenor.Backend.Training
             }
         }
 
-        private bool UpdateMagnet => magnetCalculator != null && State == TrainingState.Running && Time - lastRideRealityUpdateTimestamp > 0.5;
-        private bool UseTeleport => useTeleport && RideReality.TimeGap > GroupRide.MagnetModeTeleportGap && MainRider.GetCurrentValue(SydenorAttribute.Power) > 10;
+        private bool UpdateMagnet => magnetCalculator != null && State == TrainingState.Running && Time - lastRideRealityUpdateTimestamp > RideRealitySamplingGap;
+        private bool UseTeleport => useTeleport && RideReality.TimeGap > GroupRide.MagnetModeTeleportGap && MainRider.GetCurrentValue(SydenorAttribute.Power) > TeleportPowerThreshold;
 
         public double MaxMagnetTimeGap => magnetCalculator?.MaxMagnetTimeGap ?? 0;
 

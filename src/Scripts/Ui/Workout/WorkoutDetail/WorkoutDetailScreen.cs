@@ -274,7 +274,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
         private int GetSimilarWorkoutsColumnCount()
         {
             var columnCount = Mathf.RoundToInt(
-                (Width - 320 + SimilarWorkoutsGridHorizontalSpacing) / (364 + 48));
+                (Width - 320 + SimilarWorkoutsGridHorizontalSpacing) / (WorkoutCardSmall.CardWidth + SimilarWorkoutsGridHorizontalSpacing));
             return Mathf.Max(1, columnCount);
         }
 

@@ -256,7 +256,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
             var itemLeft = sensorsSeparator.Right + 24;
             var itemsWidth = GetItemsWidth(disconnectedDevices);
 
-            HorizontalLayout.LayoutGroup(disconnectedDevices, new Rect(itemLeft, 0, itemsWidth, Height), 24);
+            HorizontalLayout.LayoutGroup(disconnectedDevices, new Rect(itemLeft, 0, itemsWidth, Height), IconsSpacing);
 
             if (disconnectedDevices.Count > 0)
             {
@@ -272,7 +272,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
 
             itemsWidth = GetItemsWidth(connectedDevices);
 
-            HorizontalLayout.LayoutGroup(connectedDevices, new Rect(itemLeft, 0, itemsWidth, Height), 24);
+            HorizontalLayout.LayoutGroup(connectedDevices, new Rect(itemLeft, 0, itemsWidth, Height), IconsSpacing);
 
             if (connectedDevices.Count > 0)
             {
@@ -281,7 +281,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
 
             itemsWidth = GetItemsWidth(devicesWithValue);
 
-            HorizontalLayout.LayoutGroup(devicesWithValue, new Rect(itemLeft, 0, itemsWidth, Height), 24);
+            HorizontalLayout.LayoutGroup(devicesWithValue, new Rect(itemLeft, 0, itemsWidth, Height), IconsSpacing);
 
             if (devicesWithValue.Count > 0)
             {

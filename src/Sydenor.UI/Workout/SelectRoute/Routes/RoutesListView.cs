@@ -127,13 +127,13 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
 
         public int GetRouteColumnCount()
         {
-            int columnCount = Mathf.RoundToInt((Width - 320 + 24) / (406f));
+            int columnCount = Mathf.RoundToInt((Width - 320 + HorizontalSpace) / (406f));
             return Mathf.Max(1, columnCount);
         }
 
         private float GetRouteViewWidth(int columnCount)
         {
-            return (Width - 320 - (columnCount - 1) * 24) / columnCount;
+            return (Width - 320 - (columnCount - 1) * HorizontalSpace) / columnCount;
         }
 
 

@@ -257,7 +257,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         }
 
         public int GetCategorizedWorkoutsColumnCount() {
-            var workoutColumnCount = Mathf.RoundToInt((Width - 320 + WorkoutsGridHorizontalSpacing) / (364 + WorkoutsGridHorizontalSpacing));
+            var workoutColumnCount = Mathf.RoundToInt((Width - 320 + WorkoutsGridHorizontalSpacing) / (WorkoutCardSmall.CardWidth + WorkoutsGridHorizontalSpacing));
 
             return Mathf.Max(1, workoutColumnCount);
         }
@@ -267,7 +267,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
         }
 
         private float GetRecommendedWorkoutsContentWidth() {
-            return recommendedWorkoutsCards.Count * 1024 + (recommendedWorkoutsCards.Count - 1) * RecommendedWorkoutsSpacing;
+            return recommendedWorkoutsCards.Count * WorkoutCardBig.CardWidth + (recommendedWorkoutsCards.Count - 1) * RecommendedWorkoutsSpacing;
         }
 
         /// <inheritdoc />

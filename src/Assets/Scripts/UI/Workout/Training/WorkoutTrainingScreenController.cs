@@ -65,7 +65,7 @@ namespace Sydenor.UI.Workout.Training
         {
             base.Start();
 
-            InvokeRepeating(nameof(TryAutoStartTraining), 5f, 1);
+            InvokeRepeating(nameof(TryAutoStartTraining), TryAutoStartDelay, TryAutoStartInterval);
 
             Screen.ShowStartTrainingDialog();
             DoUpdateChart();

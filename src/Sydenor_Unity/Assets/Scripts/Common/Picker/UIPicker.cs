@@ -166,7 +166,7 @@ namespace Sydenor.UI.Common.Picker {
 		}
 
 		public virtual void Set(T currentSelectedItem, params T[] allItems) {
-			if(allItems.Length < 5) {
+			if(allItems.Length < maxColumnCount) {
 				this.paletteLayout.constraintCount = allItems.Length;
 			}
 		}

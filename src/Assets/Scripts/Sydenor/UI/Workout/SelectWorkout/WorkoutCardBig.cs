@@ -25,7 +25,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
     protected override void Initialize()
     {
       base.Initialize();
-      this.Size = new Vector2(1024f, 400f);
+      this.Size = new Vector2(CardWidth, CardHeight);
       this.titleLabel = LabelFactory.Create(this.foreground.transform, 56, Fonts.Workouts.BarlowCondensed500);
       this.titleLabel.name = nameof (titleLabel);
       this.titleLabel.Color = Colors.Workouts.White;
@@ -104,11 +104,11 @@ namespace Sydenor.UI.Workout.SelectWorkout
       this.descriptionLabel.Position = new Vector2(56f, 136f);
       this.workoutDurationView.Left = 56f;
       this.workoutDurationView.Top = this.descriptionLabel.Bottom + 24f;
-      this.workoutChartView.Left = this.workoutDurationView.Right + 16f;
+      this.workoutChartView.Left = this.workoutDurationView.Right + InfoViewsSpacing;
       this.workoutChartView.Top = this.workoutDurationView.Top;
-      this.workoutTssView.Left = this.workoutChartView.Right + 16f;
+      this.workoutTssView.Left = this.workoutChartView.Right + InfoViewsSpacing;
       this.workoutTssView.Top = this.workoutDurationView.Top;
-      this.workoutRatingView.Left = this.workoutTssView.Right + 16f;
+      this.workoutRatingView.Left = this.workoutTssView.Right + InfoViewsSpacing;
       this.workoutRatingView.Top = this.workoutDurationView.Top;
     }
   }

@@ -32,7 +32,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
     protected override void Initialize()
     {
       base.Initialize();
-      this.Size = new Vector2(364f, 176f);
+      this.Size = new Vector2(CardWidth, CardHeight);
       this.titleLabel = LabelFactory.Create(this.foreground.transform, 24, Fonts.Workouts.BarlowCondensed500);
       this.titleLabel.name = nameof (titleLabel);
       this.titleLabel.Alignment = TextAnchor.MiddleLeft;

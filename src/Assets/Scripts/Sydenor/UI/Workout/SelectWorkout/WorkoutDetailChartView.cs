@@ -9,6 +9,6 @@ namespace Sydenor.UI.Workout.SelectWorkout
   {
     public override WorkoutPlotSmall CreateContentView() => UIRect.Create<WorkoutPlotSmall>(this.transform);
 
-    public override void SetContent(Sydenor.Backend.Workout.WorkoutData workout) => this.content.Generate(workout, this.ContentWidth, 24);
+    public override void SetContent(Sydenor.Backend.Workout.WorkoutData workout) => this.content.Generate(workout, this.ContentWidth, ContentHeight);
   }
 }

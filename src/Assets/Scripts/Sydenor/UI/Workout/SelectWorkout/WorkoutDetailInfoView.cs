@@ -22,7 +22,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
     protected override void Initialize()
     {
       base.Initialize();
-      this.Size = new Vector2(190f, 112f);
+      this.Size = new Vector2(ViewWidth, ViewHeight);
       this.BackgroundColor = Colors.Workouts.White8;
       this.SetCornerRadius(8f);
       this.titleLabel = LabelFactory.Create(this.transform, 18, Fonts.Workouts.Roboto500);
@@ -47,7 +47,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
     protected override void LayoutChildren()
     {
       base.LayoutChildren();
-      this.content.Size = new Vector2((float) this.ContentWidth, 24f);
+      this.content.Size = new Vector2((float) this.ContentWidth, ContentHeight);
       this.content.Layout(0.0f, 0.0f, 0.0f, 0.0f, 24f, 48f);
       this.titleLabel.Size = new Vector2((float) this.ContentWidth, 24f);
       this.titleLabel.Layout(0.0f, 0.0f, 0.0f, 0.0f, 24f, 16f);

@@ -57,12 +57,12 @@ namespace Sydenor.Backend.Device.Ble.Elite
 
         protected override byte[] GenerateBytes()
         {
-            var rawSlope = (ushort) VTMath.Clamp((Slope + 200) / SlopeResolutionPercent, 0, MaxRawSlope);
-            var rawCrr = (byte) VTMath.Clamp(RollingResistanceCoefficient / CrrResolution, 0, MaxRawCrr);
-            var rawCw = (byte) VTMath.Clamp(WindResistanceCoefficient / CwResolution, 0, MaxRawCw);
-            var rawWindSpeed = (byte) VTMath.Clamp(WindSpeed + 127, 0, MaxRawWindSpeed);
+            var rawSlope = (ushort) VTMath.Clamp((Slope + 200) / SlopeResolutionPercent, MinRawSlope, MaxRawSlope);
+            var rawCrr = (byte) VTMath.Clamp(RollingResistanceCoefficient / CrrResolution, MinRawCrr, MaxRawCrr);
+            var rawCw = (byte) VTMath.Clamp(WindResistanceCoefficient / CwResolution, MinRawCw, MaxRawCw);
+            var rawWindSpeed = (byte) VTMath.Clamp(WindSpeed + 127, MinRawWindSpeed, MaxRawWindSpeed);
 
-            var rawDf = (byte) VTMath.Clamp(DraftingFactor / DfResolution, 0, MaxRawDf);
+            var rawDf = (byte) VTMath.Clamp(DraftingFactor / DfResolution, MinRawDf, MaxRawDf);
 
             var writer = new MemoryStreamWriter();
             writer.Write(rawSlope);

@@ -37,7 +37,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
     protected override void Initialize()
     {
       base.Initialize();
-      this.Size = new Vector2(382f, 313f);
+      this.Size = new Vector2(DefaultViewWidth, DefaultViewHeight);
       this.mouseOverPointer = this.AddComponent<MouseOverPointer>();
       this.placeholderText1 = UIRect.Create<UIView>(this.transform);
       this.placeholderText1.Size = new Vector2(296f, 24f);
@@ -71,7 +71,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       this.nameLabel.Alignment = TextAnchor.UpperLeft;
       this.lengthLabel = ImageLabelFactory.Create(this.transform, 14, Fonts.Workouts.Roboto700);
       this.lengthLabel.name = nameof (lengthLabel);
-      this.lengthLabel.Sprite = Resources.Load<Sprite>(string.Format("Images/Icons/{0}", (object) "icon-mainrider"));
+      this.lengthLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, (object) "icon-mainrider"));
       this.lengthLabel.Image.Size = new Vector2(16f, 13.87f);
       this.lengthLabel.Image.Color = Colors.White70;
       this.lengthLabel.Space = 5f;
@@ -79,7 +79,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       this.lengthUnitLabel.name = nameof (lengthUnitLabel);
       this.climbLabel = ImageLabelFactory.Create(this.transform, 14, Fonts.Workouts.Roboto700);
       this.climbLabel.name = nameof (climbLabel);
-      this.climbLabel.Sprite = Resources.Load<Sprite>(string.Format("Images/Icons/{0}", (object) "icon-climb-new"));
+      this.climbLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, (object) "icon-climb-new"));
       this.climbLabel.Image.Size = new Vector2(13.33f, 8f);
       this.climbLabel.Image.Color = Colors.White50;
       this.climbLabel.Space = 5f;
@@ -160,8 +160,8 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
         this.overlayBack.Center = this.backgroundImageView.Size * 0.5f;
         this.overlayText.Center = this.overlayBack.Size * 0.5f;
         this.nameLabel.TrimSize(this.Width);
-        if ((double) this.nameLabel.Height > 58.0)
-          this.nameLabel.Height = 58f;
+        if ((double) this.nameLabel.Height > MaxNameLabelHeight)
+          this.nameLabel.Height = MaxNameLabelHeight;
         this.nameLabel.Top = this.backgroundImageView.Bottom + 15f;
         this.nameLabel.Left = 0.0f;
         this.lengthLabel.TrimSize();

@@ -271,7 +271,7 @@ namespace Sydenor.UI.Training
             else
             {
                 Screen.ShowStartTrainingDialog();
-                InvokeRepeating(nameof(TryAutoStartTraining), 5f, 1f);
+                InvokeRepeating(nameof(TryAutoStartTraining), TryAutoStartDelay, TryAutoStartInterval);
             }
 
             ViewMode = TrainingViewMode.Map;

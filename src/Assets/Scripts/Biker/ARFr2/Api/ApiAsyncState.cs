@@ -41,7 +41,7 @@ namespace Sydenor.Backend.Activity.AsyncState
     {
         private string id;
 
-        public ApiOperationGetAsyncState(string id) : base((ApiManager)null, (IRetryHttpRequestAsyncPolicy)null) // implicit instances
+        public ApiOperationGetAsyncState(string id) : base(null, null) // implicit instances
         {
             if (string.IsNullOrWhiteSpace(id))
                 throw new ArgumentNullException("id");

@@ -36,7 +36,7 @@ namespace Sydenor.UI.Workout.SelectRoute
       this.RouteListView.Controller.SearchRoutesFinnished = new Action(this.controller.OnSearchRoutesFinished);
       this.RouteListView.Controller.LoadRoutesStarted = new Action(this.controller.OnLoadRoutesStarted);
       this.RouteListView.Controller.LoadRoutesFinished = new Action(this.controller.OnLoadRoutesFinished);
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.RouteListView.VerticalScrollBar.gameObject);
+      UnityEngine.Object.Destroy(this.RouteListView.VerticalScrollBar.gameObject);
       this.controller.RouteListViewController = this.RouteListView.Controller;
     }
 

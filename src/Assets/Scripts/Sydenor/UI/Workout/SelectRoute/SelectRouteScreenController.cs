@@ -30,7 +30,7 @@ namespace Sydenor.UI.Workout.SelectRoute
 
     public void SelectRoute(RouteInfoData route)
     {
-      this.messenger.PublishOnUIThread((object) new RouteSelectedMessage(route.Id, route, RouteSelectionContext.WorkoutRoute));
+      this.messenger.PublishOnUIThread(new RouteSelectedMessage(route.Id, route, RouteSelectionContext.WorkoutRoute));
       this.screen.Close();
     }
 

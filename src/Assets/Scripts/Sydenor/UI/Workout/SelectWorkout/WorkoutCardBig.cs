@@ -54,7 +54,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
       if (this.isPlaceholder)
       {
         Color placeholderColor = WorkoutCardBase.PlaceholderColor;
-        placeholderColor.a = Mathf.Clamp01(1f - (float) index * 0.15f);
+        placeholderColor.a = Mathf.Clamp01(1f - index * 0.15f);
         this.BackgroundColor = placeholderColor;
         this.BorderWidth = 0.0f;
         this.foreground.Hidden = true;
@@ -71,13 +71,13 @@ namespace Sydenor.UI.Workout.SelectWorkout
         this.workoutChartView.SetTitles(I18n.Workout.Get("profile"), this.CreateMinMaxLabel(workout.Intervals, workout.Type));
         this.workoutChartView.SetContent(workout);
         this.workoutTssView.SetTitles(I18n.Workout.Get("tss").ToUpper(), I18n.Workout.Get("trainingStressScore"));
-        this.workoutTssView.SetContent(TssFormatter.Format((double) workout.Tss));
-        this.workoutRatingView.SetTitles(I18n.Workout.Get("rating"), string.Format(I18n.Workout.Get("numberOfRatings"), (object) workout.RatingCount));
+        this.workoutTssView.SetContent(TssFormatter.Format(workout.Tss));
+        this.workoutRatingView.SetTitles(I18n.Workout.Get("rating"), string.Format(I18n.Workout.Get("numberOfRatings"), workout.RatingCount));
         this.workoutRatingView.SetContent(workout.Rating);
         this.NeedsLayoutChildren = true;
         this.LayoutChildrenIfNeeded();
       }
-      if (!((UnityEngine.Object) this.mouseOverPointer != (UnityEngine.Object) null))
+      if (!(this.mouseOverPointer != null))
         return;
       this.mouseOverPointer.enabled = !this.isPlaceholder;
     }
@@ -86,7 +86,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
       List<WorkoutIntervalData> intervalData,
       Sydenor.Backend.Workout.WorkoutType workoutType)
     {
-      return string.Format("{0} - {1} {2}", (object) intervalData.Min<WorkoutIntervalData>((Func<WorkoutIntervalData, float>) (id => id.PrimaryValue)), (object) intervalData.Max<WorkoutIntervalData>((Func<WorkoutIntervalData, float>) (id => id.PrimaryValue)), (object) PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(WorkoutHelper.GetUnitFormatter(workoutType).Unit));
+      return string.Format("{0} - {1} {2}", intervalData.Min<WorkoutIntervalData>(id => id.PrimaryValue), intervalData.Max<WorkoutIntervalData>(id => id.PrimaryValue), PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(WorkoutHelper.GetUnitFormatter(workoutType).Unit));
     }
 
     public override Color BackgroundBorderColor => Colors.Workouts.White24;

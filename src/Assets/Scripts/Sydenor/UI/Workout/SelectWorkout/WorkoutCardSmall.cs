@@ -72,7 +72,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
       if (this.isPlaceholder)
       {
         Color placeholderColor = WorkoutCardBase.PlaceholderColor;
-        placeholderColor.a = Mathf.Clamp01(1f - (float) index * 0.15f);
+        placeholderColor.a = Mathf.Clamp01(1f - index * 0.15f);
         this.BackgroundColor = placeholderColor;
         this.BorderWidth = 0.0f;
         this.foreground.Hidden = true;
@@ -84,13 +84,13 @@ namespace Sydenor.UI.Workout.SelectWorkout
         this.foreground.Hidden = false;
         this.titleLabel.Text = workout.Name;
         this.durationValueLabel.Text = TimeFormatter.Format(workout.Duration, TimeFormat.Style1);
-        this.tssValueLabel.Text = TssFormatter.Format((double) workout.Tss);
+        this.tssValueLabel.Text = TssFormatter.Format(workout.Tss);
         this.plot.Generate(workout, (int) this.plot.Width, (int) this.plot.Height);
         this.ratingView.SetRating(workout.Rating);
         this.NeedsLayoutChildren = true;
         this.LayoutChildrenIfNeeded();
       }
-      if (!((UnityEngine.Object) this.mouseOverPointer != (UnityEngine.Object) null))
+      if (!(this.mouseOverPointer != null))
         return;
       this.mouseOverPointer.enabled = !this.isPlaceholder;
     }

@@ -47,11 +47,11 @@ namespace Sydenor.UI.Workout.SelectWorkout
     protected override void LayoutChildren()
     {
       base.LayoutChildren();
-      this.content.Size = new Vector2((float) this.ContentWidth, ContentHeight);
+      this.content.Size = new Vector2(this.ContentWidth, ContentHeight);
       this.content.Layout(0.0f, 0.0f, 0.0f, 0.0f, 24f, 48f);
-      this.titleLabel.Size = new Vector2((float) this.ContentWidth, 24f);
+      this.titleLabel.Size = new Vector2(this.ContentWidth, 24f);
       this.titleLabel.Layout(0.0f, 0.0f, 0.0f, 0.0f, 24f, 16f);
-      this.footnoteLabel.Size = new Vector2((float) this.ContentWidth, 24f);
+      this.footnoteLabel.Size = new Vector2(this.ContentWidth, 24f);
       this.footnoteLabel.Layout(0.0f, 0.0f, 0.0f, 0.0f, 24f, 80f);
     }
   }

@@ -112,7 +112,7 @@ namespace Sydenor.UI.ChangeRoute.Routes
             }
             else
             {
-                LoadRoutes((IReadOnlyList<RouteInfoData>) null);
+                LoadRoutes(null);
             }
         }
 

@@ -56,7 +56,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       this.backgroundImageView.Color = this.PlaceholderColor;
       this.backgroundImageView.SetCornerRadius(16f);
       this.backgroundImageView.MaskChildren = true;
-      this.backgroundImageView.Loaded = (Action) (() => this.backgroundImageView.Color = Color.white);
+      this.backgroundImageView.Loaded = () => this.backgroundImageView.Color = Color.white;
       this.overlayBack = UIRect.Create<UIView>(this.backgroundImageView.transform);
       this.overlayBack.BackgroundColor = Colors.Workouts.Malachite;
       this.overlayBack.SetCornerRadius(8f);
@@ -71,7 +71,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       this.nameLabel.Alignment = TextAnchor.UpperLeft;
       this.lengthLabel = ImageLabelFactory.Create(this.transform, 14, Fonts.Workouts.Roboto700);
       this.lengthLabel.name = nameof (lengthLabel);
-      this.lengthLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, (object) "icon-mainrider"));
+      this.lengthLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "icon-mainrider"));
       this.lengthLabel.Image.Size = new Vector2(16f, 13.87f);
       this.lengthLabel.Image.Color = Colors.White70;
       this.lengthLabel.Space = 5f;
@@ -79,7 +79,7 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       this.lengthUnitLabel.name = nameof (lengthUnitLabel);
       this.climbLabel = ImageLabelFactory.Create(this.transform, 14, Fonts.Workouts.Roboto700);
       this.climbLabel.name = nameof (climbLabel);
-      this.climbLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, (object) "icon-climb-new"));
+      this.climbLabel.Sprite = Resources.Load<Sprite>(string.Format(IconsPathFormat, "icon-climb-new"));
       this.climbLabel.Image.Size = new Vector2(13.33f, 8f);
       this.climbLabel.Image.Color = Colors.White50;
       this.climbLabel.Space = 5f;
@@ -97,10 +97,10 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       this.isPlaceholder = route == null;
       if (this.isPlaceholder)
       {
-        this.backgroundImageView.Url = (string) null;
-        this.backgroundImageView.Texture = (Texture2D) null;
+        this.backgroundImageView.Url = null;
+        this.backgroundImageView.Texture = null;
         Color placeholderColor = this.PlaceholderColor;
-        placeholderColor.a = Mathf.Clamp01(1f - (float) index * 0.15f);
+        placeholderColor.a = Mathf.Clamp01(1f - index * 0.15f);
         this.backgroundImageView.Color = placeholderColor;
         this.placeholderText1.BackgroundColor = placeholderColor;
         this.placeholderText2.BackgroundColor = placeholderColor;
@@ -123,11 +123,11 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
         }
         else
         {
-          this.backgroundImageView.Texture = (Texture2D) null;
+          this.backgroundImageView.Texture = null;
           this.backgroundImageView.Color = this.PlaceholderColor;
         }
       }
-      if ((UnityEngine.Object) this.mouseOverPointer != (UnityEngine.Object) null)
+      if (this.mouseOverPointer != null)
         this.mouseOverPointer.enabled = !this.isPlaceholder;
       this.placeholderText1.Active = this.isPlaceholder;
       this.placeholderText2.Active = this.isPlaceholder;

@@ -109,12 +109,12 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
       else
       {
         this.nameLabel.Text = route.Name;
-        string[] strArray1 = Sydenor.Utils.Units.FormatDistanceParts(route.Length, unitSystem);
-        this.lengthLabel.Text = strArray1[0];
-        this.lengthUnitLabel.Text = strArray1[1];
-        string[] strArray2 = Sydenor.Utils.Units.FormatClimbParts(route.Upclimb, unitSystem);
-        this.climbLabel.Text = strArray2[0];
-        this.climbUnitLabel.Text = strArray2[1];
+        string[] lengthParts = Sydenor.Utils.Units.FormatDistanceParts(route.Length, unitSystem);
+        this.lengthLabel.Text = lengthParts[0];
+        this.lengthUnitLabel.Text = lengthParts[1];
+        string[] climbParts = Sydenor.Utils.Units.FormatClimbParts(route.Upclimb, unitSystem);
+        this.climbLabel.Text = climbParts[0];
+        this.climbUnitLabel.Text = climbParts[1];
         this.flagImage.CountryCode = route.CountryCode;
         this.backgroundImageView.Url = route.VideoScreen;
         if (this.backgroundImageView.IsLoaded)

@@ -14,10 +14,10 @@ namespace Sydenor.Backend.Device.Ant.BikePower.Ctf
         {
             this.CheckPage(BikePowerPage.CtfMainData0x20);
             var sequence = BitConvertHelper.ToUInt8(data, 1);
-            var deltaTime = BitConvertHelper.SwapBytes(BitConvertHelper.ToUInt16(data, 2));
-            var torqueTicksStamp = BitConvertHelper.SwapBytes(BitConvertHelper.ToUInt16(data, 4));
-            var slopeTorqueTicksStamp = BitConvertHelper.SwapBytes(BitConvertHelper.ToUInt16(data, 6));
-            this.CrankTorqueFrequency = new CrankTorqueFrequency(sequence, deltaTime, torqueTicksStamp, slopeTorqueTicksStamp);
+            var slope = BitConvertHelper.SwapBytes(BitConvertHelper.ToUInt16(data, 2));
+            var timeStamp = BitConvertHelper.SwapBytes(BitConvertHelper.ToUInt16(data, 4));
+            var torqueTicksStamp = BitConvertHelper.SwapBytes(BitConvertHelper.ToUInt16(data, 6));
+            this.CrankTorqueFrequency = new CrankTorqueFrequency(sequence, slope, timeStamp, torqueTicksStamp);
         }
     }
 }

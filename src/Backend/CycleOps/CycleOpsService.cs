@@ -353,13 +353,25 @@ namespace Sydenor.Backend.Device.Ble.CycleOps
                             targetSlopeOnDevice = null;
                             targetPowerOnDevice = null;
                             break;
+                        case CycleOpsControlPointOpCode.RollDownCalibration:
+                            command.InvokeSuccessAction(null);
+                            return;
+                        case CycleOpsControlPointOpCode.GetCalibrationValue:
+                            calibrationStatus = new KeepSpeedCalibrationStatus(RollDownCalibrationStatus.Success);
+                            return;
                     }
 
                     break;
                 default:
+                    if (value.RequestCommand == CycleOpsControlPointOpCode.GetCalibrationValue)
+                    {
+                        calibrationStatus = new KeepSpeedCalibrationStatus(RollDownCalibrationStatus.Failed);
+                    }
+
                     if ((value.RequestCommand == CycleOpsControlPointOpCode.SetControlAndTarget &&
                          command.Type == CommandType.SetTargetPower) ||
-                        command.Type == CommandType.SetSimParameters)
+                        command.Type == CommandType.SetSimParameters ||
+                        value.RequestCommand == CycleOpsControlPointOpCode.RollDownCalibration)
                     {
                         InvokeError(commandWrapper, status);
                     }
